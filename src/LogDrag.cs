@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class LogDrag : MonoBehaviour 
+{
+	public string logItemName;
+	
+	void Start()
+	{
+	}
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// An empty placeholder type with no fields.
+/// </summary>
+public class SerializedGUID
+{
+}

@@ -1,4 +1,3 @@
-using System.Net.Configuration;
 
 /// <summary>
 /// Activate specialization call.

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using CodeStage.AntiCheat.Storage;
 using System;
 using System.Linq;
 
@@ -69,7 +68,7 @@ public class AllianceMenu_AllyListPage : MenuPage {
             fbLoginButton.Clicked = OnFBLoginButton;
             // The upsell is also deferred a frame; accepting it refetches the ally list and hides
             // the login button.
-            SimpleWaitAFrameThenCallback.instance.waitAFrameThenCallback (delegate {
+            SimpleWaitAFrameThenCallback.instance.waitAFrameThenCallback (delegate () {
                 FBUpsell.doFBUpsell ("Please log in to facebook to team up with your friends!", delegate(bool accepted) {
                     if (accepted) {
                         GetServerAllyList ();

@@ -3,7 +3,6 @@ using System.Collections;
 using System;
 using com.sydaza.adapters.facebook;
 using System.Collections.Generic;
-using CodeStage.AntiCheat.Storage;
 
 /// <summary>
 /// Shows the player's own alliance and its members, and links to invite, leave, specialty and forum

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using Apocalypse;
 using UnityEngine;
 
 public class ApocGUI : MonoBehaviour

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using UITools;
 
 public class AttackController : GUIController
 {

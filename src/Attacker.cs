@@ -64,6 +64,9 @@ public class AttackerStaticProperties
         Piercing,
         DoNotUse
     }
+
+    // Attacker.DamageType is the WeaponType's number: a Blast kill explodes, a Flame kill burns.
+    public enum DamageTypes { Generic, Bullet, Explode, Burn, Piercing }
 }
 
 /// <summary>

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Pathfinding.RVO;
 
 /// <summary>
 /// Behaviour tree settings applied to BTreeController when the item resets.

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Assets.Scripts.Util;
 
 /// <summary>
 /// Drives the post-attack flow: pays defence rewards, plays the destruction cinematic, then offers
@@ -241,7 +240,7 @@ public class BaseAttackedResultsHandler
 		{
 			// Without the matchmaking menu or attack data, the player is returned home instead.
 			ApocGUI.ErrorPopup("Error", "Problem attacking target");
-			Assets.Scripts.States.LoadMapState.LoadMapStateParameters.SetGoHomeParameters();
+			LoadMapState.LoadMapStateParameters.SetGoHomeParameters();
 			State.setState(HomeState.instance);
 		}
 	}

@@ -18,7 +18,7 @@ public class BlurAndPause : MonoBehaviour
 	private 		Texture2D		    	backtex;
 	
 	static BlurAndPause instance = null;
-	public static void Show(bool show,Texture texture)
+	public static void Show(bool show,Texture texture = null)
 	{
 		if(show)
 			refrenceCountOfShowHides++;

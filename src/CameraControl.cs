@@ -1,9 +1,7 @@
 using UnityEngine;
 using System;
-using Assets.Scripts.Model.Map.Model;
 using System.Xml.Serialization;
 
-using Utilities;
 
 public class CameraControl : MonoBehaviour
 {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Net.Configuration;
 
 /// <summary>
 /// Create alliance call.

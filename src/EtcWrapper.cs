@@ -27,7 +27,7 @@ public class EtcWrapper
 			else if(buttonNameClicked == "No")
 				result = false;
 			else
-				D.Error("Clicked unrecognized button");
+				Error.Log("Clicked unrecognized button");
 
 			EtceteraAndroidManager.alertButtonClickedEvent -= clickedButton;
 			
@@ -70,7 +70,7 @@ public class EtcWrapper
 			else if(buttonNameClicked == "No")
 				result = false;
 			else
-				D.Error("Clicked unrecognized button");
+				Error.Log("Clicked unrecognized button");
 			
 			EtceteraAndroidManager.alertButtonClickedEvent -= clickedButton;
 			

@@ -381,7 +381,7 @@ public class FlurryEvent
     public enum BattleResultType { Win, Lose, RanAway }
     public enum DeviceType { iPhone, iPad, iTouch, Other }
     public enum PlatformType { iOS, Android, Windows, Mobile, Other }
-    public enum PurchaseResult { Success, Cancel, Upsell, FailedNotEnoughBloodMoney, FailedProductList, FailedIAP, FailedDisabledIAP, FailedRequirementsNotMet, FailedRefill, FailedProductNotFound }
+    public enum PurchaseResult { Success, Cancel, Upsell, FailedNotEnoughBloodMoney, FailedProductList, FailedIAP, FailedDisabledIAP, FailedRequirementsNotMet, FailedRefill, FailedProductNotFound, FailedPayment, Error }
     public enum PurchaseType { SoftCurrency, HardCurrency }
     public enum ResultType { Success, Fail, Cancel, Timeout }
     public enum SocialNetworkType { Facebook, Twitter, GameCenter, Forum, Mobage }

@@ -1,9 +1,7 @@
 using UnityEngine;
 using com.sydaza.adapters;
-using com.sydaza.utility;
 using System.Collections.Generic;
 using System;
-using com.sydaza.iap;
 using com.sydaza.adapters.facebook;
 
 #if UNITY_EDITOR
@@ -145,7 +143,7 @@ public class GameFlowBehaviour : MonoBehaviour {
 					&& Model.model.currentPlayer.userHasLoggedIntoFBEver  && Model.model.currentPlayer.hasCompletedTutorial
 					&& !DependencyChains.dependenciesBeingFetched.Contains( LoginToFacebookOrExtendToken.instance ) )
 				{
-					SimpleWaitAFrameThenCallback.instance.waitAFrameThenCallback(delegate {
+					SimpleWaitAFrameThenCallback.instance.waitAFrameThenCallback(delegate () {
 						Services.serverFBLoginCallReturnAfterFBLogin(
 							delegate( bool successFullyReturned ) {
 								if ( !successFullyReturned )

@@ -1,7 +1,6 @@
 // A* path finding through a grid.
 using UnityEngine;
 using System.Collections.Generic;
-using CalneNor;
 
 public enum GridDirection
 {

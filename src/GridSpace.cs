@@ -780,12 +780,12 @@ public class GridSpace : MonoBehaviour
 		return false;
 	}
 	
-	public bool PlaceOnGrid(Placeable gridObject, GridIndex gridIndex, bool mirror, bool updateGrid = true, bool forceInsert = false)
+	public bool PlaceOnGrid(Placeable gridObject, GridIndex gridIndex, bool mirror = false, bool updateGrid = true, bool forceInsert = false)
 	{
 		return this.PlaceOnGrid(gridObject, (int)gridIndex.col, (int)gridIndex.row, mirror, updateGrid, forceInsert);
 	}
 	
-	public bool PlaceOnGrid(Placeable gridObject, int col, int row, bool mirror, bool updateGrid = true, bool forceInsert = false)
+	public bool PlaceOnGrid(Placeable gridObject, int col, int row, bool mirror = false, bool updateGrid = true, bool forceInsert = false)
 	{	
 		bool oldMirror = gridObject.mirrored;
 		gridObject.mirrored = mirror;

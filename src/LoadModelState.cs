@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Bradania.Event;
 
 /// <summary>
 /// State that builds the player model at startup and tears it down on exit, saving first when a

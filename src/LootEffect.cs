@@ -61,7 +61,7 @@ public class LootEffect : MonoBehaviour
 		}
 	}
 	
-	public void Activate(Vector3 pos, LootType lootType, AnimType animType, int lootCount, Action<LootEffect> onDeactivateCallback)
+	public void Activate(Vector3 pos, LootType lootType, AnimType animType, int lootCount, Action<LootEffect> onDeactivateCallback = null)
 	{
 		OnDeactivate = onDeactivateCallback;
 		isBouncing = false;

@@ -79,7 +79,7 @@ public class MatchmakingMenu_Main : MenuPage
 		heardBackFromServer = false;
 		controller.dataStatusLabel.text = Util.RandomObject(retrievingFlavorText);
 		controller.dataStatusLabel.gameObject.SetActive(true);
-		Services.GetMatchmakingList(MatchmakingCallFinished, delay:0);
+		Services.GetMatchmakingList(MatchmakingCallFinished, timeout:0);
 		StartCoroutine(WaitForMatchmakingData(5));
 	}
 
@@ -130,7 +130,7 @@ public class MatchmakingMenu_Main : MenuPage
 		matchmakingList.Sort(delegate(ServerUserListItem x, ServerUserListItem y){ return x.level.Current.CompareTo(y.level.Current); });
 
 		controller.playerList.gameObject.SetActive(true);
-		controller.playerList.Init(matchmakingList, showDefaultUnits:false);
+		controller.playerList.Init(matchmakingList, isFriendly:false);
 		controller.dataStatusLabel.gameObject.SetActive(false);
 
 		// Reset the dragging region since the list may be shorter than previously

@@ -2,9 +2,6 @@ using System;
 
 using UnityEngine;
 
-using Studios.StrategyZ.Collections;
-using Studios.StrategyZ.Utils;
-using Studios.StrategyZ.Model.ServerData;
 using Studios.StrategyZ.Assertions;
 
 /// <summary>

@@ -1,7 +1,5 @@
 using System;
 using UnityEngine;
-using Studios.StrategyZ.Model.ServerData;
-using Studios.StrategyZ.Collections;
 
 public class MenuController : GUIController
 {

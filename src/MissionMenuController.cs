@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-using Studios.StrategyZ.Model.ServerData;
-using Studios.StrategyZ.Utils;
 
 using UnityEngine;
 

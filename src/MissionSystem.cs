@@ -126,7 +126,7 @@ public class MissionSystem
 		}
 		else
 		{
-			Log.Warning("Tried to save null mission data.");
+			Warning.Log("Tried to save null mission data.");
 		}
 	}
 
@@ -295,7 +295,7 @@ public class MissionSystem
 	/// Returns the first grid object whose properties match props or are an upgrade of it, so an
 	/// upgraded building still counts as the target.
 	/// </summary>
-	private static Placeable FindBuildingInScene(Buildings.ItemStaticProperties props)
+	private static Placeable FindBuildingInScene(ItemStaticProperties props)
 	{
 		int count = GridSpace.Instance.GridObjects.Count;
 		for (var i = 0; i < count; ++i)
@@ -368,7 +368,7 @@ public class MissionSystem
 			string[] missionParams = missionData.Split(','); // format = missionID,eventCount
 			if (missionParams.Length != 2)
 			{
-				Log.Error(missionPrefsKey + " mission data is corrupted: " + missionData);
+				Error.Log(missionPrefsKey + " mission data is corrupted: " + missionData);
 				if (missionCurve.linearMissions.Count > 0) activeMission = missionCurve.linearMissions[0];
 				else activeMission = missionCurve.recycledMissions[0];
 				ActivateMission(ref activeMission, missionType, missionCurve, 0, false);
@@ -391,7 +391,7 @@ public class MissionSystem
 					int eventCount = 0;
 					if (missionType != MissionType.Persistent && !int.TryParse(missionParams[1], out eventCount))
 					{
-						Log.Error(missionPrefsKey + " mission count is corrupted, resetting to 0");
+						Error.Log(missionPrefsKey + " mission count is corrupted, resetting to 0");
 						eventCount = 0;
 					}
 					ActivateMission(ref activeMission, missionType, missionCurve, eventCount, false);
@@ -455,7 +455,7 @@ public class MissionSystem
 			if (eventCountStr == MISSION_CURVE_COMPLETE) return;
 			if (!int.TryParse(eventCountStr, out eventCount))
 			{
-				Log.Warning(achievementKey + " (" + missionObj.name + ") achievement data is corrupted: " + eventCountStr);
+				Warning.Log(achievementKey + " (" + missionObj.name + ") achievement data is corrupted: " + eventCountStr);
 				eventCount = 0;
 			}
 		}
@@ -619,7 +619,7 @@ public class MissionSystem
 
 				// A mission the player must collect by hand stays active and only raises the badge
 				// flag; CollectMissionAndMoveOn(MissionType) finishes it.
-				if (missionObj.missionCurve.tutorialCategory != MissionCurve.TutorialCategory.None)
+				if (missionObj.missionCurve.tutorialCategory != FlurryEvent.TutorialCategory.Undefined)
 				{
 					if ((missionObj.stepNumber == 0) && (missionObj.missionCurve != null)) missionObj.missionCurve.startTime = Time.time;
 					FlurryEvent.LogTutorialStep(missionObj, false);
@@ -672,7 +672,7 @@ public class MissionSystem
 				string evtVal;
 				if (!eventParameters.TryGetValue(itr.key, out evtVal))
 				{
-					Log.Error("Found invalid parameter key '" + itr.key + "' in mission " + missionObj.name);
+					Error.Log("Found invalid parameter key '" + itr.key + "' in mission " + missionObj.name);
 					continue;
 				}
 
@@ -741,13 +741,13 @@ public class MissionSystem
 						{
 							// When either side is not an integer, the numeric comparison counts as
 							// a hit rather than a miss.
-							Log.Warning("Mission value '" + missionVal + "' is not an integer, can't be evaluated.");
+							Warning.Log("Mission value '" + missionVal + "' is not an integer, can't be evaluated.");
 							paramHits++;
 						}
 					}
 					else
 					{
-						Log.Warning("Event value '" + evtVal + "' is not an integer, can't be evaluated with " + equality);
+						Warning.Log("Event value '" + evtVal + "' is not an integer, can't be evaluated with " + equality);
 						paramHits++;
 					}
 				}
@@ -818,7 +818,7 @@ public class MissionSystem
 				}
 				break;
 			case MissionType.Achievement: case MissionType.Hint:
-				Log.Error("Don't get achievement prefs key this way, use GetAchievementKey instead!");
+				Error.Log("Don't get achievement prefs key this way, use GetAchievementKey instead!");
 				break;
 		}
 		return prefsKey;
@@ -901,7 +901,7 @@ public class MissionSystem
 		}
 		else
 		{
-			Log.Warning("Tried to collect reward for an incomplete " + missionObj.missionType + " mission.");
+			Warning.Log("Tried to collect reward for an incomplete " + missionObj.missionType + " mission.");
 		}
 
 		return nextMissionObj;
@@ -942,7 +942,7 @@ public class MissionSystem
 	/// </summary>
 	public static void ResetAllMissionProgress()
 	{
-		Log.Warning("Resetting all mission progress!");
+		Warning.Log("Resetting all mission progress!");
 
 		RemoveMissionKey(GetPrefsKey(MissionType.Tutorial));
 		RemoveMissionKey(GetPrefsKey(MissionType.Quick));
@@ -983,7 +983,7 @@ public class MissionSystem
 		Queue<MissionObject> tutorialMissions = new Queue<MissionObject>();
 		foreach (KeyValuePair<string, MissionObject> itr in activeMissions)
 		{
-			if (itr.Value.tutorialType != MissionCurve.TutorialCategory.None)
+			if (itr.Value.tutorialType != FlurryEvent.TutorialType.Undefined)
 			{
 				// Missions are gathered first because collecting changes activeMissions, which
 				// would break the foreach.

@@ -132,7 +132,7 @@ public class MissionUIHandler : MonoBehaviour {
 		
 		// Shown one frame later, so a dialog that closes does not open its successor within the
 		// same close call.
-		SimpleWaitAFrameThenCallback.instance.waitAFrameThenCallback(delegate {
+		SimpleWaitAFrameThenCallback.instance.waitAFrameThenCallback(delegate () {
 			DisplayDialogInternal(dialog);
 		});
 	}

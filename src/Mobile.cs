@@ -155,7 +155,7 @@ public class Mobile : ItemInstanceComponent
         }
     }
 
-    public void GiveVision(bool vision)
+    public void GiveVision(bool vision = true)
     {
         SetSightDistance(vision ? me.EquippedProperties.SightRadius : 0);
     }

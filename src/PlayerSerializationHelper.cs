@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
-using GameSparks.Core;
 using System.Text;
 
 public static class PlayerSerializationHelper 

@@ -135,7 +135,7 @@ public static class Purchase
         TrainingQueueUpsellFlow.Start(buildingWithUnitQueue, upsellFromUpgradeMenu, callback);
     }
 
-    public static void PromptResourceRefill(int scrapAmount, int oilAmount, FlurryEvent.StoreType storeType, Action<bool> callback)
+    public static void PromptResourceRefill(int scrapAmount, int oilAmount, FlurryEvent.StoreType storeType, Action<bool> callback = null)
     {
         // The argument order is swapped relative to this method's parameters:
         // ResourceRefillUpsell.Start takes oil first, then scrap.

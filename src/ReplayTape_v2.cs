@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Jar;
 using JsonFx.Json;
 
 /// <summary>
@@ -11,6 +10,7 @@ using JsonFx.Json;
 [System.Serializable]
 public class ReplayTape_v2 : ReplayTape
 {
+	public const int CURRENT_VERSION = 2;
 	[JsonName("a")] public float _tapeLength;
 	[JsonName("b")] public float _playbackHead;
 	/// <summary>

@@ -6,9 +6,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using JsonFx.Json;
-using _Persistence.BinarySerializer;
 using UnityEngine;
-using Assets.src.de.calmetia.utility;
 
 public class RegularDependency : IComparable
 {

@@ -92,7 +92,7 @@ public class ServerURLs
 	static bool hasSetRemoteNotifications = false;
 	public static RegularDependency EnableRemoteNotificationsDependency =
 			new RegularDependency( 
-				RegularDependencyName.MOBAGE_ENABLE_NOTIFICATIONS, 
+				RegularDependencyName.MOBAGE_ENABLE_REMOTE_NOTIFICATIONS, 
 				delegate(){
 					
 					// True after the first resolve, so notifications are enabled at most once per

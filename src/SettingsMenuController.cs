@@ -1,8 +1,4 @@
-using Studios.StrategyZ.Analytics;
-using Studios.StrategyZ.Model;
-using Studios.StrategyZ.Model.ServerData;
 using UnityEngine;
-using Studios.StrategyZ.Utils;
 using Debug = Studios.StrategyZ.Assertions.Debug;
 /// <summary>
 /// Contains the UI events for the settings/preferences menu page.

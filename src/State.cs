@@ -122,7 +122,7 @@ public class State {
 		// runs.
 		ApocGUI.StartLoading(null, null);
 
-		SimpleWaitAFrameThenCallback.instance.waitAFrameThenCallback(delegate {
+		SimpleWaitAFrameThenCallback.instance.waitAFrameThenCallback(delegate () {
 			Spam.Log("calling set state to : " + targetState.GetType().Name);
 
 			List<IState> statesToDeactivate = new List<IState>();

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using Debug = Studios.StrategyZ.Assertions.Debug;
-using Studios.StrategyZ.Model.ServerData;
-using Studios.StrategyZ.Utils;
 using com.sydaza.adapters.mobage;
 
 public class StoreMenuController : MenuController

@@ -29,7 +29,7 @@ public class UI_RarityIcon : MonoBehaviour
 		}
 		
 		// Label and sprite share one color so the badge reads as a unit.
-		Color color = TorrelixGUI.GetRarityColor(rarity);
+		Color color = ApocGUI.GetRarityColor(rarity);
 		label.color = color;
 		sprite.color = color;
 	}

@@ -284,7 +284,7 @@ namespace BTree {
         /// and leaves no instance.
         /// </summary>
         public bool InitAction(GameObject caller) {
-            Type type = Type.GetType(actionClassName);
+            Type type = System.Type.GetType(actionClassName);
             if (type != null) {
                 actionInstance = Activator.CreateInstance(type) as IAction;
                 return true;

@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
-using Norvetro.Time;
 using UnityEngine;
-using com.cytera.xband.module;
 
 namespace com.sydaza.resourceLoading
 {

@@ -1,4 +1,3 @@
-using Assets.Scripts.Util;
 using UnityEngine;
 
 namespace Assets.Scripts.States.Helper

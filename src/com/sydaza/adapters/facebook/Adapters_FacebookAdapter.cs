@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using com.sydaza.eventServices;
-using Ninja.Collections;
-using Ninja.Networking;
 
 
 namespace com.sydaza.adapters.facebook

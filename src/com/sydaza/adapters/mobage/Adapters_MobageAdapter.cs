@@ -133,7 +133,7 @@ namespace com.sydaza.adapters.mobage
 		{
 			// A second login is only warned about, not blocked.
 			if (loggedIntoMobage)
-				D.Warning("Trying to log in while logged in");
+				Warning.Log("Trying to log in while logged in");
 
 			var instance = new LoginClass();
 			instance.onSuccessReturnUserName = (string str) =>  

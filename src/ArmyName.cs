@@ -1,0 +1,6 @@
+public enum ArmyName
+{
+    None,
+    Defenders,
+    Invaders
+}

@@ -1,0 +1,7 @@
+namespace BTree {
+    public enum DecoratorType {
+        ControlStart,
+        AlterStatus,
+        Restart
+    }
+}

@@ -1,0 +1,11 @@
+namespace BTree {
+    public enum NodeType {
+        Unknown,
+        Root,
+        Sequence,
+        Selector,
+        Decorator,
+        Action,
+        Parallel
+    }
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// The menu a selected building offers; None for buildings with neither.
+/// </summary>
+public enum BuildingDetailTypes
+{
+	None,
+	UnitTraining,
+	Equipment
+}

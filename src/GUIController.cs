@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public abstract class GUIController : MonoBehaviour {
+	public virtual void Show(bool show) {
+		gameObject.SetActive(show);
+	}
+}

@@ -1,0 +1,6 @@
+public enum Heuristic
+{
+    Manhattan,
+    Diagonal,
+    Euclidean
+}

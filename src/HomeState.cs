@@ -1,0 +1,144 @@
+using System;
+using Assets.Scripts.States.Helper;
+using UnityEngine;
+
+/// <summary>
+/// The player's own base: shows the home screen, selects buildings on tap and opens the menus the home
+/// screen asks for.
+/// </summary>
+public class HomeState : StateBase {
+	public static HomeState instance = new HomeState();
+
+	private Placeable selectedBuilding;
+	private AmbientUnitSpawner ambientUnitSpawner;
+
+	protected override IState parent { get { return LoadMapState.instance; } }
+
+	private static HomeController homeController { get { return GUIControllers.GetController<HomeController>(); } }
+	private static BuildingPopupController buildingPopup { get { return GUIControllers.GetController<BuildingPopupController>(); } }
+
+	public override void setup(Action<bool> onCompleted) {
+		// Coming back from an attack or replay map without a rebuild: the home base is loaded first.
+		if (LoadMapState.instance.loadedMapType != LoadMapState.LoadMapStateParameters.MapType.Home) {
+			LoadMapState.LoadMapStateParameters.SetGoHomeParameters();
+			LoadMapState.instance.cleanup();
+			LoadMapState.instance.setup(delegate(bool loaded) {
+				if (loaded) {
+					setup(onCompleted);
+				} else {
+					Complete(onCompleted, false);
+				}
+			});
+			return;
+		}
+		FlurryEvent.LogPageViewBegin(FlurryEvent.PageType.Home);
+		HomeController home = homeController;
+		home.Init();
+		home.OnSelectAlliance = delegate { GUIControllers.GetController<AllianceMenuController>().Show(true); };
+		home.OnSelectMissions = delegate { GUIControllers.GetController<MissionMenuController>().Show(true); };
+		home.OnSelectSettings = delegate { GUIControllers.GetController<SettingsMenuController>().Show(true); };
+		home.OnSelectGamecenter = delegate { com.sydaza.adapters.GameCenterAdapter.instance.ShowAchievementsUI(); };
+		home.OnSelectDebug = delegate { TestMenu.Show = !TestMenu.Show; };
+		home.OnSelectBuildings = delegate { State.setState(BuildState.instance); };
+		home.OnSelectStore = ShowStoreMenu;
+		home.OnSelectAttack = delegate {
+			MatchmakingMenuController matchmaking = GUIControllers.GetController<MatchmakingMenuController>();
+			matchmaking.SetStartPage(MatchmakingMenuController.Pages.Main);
+			matchmaking.Show(true);
+		};
+		ShowHomeScreen(true);
+		GUIControllers.GetController<ResourceHUDController>().Show(true);
+		CameraControl.AllowDrag = true;
+
+		ambientUnitSpawner = new AmbientUnitSpawner {
+			unitsToSpawn = Model.model.currentPlayer.availableUnits,
+			dictionaryOfStaticProperties = Model.dictionaryOfStaticProperties
+		};
+		ambientUnitSpawner.setup();
+
+		Model.firstImportantFrameIsRunning();
+		if (Model.model.attacksSinceLastSession.Count > 0 && MissionSystem.isTutorialComplete) {
+			SimpleWaitAFrameThenCallback.instance.waitAFrameThenCallback(() => {
+				if (State.currentState == this) {
+					State.setState(BaseAttackedState.instance);
+				}
+			});
+		}
+		Complete(onCompleted);
+	}
+
+	public override bool cleanup() {
+		DeselectBuilding(true);
+		ShowHomeScreen(false);
+		if (ambientUnitSpawner != null) {
+			ambientUnitSpawner.cleanup();
+			ambientUnitSpawner = null;
+		}
+		FlurryEvent.LogPageViewEnd(FlurryEvent.PageType.Home);
+		return true;
+	}
+
+	/// <summary>
+	/// Shows or hides the home screen buttons; the states that open over the home base hide them while they run.
+	/// </summary>
+	public void ShowHomeScreen(bool show) {
+		HomeController home = homeController;
+		if (show) {
+			home.Show(true);
+			home.TurnOnBackButton(true);
+		} else if (home.gameObject.activeSelf) {
+			home.Show(false);
+		}
+	}
+
+	public override bool handleClick(Vector2 cursorPos, Vector3 worldPos) {
+		Placeable placeable = GridSpace.Instance.GetGridObject(worldPos);
+		if (placeable != null) {
+			SelectBuilding(placeable, false);
+		} else {
+			DeselectBuilding(true);
+		}
+		return true;
+	}
+
+	public void GoToStagingState() {
+		MatchmakingMenuController matchmaking = GUIControllers.GetController<MatchmakingMenuController>();
+		if (matchmaking.gameObject.activeSelf) {
+			matchmaking.Close();
+		}
+		GUIControllers.GetController<CampaignController>().Close();
+		State.setState(StagingState.instance, null, true);
+	}
+
+	/// <summary>
+	/// Highlights the building and opens its popup; reselecting the selected one does nothing unless forced.
+	/// </summary>
+	public void SelectBuilding(Placeable placeable, bool force) {
+		if (placeable == selectedBuilding && !force) {
+			return;
+		}
+		DeselectBuilding(false);
+		selectedBuilding = placeable;
+		placeable.Highlight(true);
+		BuildingPopupController popup = buildingPopup;
+		popup.selectedBuilding = placeable.me;
+		popup.Show(true);
+	}
+
+	public void DeselectBuilding(bool closePopup) {
+		if (selectedBuilding != null) {
+			selectedBuilding.Highlight(false);
+			selectedBuilding = null;
+		}
+		if (closePopup) {
+			BuildingPopupController popup = buildingPopup;
+			if (popup.gameObject.activeSelf) {
+				popup.Show(false);
+			}
+		}
+	}
+
+	public void ShowStoreMenu() {
+		GUIControllers.GetController<StoreMenuController>().Show(true);
+	}
+}

@@ -1,0 +1,8 @@
+public enum ItemCategory
+{
+	Resource,
+	FastTrack,
+	Gacha,
+	SpeedUp,
+	Spy
+}

@@ -1,0 +1,7 @@
+public enum ItemRarity
+{
+	COMMON,
+	UNCOMMON,
+	RARE,
+	MYTHIC
+}

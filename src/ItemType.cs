@@ -1,0 +1,7 @@
+public enum ItemType
+{
+	GroundTroop,
+	Vehicle,
+	Aircraft,
+	Spy
+}

@@ -1,0 +1,11 @@
+public enum MissionType
+{
+    Undefined,
+    Tutorial,
+    Quick,
+    Normal,
+    Long,
+    Persistent,
+    Achievement,
+    Hint
+}

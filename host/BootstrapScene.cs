@@ -44,7 +44,10 @@ public static class BootstrapScene
 
         var camera = Engine.Placeholder(typeof(Camera), "Main Camera");
         camera.AddComponent<CameraControl>();
-        Engine.Placeholder(typeof(GridSpace));
+        Engine.Placeholder(typeof(Camera), "GUICamera").AddComponent<UICamera>();
+        var gridSpace = Engine.Placeholder(typeof(GridSpace)).GetComponent<GridSpace>();
+        gridSpace.clickTargetPrefab = Prefab(typeof(GroundClickTarget));
+        gridSpace.clickTargetPrefab.AddComponent<ItemInstance>();
         Engine.Placeholder(typeof(TileTerrain));
         Engine.Placeholder(typeof(CharacterDisplay)).GetComponent<CharacterDisplay>().m_characterTemplate = Prefab(typeof(CharacterSprite));
 

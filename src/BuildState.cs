@@ -22,7 +22,23 @@ public class BuildState : StateBase {
 			preview.Close();
 			PlaceBuildingState.PlaceNewBuilding(props);
 		};
+		// The shop fills its list a frame after it shows; the buy buttons are hooked up once it has.
+		SimpleWaitAFrameThenCallback.instance.waitAFrameThenCallback(() => {
+			foreach (UI_UnitListItem item in shop.buildingList.listItems ?? new System.Collections.Generic.List<UI_UnitListItem>()) {
+				ItemDisplayButton button = item.GetComponent<ItemDisplayButton>();
+				if (button != null) {
+					button.BuyButtonClicked -= OnBuyButton;
+					button.BuyButtonClicked += OnBuyButton;
+				}
+			}
+		});
 		Complete(onCompleted);
+	}
+
+	private static void OnBuyButton(ItemDisplayButton button) {
+		if (State.currentState == instance) {
+			PlaceBuildingState.PlaceNewBuilding(button.ItemProperties);
+		}
 	}
 
 	public override bool cleanup() {

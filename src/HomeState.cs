@@ -41,11 +41,7 @@ public class HomeState : StateBase {
 		home.OnSelectDebug = delegate { TestMenu.Show = !TestMenu.Show; };
 		home.OnSelectBuildings = delegate { State.setState(BuildState.instance); };
 		home.OnSelectStore = ShowStoreMenu;
-		home.OnSelectAttack = delegate {
-			MatchmakingMenuController matchmaking = GUIControllers.GetController<MatchmakingMenuController>();
-			matchmaking.SetStartPage(MatchmakingMenuController.Pages.Main);
-			matchmaking.Show(true);
-		};
+		home.OnSelectAttack = delegate { GUIControllers.GetController<MatchmakingMenuController>().Show(true); };
 		ShowHomeScreen(true);
 		GUIControllers.GetController<ResourceHUDController>().Show(true);
 		CameraControl.AllowDrag = true;
@@ -102,10 +98,7 @@ public class HomeState : StateBase {
 	}
 
 	public void GoToStagingState() {
-		MatchmakingMenuController matchmaking = GUIControllers.GetController<MatchmakingMenuController>();
-		if (matchmaking.gameObject.activeSelf) {
-			matchmaking.Close();
-		}
+		GUIControllers.GetController<MatchmakingMenuController>().Close();
 		GUIControllers.GetController<CampaignController>().Close();
 		State.setState(StagingState.instance, null, true);
 	}

@@ -30,8 +30,8 @@ public class ItemInstanceManager
 	}
 
 	/// <summary>
-	/// An item loaded from its saved state, which it keeps and updates. Items made while a replay
-	/// plays are replayed.
+	/// An item loaded from its saved state, which it keeps and updates. Items made in the replay state
+	/// are replayed; a replay's map is built before that state, so it passes inReplay.
 	/// </summary>
 	public ItemInstance CreateInstanceFromSerializedItem(SerializedItemInstance serialized, List<EquipmentStaticProperties> equipment, ArmyName army, bool inReplay = false)
 	{
@@ -41,7 +41,7 @@ public class ItemInstanceManager
 			Error.Log("Tried to create an unknown item: " + (serialized == null ? "null" : serialized.itemTypeIDString));
 			return null;
 		}
-		return Create(props, equipment, serialized, serialized, army, inReplay || ReplayPlayer.instance.isPlaying);
+		return Create(props, equipment, serialized, serialized, army, inReplay || State.stateIsActiveAsLeafOrBranch(ReplayState.instance));
 	}
 
 	private ItemInstance Create(ItemStaticProperties props, List<EquipmentStaticProperties> equipment, SerializedItemInstance serialized, SerializedItemInstance from, ArmyName army, bool inReplay)

@@ -14,12 +14,12 @@ public class LoadingScreenController : GUIController {
 		ms_instance = this;
 	}
 
-	private static LoadingScreenController Screen {
+	private static LoadingScreenController Current {
 		get { return ms_instance ?? (ms_instance = GUIControllers.GetController<LoadingScreenController>()); }
 	}
 
 	public static void StartLoading(string text) {
-		LoadingScreenController screen = Screen;
+		LoadingScreenController screen = Current;
 		screen.Show(true);
 		screen.messageLabel.text = text ?? "Loading...";
 		screen.spinner.SetActive(true);
@@ -31,7 +31,7 @@ public class LoadingScreenController : GUIController {
 	/// and then runs whatever its Clicked is given.
 	/// </summary>
 	public static void DoneLoading(bool showMessage = false, string message = "") {
-		LoadingScreenController screen = Screen;
+		LoadingScreenController screen = Current;
 		if (!showMessage) {
 			screen.Show(false);
 			return;

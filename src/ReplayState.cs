@@ -35,7 +35,6 @@ public class ReplayState : StateBase {
 		TimeScaleChanger.SetNewTimeScale(1f);
 		CameraControl.AllowDrag = true;
 		ReplayPlayer.instance.StartPlayback();
-		ApocGUI.StopLoading();
 		Complete(onCompleted);
 	}
 

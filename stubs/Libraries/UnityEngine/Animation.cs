@@ -7,7 +7,6 @@ namespace UnityEngine
     public class AnimationClip : Object
     {
         public float length { get; set; }
-        public WrapMode wrapMode { get; set; }
     }
 
     public class AnimationState
@@ -28,7 +27,7 @@ namespace UnityEngine
         public AnimationState this[string name] => m_states.TryGetValue(name, out AnimationState s) ? s : null;
         public void AddClip(AnimationClip clip, string newName)
         {
-            m_states[newName] = new AnimationState { clip = clip, wrapMode = clip.wrapMode };
+            m_states[newName] = new AnimationState { clip = clip };
         }
         public bool Play() => clip != null && Play(clip.name);
         public bool Play(string name) => Play(name, PlayMode.StopSameLayer);

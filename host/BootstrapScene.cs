@@ -22,11 +22,21 @@ public static class BootstrapScene
         Engine.Placeholder(typeof(GameFlowBehaviour));
         Engine.Placeholder(typeof(ServiceCallScriptAttacher));
         Engine.Placeholder(typeof(SimpleContractInstanceHandler));
+        Engine.Placeholder(typeof(MissionUIHandler));
 
         var guiControllers = Engine.Placeholder(typeof(GUIControllers)).GetComponent<GUIControllers>();
         guiControllers.controllerPrefabList = typeof(GUIController).Assembly.GetTypes()
             .Where(t => t.IsSubclassOf(typeof(GUIController)) && !t.IsAbstract)
             .Select(t => Engine.Placeholder(t, null, true)).ToList();
+        foreach (var group in guiControllers.controllerPrefabList.SelectMany(p => p.GetComponentsInChildren<MenuOptionsGroup>(true)))
+        {
+            group.menuOptionPrefab = Prefab(typeof(UIBasicButton));
+        }
+        var hud = guiControllers.controllerPrefabList.Select(p => p.GetComponent<ResourceHUDController>()).First(c => c != null);
+        foreach (var slider in new[] { hud.oilSlider, hud.scrapSlider, hud.energySlider })
+        {
+            Child(slider.transform, "Preview").AddComponent<UIFilledSprite>();
+        }
 
         var apocGUI = Engine.Placeholder(typeof(ApocGUI)).GetComponent<ApocGUI>();
         apocGUI.userInputDialogPrefab = Prefab(typeof(DialogBox));
@@ -42,18 +52,33 @@ public static class BootstrapScene
         var input = Engine.Placeholder(typeof(InputManager));
         input.AddComponent<FingerGestures>();
 
-        var camera = Engine.Placeholder(typeof(Camera), "Main Camera");
+        var camera = Engine.Placeholder(typeof(BlurAndPause), "Main Camera");
+        camera.GetComponent<BlurAndPause>().enabled = false;
+        camera.AddComponent<Camera>();
         camera.AddComponent<CameraControl>();
         Engine.Placeholder(typeof(Camera), "GUICamera").AddComponent<UICamera>();
         var gridSpace = Engine.Placeholder(typeof(GridSpace)).GetComponent<GridSpace>();
         gridSpace.clickTargetPrefab = Prefab(typeof(GroundClickTarget));
         gridSpace.clickTargetPrefab.AddComponent<ItemInstance>();
-        Engine.Placeholder(typeof(TileTerrain));
+        ((BoxCollider)gridSpace.collider).size = new Vector3(300f, 1f, 300f);
+        gridSpace.wallProperties = new[] { Resources.Load<ItemStaticProperties>("Definitions/BuildingStaticProperties/Wall") };
+        var terrain = Engine.Placeholder(typeof(TileTerrain)).GetComponent<TileTerrain>();
+        terrain.transform.localScale = new Vector3(4f, 1f, 4f);
+        terrain.renderer.sharedMaterial = new Material((Shader)null);
+        terrain.m_atlas = Resources.Load<TerrainAtlas>("Terrain/TerrainAtlas");
+        terrain.m_atlas.m_combined = new Texture2D(1024, 1024);
         Engine.Placeholder(typeof(CharacterDisplay)).GetComponent<CharacterDisplay>().m_characterTemplate = Prefab(typeof(CharacterSprite));
 
         var splash = Engine.Placeholder(typeof(SplashScreen));
         splash.AddComponent<GUITexture>();
         Engine.Placeholder(typeof(KillMe));
+    }
+
+    static GameObject Child(Transform parent, string name)
+    {
+        var child = new GameObject(name);
+        child.transform.parent = parent;
+        return child;
     }
 
     static GameObject Prefab(Type script)

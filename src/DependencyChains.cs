@@ -37,7 +37,10 @@ public static class DependencyChains
 		Name[] fb = { Name.LOGIN_TO_FACEBOOK_OR_EXTEND_ACCESS_TOKEN };
 
 		// Loads the classes whose plain dependencies register themselves as they load.
-		D.assert(MobageInitialization.mobageInitialization != null && MobageLogin.loginToMobage != null && ServerURLs.isTutorialComplete != null);
+		foreach (Type type in new[] { typeof(MobageInitialization), typeof(MobageLogin), typeof(ServerURLs) })
+		{
+			System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+		}
 
 		ApiVersionClass.instance.register(Name.API_VERSION_IS_AVAILABLE);
 		ModelIsAvailableExternalProcess.instance.register(Name.MODEL_IS_AVAILABLE);

@@ -396,8 +396,8 @@ public class GridSpace : MonoBehaviour
 		}
 		
 		//Default behavior - decoration can only be built on unowned ground tiles
-		//			         all other premium objects can be built on owned ground tiles
-		return instanceIsDecoration;
+		//			         all other premium objects can be built on owned ground tiles (the baked default square)
+		return instanceIsDecoration != IsOwnedGridIndex(col, row);
 	}
 	
 	public bool IsExpandableGridIndex(int col, int row, bool checkBounds, Placeable gridObject)

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using JsonFx.Json;
 using Assets.Scripts.States.Helper;
 using UnityEngine;
 
@@ -53,14 +55,44 @@ public class HomeState : StateBase {
 		ambientUnitSpawner.setup();
 
 		Model.firstImportantFrameIsRunning();
-		if (Model.model.attacksSinceLastSession.Count > 0 && MissionSystem.isTutorialComplete) {
-			SimpleWaitAFrameThenCallback.instance.waitAFrameThenCallback(() => {
-				if (State.currentState == this) {
-					State.setState(BaseAttackedState.instance);
-				}
-			});
-		}
+		Services.SyncUser(OnSynced);
 		Complete(onCompleted);
+	}
+
+	/// <summary>
+	/// After the home base's sync: the day's login bonus, the server's messages, then the attacks made on this base
+	/// while the player was away.
+	/// </summary>
+	void OnSynced(bool synced) {
+		if (!synced || State.currentState != this) {
+			return;
+		}
+		Player player = Model.model.currentPlayer;
+		if (player.gotNewDailyBonusThisSync) {
+			player.gotNewDailyBonusThisSync = false;
+			DailyLoginBonusController bonus = GUIControllers.GetController<DailyLoginBonusController>();
+			if (bonus.SetRewards(Model.model.cachedDailyBonus)) {
+				bonus.Show(true);
+			}
+		}
+		ShowNextSystemMessage(true);
+		if (Model.model.attacksSinceLastSession.Count > 0 && MissionSystem.isTutorialComplete) {
+			State.setState(BaseAttackedState.instance);
+		}
+	}
+
+	static void ShowNextSystemMessage(bool closed) {
+		List<ServerSystemMessageObject> messages = Model.model.cachedSystemMessages;
+		if (messages.Count == 0) {
+			return;
+		}
+		ServerSystemMessageMetadata message = JsonReader.Deserialize<ServerSystemMessageMetadata>(messages[0].message);
+		messages.RemoveAt(0);
+		if (!string.IsNullOrEmpty(message.imgurl)) {
+			ApocGUI.SystemMessage(message.imgurl, message.button, ShowNextSystemMessage);
+		} else {
+			ApocGUI.SystemMessage(message.title, message.text, null, message.button, ShowNextSystemMessage);
+		}
 	}
 
 	public override bool cleanup() {

@@ -25,14 +25,14 @@ public class ItemInstance : MonoBehaviour
 	/// </summary>
 	public bool IsTemporaryItem { get; set; }
 
-	public Effects effects;
-	public Placeable placeable;
-	public Buildable buildable;
-	public Generator generator;
-	public Mortal mortal;
-	public Attacker attacker;
-	public MapDisplayable display;
-	public NavMeshAgent navAgent;
+	[NonSerialized] public Effects effects;
+	[NonSerialized] public Placeable placeable;
+	[NonSerialized] public Buildable buildable;
+	[NonSerialized] public Generator generator;
+	[NonSerialized] public Mortal mortal;
+	[NonSerialized] public Attacker attacker;
+	[NonSerialized] public MapDisplayable display;
+	[NonSerialized] public NavMeshAgent navAgent;
 
 	private ItemStaticProperties properties;
 	private EquippedProperties equippedProperties;

@@ -90,6 +90,7 @@ public class GameServer
         {
             body = Envelope(500, e.Message, null).ToJsonString();
         }
+        Console.WriteLine(context.Request.HttpMethod + " " + context.Request.Url.PathAndQuery + " -> " + (body == null ? "404" : body.Length > 160 ? body.Substring(0, 160) + "..." : body));
         var bytes = Encoding.UTF8.GetBytes(body ?? "");
         context.Response.StatusCode = body == null ? 404 : 200;
         context.Response.ContentType = "application/json";

@@ -129,27 +129,34 @@ namespace UnityEngine
             var go = new GameObject(name ?? scriptType.Name, false);
             var script = go.AddComponent(scriptType);
             if (script == null) return go;
-            FillDefaults(script, 0);
-            foreach (var f in SerializedFields(scriptType))
-                if (typeof(Object).IsAssignableFrom(f.FieldType) && f.GetValue(script) == null)
-                    f.SetValue(script, Blank(f.FieldType, f.Name, go.transform));
+            FillBlanks(script, go.transform, 0);
             if (!prefab) { go.inScene = true; Refresh(go); }
             return go;
         }
 
-        static Object Blank(Type type, string name, Transform parent)
+        /// <summary>Blanks for the object's empty engine-object fields, and for theirs, a few levels deep.</summary>
+        static void FillBlanks(Object script, Transform parent, int depth)
+        {
+            FillDefaults(script, 0);
+            if (depth > 2) return;
+            foreach (var f in SerializedFields(script.GetType()))
+                if (typeof(Object).IsAssignableFrom(f.FieldType) && f.GetValue(script) == null)
+                    f.SetValue(script, Blank(f.FieldType, f.Name, parent, depth + 1));
+        }
+
+        static Object Blank(Type type, string name, Transform parent, int depth)
         {
             if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
             {
                 if (type.IsAbstract) return null;
                 var child = new GameObject(name, false);
                 var lower = name.ToLowerInvariant();
-                if (!(typeof(MonoBehaviour).IsAssignableFrom(type) && type.Assembly != typeof(Engine).Assembly) && !lower.Contains("prefab") && !lower.Contains("template"))
+                if (!lower.Contains("prefab") && !lower.Contains("template"))
                     child.transform.parent = parent;
                 if (type == typeof(GameObject)) return child;
                 if (type == typeof(Transform)) return child.transform;
                 var c = child.AddComponent(type);
-                FillDefaults(c, 0);
+                FillBlanks(c, child.transform, depth);
                 return c;
             }
             if (type.IsAbstract) return null;

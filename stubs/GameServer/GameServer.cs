@@ -64,6 +64,18 @@ public class GameServer
 
     public void Stop() => listener.Close();
 
+    /// <summary>The save the server holds for the user, or null.</summary>
+    public string GameDataOf(long userId)
+    {
+        lock (users)
+            return users.TryGetValue(userId, out var user) ? user.GameData : null;
+    }
+
+    public int UserCount
+    {
+        get { lock (users) return users.Count; }
+    }
+
     void Serve(HttpListenerContext context)
     {
         string body;

@@ -151,7 +151,7 @@ namespace JsonFx.Json
 		{
 			if (reader.TokenType == NJ.JsonToken.Null)
 				return null;
-			var converter = TypeDescriptor.GetConverter(objectType);
+			var converter = ConverterOf(objectType);
 			object value = reader.Value;
 			if (reader.TokenType == NJ.JsonToken.Integer || reader.TokenType == NJ.JsonToken.Float)
 			{
@@ -164,6 +164,15 @@ namespace JsonFx.Json
 			var result = (IJsonSerializable)Activator.CreateInstance(objectType);
 			result.ReadJson(new JsonReader(reader, serializer));
 			return result;
+		}
+
+		/// <summary>The type's [TypeConverter], its type named in the type's own assembly (and load context) first.</summary>
+		static TypeConverter ConverterOf(Type type)
+		{
+			var attribute = (TypeConverterAttribute)Attribute.GetCustomAttribute(type, typeof(TypeConverterAttribute));
+			Type converterType = attribute == null ? null : Type.GetType(attribute.ConverterTypeName,
+				name => name.Name == type.Assembly.GetName().Name ? type.Assembly : null, null);
+			return converterType == null ? TypeDescriptor.GetConverter(type) : (TypeConverter)Activator.CreateInstance(converterType);
 		}
 
 		static bool TryDecimal(object value, out decimal number)

@@ -1,0 +1,52 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The game booted once for the tests that drive it, as the host starts it: the "bootstrap" scene from the host's
+/// own scene-building code, against the game server stand-in on a free port, with its own data folder.
+/// </summary>
+public class GameFixture : IDisposable
+{
+    public GameServer Server { get; private set; }
+    public string DataPath { get; private set; }
+
+    public GameFixture()
+    {
+        Server = StartServer();
+        DataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+        Application.persistentDataPath = DataPath;
+        DevelopmentSettings.DEBUG_SET_KEY_VALUE("SERVICE_BASE_URL", Server.BaseUrl);
+        BootstrapScene.Register();
+        Engine.LoadScene(BootstrapScene.Name);
+        Assert.True(Engine.RunUntil(() => State.currentState == HomeState.instance && IsSaved, 3000), "the game did not reach the home base");
+    }
+
+    public static GameServer StartServer()
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        var server = new GameServer(port);
+        server.Start();
+        return server;
+    }
+
+    public Player Player => Model.model.currentPlayer;
+
+    public bool IsSaved => Model.model != null && Player.playerID > 0 && Server.GameDataOf(Player.playerID) != null;
+
+    public bool RunUntil(Func<bool> condition, int maxFrames = 600) => Engine.RunUntil(condition, maxFrames);
+
+    public void Dispose()
+    {
+        Server.Stop();
+    }
+}
+
+[CollectionDefinition("Game")]
+public class GameCollection : ICollectionFixture<GameFixture> { }

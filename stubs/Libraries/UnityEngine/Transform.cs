@@ -58,7 +58,7 @@ namespace UnityEngine
         public Quaternion rotation
         {
             get { return _parent == null ? localRotation : _parent.rotation * localRotation; }
-            set { localRotation = _parent == null ? value : Inv(_parent.rotation) * value; }
+            set { localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value; }
         }
 
         public Vector3 localEulerAngles
@@ -82,7 +82,7 @@ namespace UnityEngine
         public Vector3 InverseTransformPoint(Vector3 point)
         {
             var p = _parent == null ? point : _parent.InverseTransformPoint(point);
-            return Div(Inv(localRotation) * (p - localPosition), localScale);
+            return Div(Quaternion.Inverse(localRotation) * (p - localPosition), localScale);
         }
 
 
@@ -94,36 +94,17 @@ namespace UnityEngine
         {
             var f = worldPosition - position;
             if (f.sqrMagnitude < 1e-10f) return;
-            rotation = LookRotation(f.normalized, worldUp);
+            rotation = Quaternion.LookRotation(f.normalized, worldUp);
         }
 
         public void RotateAround(Vector3 point, Vector3 axis, float angle)
         {
-            var a = axis.normalized;
-            float h = angle * (float)Math.PI / 360f, s = (float)Math.Sin(h);
-            var q = new Quaternion(a.x * s, a.y * s, a.z * s, (float)Math.Cos(h));
+            var q = Quaternion.AngleAxis(angle, axis);
             position = point + q * (position - point);
             rotation = q * rotation;
         }
 
-        static Quaternion Inv(Quaternion q) { return new Quaternion(-q.x, -q.y, -q.z, q.w); }
         static float Div(float a, float b) { return b == 0 ? 0 : a / b; }
         static Vector3 Div(Vector3 a, Vector3 b) { return new Vector3(Div(a.x, b.x), Div(a.y, b.y), Div(a.z, b.z)); }
-        static Vector3 Cross(Vector3 a, Vector3 b) { return new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x); }
-
-        static Quaternion LookRotation(Vector3 f, Vector3 up)
-        {
-            var r = Cross(up, f);
-            if (r.sqrMagnitude < 1e-10f) r = Cross(Math.Abs(f.y) < 0.9f ? Vector3.up : Vector3.forward, f);
-            r = r.normalized;
-            var u = Cross(f, r);
-            float m00 = r.x, m01 = u.x, m02 = f.x, m10 = r.y, m11 = u.y, m12 = f.y, m20 = r.z, m21 = u.z, m22 = f.z;
-            float tr = m00 + m11 + m22, s;
-            if (tr > 0) { s = (float)Math.Sqrt(tr + 1) * 2; return new Quaternion((m21 - m12) / s, (m02 - m20) / s, (m10 - m01) / s, 0.25f * s); }
-            if (m00 > m11 && m00 > m22) { s = (float)Math.Sqrt(1 + m00 - m11 - m22) * 2; return new Quaternion(0.25f * s, (m01 + m10) / s, (m02 + m20) / s, (m21 - m12) / s); }
-            if (m11 > m22) { s = (float)Math.Sqrt(1 + m11 - m00 - m22) * 2; return new Quaternion((m01 + m10) / s, 0.25f * s, (m12 + m21) / s, (m02 - m20) / s); }
-            s = (float)Math.Sqrt(1 + m22 - m00 - m11) * 2;
-            return new Quaternion((m02 + m20) / s, (m12 + m21) / s, 0.25f * s, (m10 - m01) / s);
-        }
     }
 }

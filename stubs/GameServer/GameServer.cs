@@ -41,6 +41,12 @@ public class GameServer
     readonly List<string> replays = new List<string>();
     long nextId = 1000;
     public string BaseUrl { get; }
+    /// <summary>The API version api2 announces; a call made under another "v{n}/" prefix is answered 308.</summary>
+    public int ApiVersion { get; set; } = 1;
+    /// <summary>When set, api2 answers 306 (new version) to an older app_version.</summary>
+    public string MinAppVersion { get; set; }
+    /// <summary>The balance data bundle api2 points at (URL and md5), or null for none.</summary>
+    public string ConfigBundle { get; set; }
 
     public GameServer(int port)
     {
@@ -87,7 +93,11 @@ public class GameServer
             var data = form.TryGetValue("data", out var d) ? JsonNode.Parse(d)?.AsObject() : null;
             var bdata = form.TryGetValue("bdata", out var b) ? JsonNode.Parse(b)?.AsObject() : null;
             string path = request.Url.AbsolutePath.Trim('/');
-            if (path.StartsWith("replays/"))
+            if (path == "config_bundle")
+            {
+                body = ConfigBundle;
+            }
+            else if (path.StartsWith("replays/"))
             {
                 int index = int.Parse(path.Substring(8));
                 body = index < replays.Count ? replays[index] : null;
@@ -95,7 +105,11 @@ public class GameServer
             else
             {
                 lock (users)
-                    body = Answer(request.HttpMethod, Regex.Replace(path, @"^v\d+/", ""), query, data ?? new JsonObject(), bdata).ToJsonString();
+                {
+                    var version = Regex.Match(path, @"^v(\d+)/");
+                    body = (version.Success && version.Groups[1].Value != ApiVersion.ToString() ? Envelope(308, "api version changed", null)
+                        : Answer(request.HttpMethod, path.Substring(version.Length), query, data ?? new JsonObject(), bdata)).ToJsonString();
+                }
             }
         }
         catch (Exception e)
@@ -114,7 +128,12 @@ public class GameServer
     {
         string[] part = path.Split('/');
         if (path == "api2")
-            return Ok(new JsonObject { ["api_version"] = 1, ["md5"] = "", ["config_bundle_url"] = "", ["config_bucket"] = "a", ["config_version"] = "1" });
+        {
+            if (MinAppVersion != null && string.Compare(query["app_version"] ?? "", MinAppVersion, StringComparison.Ordinal) < 0)
+                return Envelope(306, "new version available", null);
+            string md5 = ConfigBundle == null ? "" : Convert.ToHexString(System.Security.Cryptography.MD5.HashData(Encoding.UTF8.GetBytes(ConfigBundle)));
+            return Ok(new JsonObject { ["api_version"] = ApiVersion, ["md5"] = md5, ["config_bundle_url"] = ConfigBundle == null ? "" : BaseUrl + "config_bundle", ["config_bucket"] = "a", ["config_version"] = "1" });
+        }
         if (path == "new")
         {
             string uuid = query["uuid"];

@@ -1,6 +1,6 @@
 // Stands in for the Prime31 Etcetera plugin for Android (native alerts, web view, review prompts, local
-// notifications). Nothing is shown: what was sent is kept in EtceteraAndroid.shown and .notifications. No one
-// presses a button, so EtceteraAndroidManager's events never fire.
+// notifications). Nothing is shown: what was sent is kept in EtceteraAndroid.shown and .notifications; a test presses
+// an alert button through EtceteraAndroidManager.alertButtonClicked.
 using System;
 using System.Collections.Generic;
 
@@ -47,4 +47,10 @@ public static class EtceteraAndroidManager
 	public static event Action askForReviewWillOpenMarketEvent;
 	public static event Action askForReviewRemindMeLaterEvent;
 	public static event Action askForReviewDontAskAgainEvent;
+
+	/// <summary>What the native alert reports when the player presses one of its buttons.</summary>
+	public static void alertButtonClicked(string button)
+	{
+		if (alertButtonClickedEvent != null) alertButtonClickedEvent(button);
+	}
 }

@@ -17,7 +17,11 @@ public class CoreTests
     public CoreTests(GameFixture game)
     {
         this.game = game;
-        Assert.True(game.RunUntil(() => Home), "the game is not idle at home");
+        Assert.True(game.RunUntil(() => Idle), "the game is not idle at home");
+        if (!Services.hasSessionID())
+        {
+            Assert.True(Await(done => Services.SyncUser(done)));
+        }
     }
 
     static readonly FieldInfo lastTimeInGame = typeof(GameFlowBehaviour).GetField("lastTimeIWasInTheGame", BindingFlags.Instance | BindingFlags.NonPublic);
@@ -30,7 +34,9 @@ public class CoreTests
         Engine.SendApplicationPause(false);
     }
 
-    bool Home => State.currentState == HomeState.instance && Services.hasSessionID() && !DependencyChains.dependenciesBeingFetched.Any();
+    static bool Idle => State.currentState == HomeState.instance && !DependencyChains.dependenciesBeingFetched.Any();
+
+    static bool Home => Idle && Services.hasSessionID();
 
     bool Await(Action<Action<bool>> call)
     {
@@ -181,6 +187,147 @@ public class CoreTests
             game.Server.ConfigBundle = null;
             DependencyChains.ResetDependency(RegularDependencyName.API_VERSION_IS_AVAILABLE);
             Assert.True(Await(done => ServerDelegateWrapper.ArbitraryRequest(RegularDependencyName.API_VERSION_IS_AVAILABLE, done)));
+        }
+    }
+
+    static readonly HttpClient http = new HttpClient();
+
+    /// <summary>A call to the server as another device or player would make it; returns the answer's data.</summary>
+    JsonNode Call(string path, Dictionary<string, string> form = null)
+    {
+        string text = http.PostAsync(game.Server.BaseUrl + path, new FormUrlEncodedContent(form ?? new Dictionary<string, string>())).Result.Content.ReadAsStringAsync().Result;
+        var answer = JsonNode.Parse(text);
+        Assert.Equal(200, (int)answer["status_code"]);
+        return answer["data"];
+    }
+
+    string V => "v" + game.Server.ApiVersion + "/";
+
+    string Login(long user) => (string)Call(V + "users/" + user + "/login")["session_id"];
+
+    void Upload(long user, string session, string blob) =>
+        Call(V + "users/" + user + "/game_data?session_id=" + session, new Dictionary<string, string> { ["bdata"] = new JsonObject { ["game_data"] = blob }.ToJsonString() });
+
+    [Fact]
+    public void AnHtmlPageFailsACallAndAnEndedSessionLogsInAgain()
+    {
+        string session = GetSessionIdClass.state.sessionId;
+        game.Server.MaintenancePage = "<html><body>Down for maintenance</body></html>";
+        try
+        {
+            Assert.False(Await(done => Services.SyncUser(done)));
+        }
+        finally
+        {
+            game.Server.MaintenancePage = null;
+        }
+        Assert.Equal(session, GetSessionIdClass.state.sessionId);
+
+        // Logging in on another device ends this one's session: the next call fails (300) and the game logs in again.
+        string elsewhere = Login(game.Player.playerID);
+        Assert.False(Await(done => Services.SyncUser(done)));
+        Assert.True(game.RunUntil(() => Home));
+        Assert.NotEqual(session, GetSessionIdClass.state.sessionId);
+        Assert.NotEqual(elsewhere, GetSessionIdClass.state.sessionId);
+        Assert.True(Await(done => Services.SyncUser(done)));
+    }
+
+    [Fact]
+    public void ANewerSaveFromAnotherDeviceReplacesTheBaseAtTheNextLogin()
+    {
+        long me = game.Player.playerID;
+        var newer = JsonReader.Deserialize<PlayerVO>(game.Server.GameDataOf(me));
+        newer.xp = game.Player.xp + 50;
+        Upload(me, Login(me), PlayerSerializationHelper.getJsonBlob(newer));
+        Placeable building = FirstBuilding();
+
+        Assert.False(Await(done => Services.SyncUser(done)));
+        Assert.True(game.RunUntil(() => Idle && game.Player?.xp == (int)newer.xp, 900));
+        Assert.NotSame(building, FirstBuilding());
+        Assert.Equal((int)newer.xp, (int)JsonReader.Deserialize<PlayerVO>(PlayerPrefs.GetString("PLAYER_KEY")).xp);
+
+        // The next call logs in again, and saving goes on from the reloaded base.
+        game.Player.xp += 1;
+        Assert.True(Await(done => Services.SaveMyData(done)));
+        Assert.Equal(game.Player.xp, (int)JsonReader.Deserialize<PlayerVO>(game.Server.GameDataOf(me)).xp);
+    }
+
+    [Fact]
+    public void SyncBringsAllianceInvitesAttacksAndTheServerTime()
+    {
+        long me = game.Player.playerID;
+        long other = (long)Call("new?uuid=" + Guid.NewGuid().ToString("N"))["user"]["id"];
+        string session = Login(other);
+        Upload(other, session, game.Server.GameDataOf(me));
+        long alliance = (long)Call(V + "alliance?session_id=" + session)["alliance"]["id"];
+        Call(V + "alliance/" + alliance + "/invite?session_id=" + session, new Dictionary<string, string> { ["data"] = new JsonObject { ["target_id"] = me.ToString() }.ToJsonString() });
+        Call(V + "users/" + other + "/attack_result?session_id=" + session, new Dictionary<string, string> { ["data"] = new JsonObject { ["target_id"] = me.ToString(), ["win"] = "True" }.ToJsonString() });
+
+        Assert.True(Await(done => Services.SyncUser(done)));
+        Assert.True(game.Player.gotNewInvitesThisSync);
+        Assert.Contains(game.Player.recentAllianceInvites, invite => (long)invite.allianceId == alliance && (long)invite.userId == other);
+        Assert.Contains(game.Player.AttackHistory, attack => (long)attack.attacker == other && attack.win);
+        Assert.Contains(Model.model.attacksSinceLastSession, attack => (long)attack.attacker == other);
+        long serverTime = game.Player.serverSyncLocalTime.Keys.Max(long.Parse);
+        Assert.InRange(serverTime, DateTime.UtcNow.AddMinutes(-1).Ticks, DateTime.UtcNow.AddMinutes(1).Ticks);
+
+        // Each sync asks the server again: the mailbox is delivered once.
+        game.Player.recentAllianceInvites.Clear();
+        Assert.True(Await(done => Services.SyncUser(done)));
+        Assert.Empty(game.Player.recentAllianceInvites);
+    }
+
+    [Fact]
+    public void AStartTimeInTheFutureStopsSavingUntilTheClockIsRight()
+    {
+        long me = game.Player.playerID;
+        string onServer = game.Server.GameDataOf(me);
+        var starts = game.Player.offlineStartTimes;
+        double future = (DateTime.UtcNow.AddHours(1) - new DateTime(1970, 1, 1)).TotalSeconds;
+        starts.Add(future);
+        try
+        {
+            Assert.False(Await(done => Services.SyncUser(done)));
+            Assert.True(SyncUserCall.shouldResetLocalData);
+            game.Player.xp += 1;
+            Assert.False(Await(done => Services.SaveMyData(done)));
+            Assert.Equal(onServer, game.Server.GameDataOf(me));
+        }
+        finally
+        {
+            starts.Remove(future);
+        }
+        Assert.True(Await(done => Services.SyncUser(done)));
+        Assert.False(SyncUserCall.shouldResetLocalData);
+        Assert.True(Await(done => Services.SaveMyData(done)));
+        Assert.NotEqual(onServer, game.Server.GameDataOf(me));
+    }
+
+    [Fact]
+    public void LoadingASaveKeepsTheLastTenChecksumsAndTradesOldWallsForAGift()
+    {
+        const string wallGift = "c5a7c54bd9dc8431786707c3e05b999e";
+        string saved = PlayerPrefs.GetString("PLAYER_KEY");
+        try
+        {
+            var vo = JsonReader.Deserialize<PlayerVO>(saved);
+            vo.mostRecentCRCs = Enumerable.Range(0, 10).Select(i => "old" + i).ToList();
+            string wall = GridSpace.Instance.wallProperties[0].itemId.DefinitionID;
+            vo.itemInstances.Add(new SerializedItemInstance { itemTypeIDString = wall });
+            vo.itemInstances.Add(new SerializedItemInstance { itemTypeIDString = wall });
+            PlayerPrefs.SetString("PLAYER_KEY", PlayerSerializationHelper.getJsonBlob(vo));
+
+            var loaded = PlayerSerializationHelper.loadFromPrefs();
+            Assert.Equal(10, loaded.mostRecentCRCs.Count);
+            Assert.Equal("old1", loaded.mostRecentCRCs[0]);
+            Assert.DoesNotContain("old", loaded.mostRecentCRCs[9]);
+            Assert.DoesNotContain(loaded.itemInstances, item => item.itemTypeIDString == wall);
+            Assert.Equal(1, loaded.inactiveEquipmentIds.Count(id => id == wallGift));
+            Assert.Equal(vo.itemInstances.Count - 2, loaded.itemInstances.Count);
+        }
+        finally
+        {
+            PlayerPrefs.SetString("PLAYER_KEY", saved);
         }
     }
 }

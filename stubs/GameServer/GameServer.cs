@@ -47,6 +47,10 @@ public class GameServer
     public string MinAppVersion { get; set; }
     /// <summary>The balance data bundle api2 points at (URL and md5), or null for none.</summary>
     public string ConfigBundle { get; set; }
+    /// <summary>How far the server's clock is off real time (the "woc" sync time).</summary>
+    public TimeSpan ClockOffset { get; set; }
+    /// <summary>When set, every call is answered with this page (as a proxy or a maintenance page would).</summary>
+    public string MaintenancePage { get; set; }
 
     public GameServer(int port)
     {
@@ -93,7 +97,11 @@ public class GameServer
             var data = form.TryGetValue("data", out var d) ? JsonNode.Parse(d)?.AsObject() : null;
             var bdata = form.TryGetValue("bdata", out var b) ? JsonNode.Parse(b)?.AsObject() : null;
             string path = request.Url.AbsolutePath.Trim('/');
-            if (path == "config_bundle")
+            if (MaintenancePage != null)
+            {
+                body = MaintenancePage;
+            }
+            else if (path == "config_bundle")
             {
                 body = ConfigBundle;
             }
@@ -188,7 +196,7 @@ public class GameServer
                         ["attacks"] = new JsonArray(me.NewAttacks.Select(a => (JsonNode)a.DeepClone()).ToArray()),
                         ["system_messages"] = new JsonArray(), ["serverDailyBonusObject"] = new JsonArray(), ["gifts"] = new JsonArray(),
                         ["mailbox"] = new JsonArray(me.Mailbox.Select(m => (JsonNode)m.DeepClone()).ToArray()),
-                        ["alliance"] = AllianceVO(me.AllianceId), ["woc"] = me.LastWoc
+                        ["alliance"] = AllianceVO(me.AllianceId), ["woc"] = me.LastWoc + (long)ClockOffset.TotalSeconds
                     };
                     me.NewAttacks.Clear();
                     me.Mailbox.Clear();

@@ -38,6 +38,25 @@ public static class BootstrapScene
             Child(slider.transform, "Preview").AddComponent<UIFilledSprite>();
         }
 
+        var alliance = Controller<AllianceMenuController>(guiControllers);
+        alliance.startMenuPage = null;
+        alliance.homePage = Page<AllianceMenu_HomePage>(alliance);
+        alliance.allyListPage = Page<AllianceMenu_AllyListPage>(alliance);
+        alliance.viewOtherAlliancePage = Page<AllianceMenu_ViewOtherAlliancePage>(alliance);
+        alliance.invitePage = Page<AllianceMenu_InvitePage>(alliance);
+        alliance.createPage = Page<AllianceMenu_CreatePage>(alliance);
+        alliance.changeSpecialtyPage = Page<AllianceMenu_ChangeSpecialtyPage>(alliance);
+        alliance.leaveAlliancePage = Page<AllianceMenu_LeavePage>(alliance);
+        foreach (var page in alliance.GetComponentsInChildren<MenuPage>(true))
+        {
+            page.menuController = alliance;
+        }
+        foreach (var list in guiControllers.controllerPrefabList.SelectMany(p => p.GetComponentsInChildren<UI_PlayerList>(true)))
+        {
+            list.playerListItemPrefab = Prefab(typeof(UI_PlayerListItem));
+            list.gameObject.AddComponent<UIDraggablePanel>();
+        }
+
         var apocGUI = Engine.Placeholder(typeof(ApocGUI)).GetComponent<ApocGUI>();
         apocGUI.userInputDialogPrefab = Prefab(typeof(DialogBox));
         apocGUI.errorDialogPrefab = Prefab(typeof(DialogBox));
@@ -72,6 +91,18 @@ public static class BootstrapScene
         var splash = Engine.Placeholder(typeof(SplashScreen));
         splash.AddComponent<GUITexture>();
         Engine.Placeholder(typeof(KillMe));
+    }
+
+    static T Controller<T>(GUIControllers controllers) where T : Component
+    {
+        return controllers.controllerPrefabList.Select(p => p.GetComponent<T>()).First(c => c != null);
+    }
+
+    static T Page<T>(Component menu) where T : Component
+    {
+        var page = Prefab(typeof(T));
+        page.transform.parent = menu.transform;
+        return page.GetComponent<T>();
     }
 
     static GameObject Child(Transform parent, string name)

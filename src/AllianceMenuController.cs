@@ -16,10 +16,11 @@ public class AllianceMenuController : MenuController {
 	[System.NonSerialized]
 	public MenuPage pageToGoBackTo;
 
+	/// <summary>
+	/// Opens on the player's own alliance, or on the list of possible allies when they have none.
+	/// </summary>
 	public override void Show(bool show) {
-		if (startMenuPage == null) {
-			startMenuPage = homePage;
-		}
+		startMenuPage = Model.model.currentPlayer.IsInAlliance() ? homePage : allyListPage;
 		base.Show(show);
 	}
 

@@ -16,7 +16,16 @@ public class AllianceTests
     public AllianceTests(GameFixture game)
     {
         this.game = game;
-        Assert.True(game.RunUntil(() => State.currentState == HomeState.instance && !DependencyChains.dependenciesBeingFetched.Any()));
+        // A sync first: a session ended elsewhere fails one call, then the game logs in again.
+        bool synced = false;
+        for (int attempt = 0; attempt < 2 && !synced; attempt++)
+        {
+            bool? result = null;
+            Services.SyncUser(ok => result = ok);
+            Assert.True(Run(() => result != null && State.currentState == HomeState.instance));
+            synced = result.Value;
+        }
+        Assert.True(synced);
     }
 
     JsonNode Call(string path, JsonObject data = null)

@@ -18,8 +18,10 @@ public class CoreTests
     {
         this.game = game;
         Assert.True(game.RunUntil(() => Idle), "the game is not idle at home");
-        if (!Services.hasSessionID())
+        // A sync first: a session ended elsewhere fails one call, then the game logs in again.
+        if (!Await(done => Services.SyncUser(done)))
         {
+            Assert.True(game.RunUntil(() => Idle));
             Assert.True(Await(done => Services.SyncUser(done)));
         }
     }

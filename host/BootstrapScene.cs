@@ -37,6 +37,28 @@ public static class BootstrapScene
         {
             Child(slider.transform, "Preview").AddComponent<UIFilledSprite>();
         }
+        foreach (var list in guiControllers.controllerPrefabList.SelectMany(p => p.GetComponentsInChildren<UI_UnitList>(true)))
+        {
+            list.listItemPrefab = Prefab(typeof(ItemDisplayButton));
+            list.listItemPrefab.AddComponent<UI_UnitListItem>();
+        }
+        var store = Controller<StoreMenuController>(guiControllers);
+        store.iapShop = Resources.Load<ShopPlacementConfiguration>("Definitions/ShopPlacementConfiguration/IAPShop");
+        store.currentShop = null;
+        store.startMenuPage = null;
+        store.dragPanel.gameObject.AddComponent<UIDraggablePanel>();
+        Controller<NotificationController>(guiControllers).notificationTextPrefab = Prefab(typeof(UI_NotificationLabel));
+        var settings = Controller<SettingsMenuController>(guiControllers);
+        settings.startMenuPage = null;
+        settings.buildingNotificationToggle.eventReceiver = settings.tauntToggle.eventReceiver = settings.gameObject;
+        settings.buildingNotificationToggle.functionName = "ToggleNotification";
+        settings.tauntToggle.functionName = "ToggleTaunts";
+        foreach (var category in new[] { "Music", "SFX", "UI" })
+        {
+            var volume = Child(settings.transform, category + "Volume");
+            volume.AddComponent<UISlider>().thumb = Child(volume.transform, "Thumb").transform;
+            volume.AddComponent<UI_VolumeSlider>().categoriesToModify.Add(category);
+        }
 
         var apocGUI = Engine.Placeholder(typeof(ApocGUI)).GetComponent<ApocGUI>();
         apocGUI.userInputDialogPrefab = Prefab(typeof(DialogBox));
@@ -72,6 +94,11 @@ public static class BootstrapScene
         var splash = Engine.Placeholder(typeof(SplashScreen));
         splash.AddComponent<GUITexture>();
         Engine.Placeholder(typeof(KillMe));
+    }
+
+    static T Controller<T>(GUIControllers controllers) where T : GUIController
+    {
+        return controllers.controllerPrefabList.Select(p => p.GetComponent<T>()).First(c => c != null);
     }
 
     static GameObject Child(Transform parent, string name)

@@ -44,6 +44,7 @@ public class HomeState : StateBase {
 		home.OnSelectBuildings = delegate { State.setState(BuildState.instance); };
 		home.OnSelectStore = ShowStoreMenu;
 		home.OnSelectAttack = delegate { GUIControllers.GetController<MatchmakingMenuController>().Show(true); };
+		MissionSystem.InitTutorial();
 		ShowHomeScreen(true);
 		GUIControllers.GetController<ResourceHUDController>().Show(true);
 		CameraControl.AllowDrag = true;

@@ -1,0 +1,146 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using JsonFx.Json;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Missions fed by analytics events, the daily login bonus, and what the server's sync hands the player.</summary>
+[Collection("Game")]
+public class MissionTests
+{
+    readonly GameFixture game;
+
+    public MissionTests(GameFixture game)
+    {
+        this.game = game;
+    }
+
+    Player Player => game.Player;
+
+    [Fact]
+    public void OpeningSettingsIsLoggedAndCompletesTheMissionWhoseRewardIsCollected()
+    {
+        Assert.True(MissionSystem.isTutorialComplete);
+        Assert.Equal("quick_tweak_settings", MissionSystem.GetActiveMission(MissionType.Quick).missionID);
+        int logged = FlurryAndroid.events.Count;
+        var settings = GUIControllers.GetController<SettingsMenuController>();
+        GUIControllers.GetController<HomeController>().OnSelectSettings();
+        UICamera.Click(settings.closeButton.gameObject);
+        Engine.RunFrames(2);
+
+        var pageView = FlurryAndroid.events.Skip(logged).First(e => e.Key == "Engagement Page View Begin");
+        Assert.Equal("Settings", pageView.Value["Page Name"]);
+        Assert.True(MissionSystem.IsMissionComplete(MissionType.Quick));
+        long cash = Player.cashMoney;
+        MissionSystem.CollectMissionAndMoveOn(MissionType.Quick);
+        Assert.Equal(cash + 5, Player.cashMoney);
+        var next = MissionSystem.GetActiveMission(MissionType.Quick);
+        Assert.Equal("quick_visit_store", next.missionID);
+        Assert.Equal("quick_visit_store,0", Player.GetMissionValue("MISSION_QUICK"));
+
+        // Collecting an unfinished mission pays nothing and stays on it.
+        MissionSystem.CollectMissionAndMoveOn(MissionType.Quick);
+        Assert.Equal(cash + 5, Player.cashMoney);
+        Assert.Same(next, MissionSystem.GetActiveMission(MissionType.Quick));
+    }
+
+    [Fact]
+    public void NextDaysLoginShowsTheBonusAndClaimingItGrantsTheReward()
+    {
+        var bonus = GUIControllers.GetController<DailyLoginBonusController>();
+        ClaimIfOpen(bonus);
+        Player.dailyLoginBonus = "0," + DateTime.Now.AddDays(-1).Ticks + ",0,0";
+        long scrap = Player.scrap;
+        State.setState(HomeState.instance, null, true);
+        Assert.True(game.RunUntil(() => bonus.gameObject.activeSelf));
+        Assert.Equal("You've played 2 days in a row!", bonus.daysPlayedLabel.text);
+
+        UICamera.Click(bonus.claimButton.gameObject);
+        Engine.RunFrames(2);
+        Assert.False(bonus.gameObject.activeSelf);
+        Assert.True(Player.scrap > scrap || Player.scrap == Player.maxScrap);
+        Assert.EndsWith(",1,1", Player.dailyLoginBonus);
+        UICamera.Click(((UI_LootPreviewPopup)UnityEngine.Object.FindObjectOfType(typeof(UI_LootPreviewPopup))).closeButton.gameObject);
+        Engine.RunFrames(2);
+    }
+
+    [Fact]
+    public void DailyBonusStreakRules()
+    {
+        string saved = Player.dailyLoginBonus;
+        try
+        {
+            // The same day again gives nothing.
+            Assert.False(Check(DateTime.Now, 1, 1));
+            // The next day carries the streak on and previews the days to come.
+            Assert.True(Check(DateTime.Now.AddDays(-1), 0, 0));
+            Assert.Equal((1, 1), (Player.dlbCurrentDay, Player.dlbStreak));
+            Assert.Equal(new long[] { 1, 2 }, Model.model.cachedDailyBonus.Select(b => (long)b.day));
+            // More than 50 hours away, behind or ahead, the streak restarts from the last milestone.
+            Assert.True(Check(DateTime.Now.AddHours(-51), 1, 1));
+            Assert.Equal((0, 0), (Player.dlbCurrentDay, Player.dlbStreak));
+            Assert.True(Check(DateTime.Now.AddHours(51), 1, 1));
+            Assert.Equal((0, 0), (Player.dlbCurrentDay, Player.dlbStreak));
+            // A clock a little ahead keeps the streak and gives nothing.
+            Assert.False(Check(DateTime.Now.AddHours(25), 1, 1));
+            Assert.Equal((1, 1), (Player.dlbCurrentDay, Player.dlbStreak));
+            // A damaged record starts over.
+            Player.dailyLoginBonus = "1,x,1";
+            DailyLoginBonusDefinition.CheckDailyLoginBonus(1);
+            Assert.Equal((0, 0), (Player.dlbCurrentDay, Player.dlbStreak));
+        }
+        finally
+        {
+            Player.dailyLoginBonus = saved;
+            Player.gotNewDailyBonusThisSync = false;
+        }
+    }
+
+    bool Check(DateTime lastLogin, int day, int streak)
+    {
+        Player.dailyLoginBonus = "0," + lastLogin.Ticks + "," + day + "," + streak;
+        Player.gotNewDailyBonusThisSync = false;
+        DailyLoginBonusDefinition.CheckDailyLoginBonus(1);
+        return Player.gotNewDailyBonusThisSync;
+    }
+
+    [Fact]
+    public void SyncHandsOverSystemMessagesAndGrantsKnownGifts()
+    {
+        long woc = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+        while (Player.serverSyncLocalTime.ContainsKey(UnixTimeHelper.ConvertFromUnixTimestamp(woc).Ticks.ToString())) woc++;
+        string json = "{\"attacks\":[],\"system_messages\":[{\"message\":\"{\\\"title\\\":\\\"News\\\",\\\"text\\\":\\\"Hello\\\"}\"}],"
+            + "\"gifts\":[{\"gift\":{\"item\":\"scrap_crate\"}},{\"gift\":{\"item\":\"unknown\"}}],\"woc\":" + woc + "}";
+        var sync = new ManuallyMockedSyncCall { neededForSetup = new ManuallyMockedSyncCall.RequiredParams { model = Model.model } };
+        typeof(ManuallyMockedSyncCall).GetField("player", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(sync, Player);
+        string dlb = Player.dailyLoginBonus;
+        long scrap = Player.scrap;
+        Player.scrap = 0;
+        try
+        {
+            typeof(ManuallyMockedSyncCall).GetMethod("onDependencyRetrieved", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(sync, new object[] { JsonReader.Deserialize<ServerSyncObject>(json) });
+            var message = JsonReader.Deserialize<ServerSystemMessageMetadata>(Model.model.cachedSystemMessages.Last().message);
+            Assert.Equal("News", message.title);
+            Assert.Equal(100, Player.scrap);
+        }
+        finally
+        {
+            Model.model.cachedSystemMessages.Clear();
+            Player.serverSyncLocalTime.Remove(UnixTimeHelper.ConvertFromUnixTimestamp(woc).Ticks.ToString());
+            Player.scrap = scrap;
+            Player.dailyLoginBonus = dlb;
+            Player.gotNewDailyBonusThisSync = false;
+        }
+    }
+
+    static void ClaimIfOpen(DailyLoginBonusController bonus)
+    {
+        if (!bonus.gameObject.activeSelf) return;
+        UICamera.Click(bonus.claimButton.gameObject);
+        var preview = ((UI_LootPreviewPopup)UnityEngine.Object.FindObjectOfType(typeof(UI_LootPreviewPopup)));
+        if (preview != null && preview.gameObject.activeSelf) UICamera.Click(preview.closeButton.gameObject);
+        Engine.RunFrames(2);
+    }
+}

@@ -1,0 +1,160 @@
+using System.Linq;
+using Mobage;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The premium store, upsells, settings and the game's other services seen from the home base.</summary>
+[Collection("Game")]
+public class StoreTests
+{
+    readonly GameFixture game;
+
+    public StoreTests(GameFixture game)
+    {
+        this.game = game;
+    }
+
+    [Fact]
+    public void PremiumPurchaseIsRefusedAndGrantsNothing()
+    {
+        var store = GUIControllers.GetController<StoreMenuController>();
+        UICamera.Click(GUIControllers.GetController<HomeController>().storeButton.gameObject);
+        game.RunUntil(() => store.shopList.listItems != null && store.shopList.listItems.Count == 3);
+        var pack = store.shopList.listItems.First(i => i.unitInfo.Prerequisites.IAP == "cash_pack_small");
+        long cash = game.Player.cashMoney;
+
+        // No product list from the Bank: the purchase stops before any payment.
+        UICamera.Click(pack.gameObject);
+        Engine.RunFrames(5);
+        Assert.Equal("Unable to retrieve product data.", CloseDialog("Purchase failed"));
+
+        // Even when the Bank has the product and a test makes the debit complete, the server refuses to verify it.
+        pack.unitInfo.Prerequisites.IAPdata = new ItemData { itemId = "cash_pack_small", price = 1 };
+        BankDebit.TestPaymentsSucceed = true;
+        try
+        {
+            UICamera.Click(pack.gameObject);
+            game.RunUntil(() => Dialog("Purchase failed") != null || Dialog("Error") != null);
+        }
+        finally
+        {
+            BankDebit.TestPaymentsSucceed = false;
+            pack.unitInfo.Prerequisites.IAPdata = null;
+        }
+        // The server's refusal is an error code the client does not know: this development build shows it too.
+        Assert.StartsWith("unsupported server error type: 401", CloseDialog("Error"));
+        Assert.StartsWith("Unable to verify transaction.", CloseDialog("Purchase failed"));
+        Assert.Equal(cash, game.Player.cashMoney);
+        UICamera.Click(store.closeButton.gameObject);
+        Engine.RunFrames(2);
+        Assert.False(store.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void ShortOfScrapThePlayerBuysARefillWithCashAndShortOfCashIsOfferedACashPack()
+    {
+        var hud = GUIControllers.GetController<ResourceHUDController>();
+        long cash = game.Player.cashMoney;
+        try
+        {
+            UICamera.Click(hud.scrapButton.gameObject);
+            Engine.RunFrames(2);
+            Click(Dialog("restock").button1);
+            Engine.RunFrames(2);
+            Assert.Equal(cash - 10, game.Player.cashMoney);
+
+            game.Player.cashMoney = 5;
+            UICamera.Click(hud.scrapButton.gameObject);
+            Engine.RunFrames(2);
+            Assert.Contains("100 blood money", Dialog("restock").textLabel.text);
+            Click(Dialog("restock").button1);
+            Engine.RunFrames(10);
+            Assert.Equal(5, game.Player.cashMoney);
+        }
+        finally
+        {
+            game.Player.cashMoney = cash;
+            CloseAll();
+        }
+    }
+
+    [Fact]
+    public void SettingsToggleNotificationsAndSetCategoryVolumes()
+    {
+        var settings = GUIControllers.GetController<SettingsMenuController>();
+        GUIControllers.GetController<HomeController>().OnSelectSettings();
+        bool notify = SimpleContractInstanceHandler.notifyOnBuildComplete;
+        float music = game.Player.musicVolume;
+        var slider = settings.GetComponentsInChildren<UI_VolumeSlider>().First(s => s.categoriesToModify[0] == "Music").GetComponent<UISlider>();
+        try
+        {
+            UICamera.Click(settings.buildingNotificationToggle.gameObject);
+            Assert.Equal(!notify, SimpleContractInstanceHandler.notifyOnBuildComplete);
+            Engine.SendApplicationPause(true);
+            Engine.SendApplicationPause(false);
+            Assert.Equal(notify ? 0 : 1, PlayerPrefs.GetInt("SETTINGS_notify_build_complete"));
+
+            slider.sliderValue = 0.25f;
+            Assert.Equal(0.25f, AudioController.GetCategoryVolume("Music"));
+            Assert.Equal(0.25f, game.Player.musicVolume);
+
+            UICamera.Click(settings.supportButton.gameObject);
+            Assert.Equal("http://help.game-studio.example/", Application.openedURLs.Last());
+        }
+        finally
+        {
+            UICamera.Click(settings.buildingNotificationToggle.gameObject);
+            slider.sliderValue = music;
+            UICamera.Click(settings.closeButton.gameObject);
+            Engine.RunFrames(2);
+        }
+        Assert.False(settings.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void ErrorsPopUpInThisDevelopmentBuildAndTheTestMenuStaysOff()
+    {
+        Debug.LogError("something broke");
+        Engine.RunFrames(1);
+        Assert.StartsWith("something broke", CloseDialog("Error"));
+
+        GUIControllers.GetController<HomeController>().OnSelectDebug();
+        Assert.False(TestMenu.Show);
+        Assert.DoesNotContain(((UIBasicButton[])Object.FindObjectsOfType(typeof(UIBasicButton))), b => b.label != null && b.label.text == "TEST");
+    }
+
+    static DialogBox Dialog(string title)
+    {
+        return ((DialogBox[])Object.FindObjectsOfType(typeof(DialogBox))).FirstOrDefault(d => d.gameObject.activeInHierarchy && d.titleLabel.text == title.ToUpper());
+    }
+
+    /// <summary>Dismisses open dialogs with their first button until one of that title, and returns its text.</summary>
+    static string CloseDialog(string title)
+    {
+        for (int i = 0; i < 10; i++)
+        {
+            var dialog = ((DialogBox[])Object.FindObjectsOfType(typeof(DialogBox))).FirstOrDefault(d => d.gameObject.activeInHierarchy);
+            Assert.NotNull(dialog);
+            string found = dialog.titleLabel.text, text = dialog.textLabel.text;
+            Click(dialog.button1);
+            Engine.RunFrames(2);
+            if (found == title.ToUpper()) return text;
+        }
+        return null;
+    }
+
+    static void CloseAll()
+    {
+        DialogBox d;
+        for (int i = 0; i < 5 && (d = ((DialogBox[])Object.FindObjectsOfType(typeof(DialogBox))).FirstOrDefault(b => b.gameObject.activeInHierarchy)) != null; i++)
+        {
+            Click(d.button2.gameObject.activeSelf ? d.button2 : d.button1);
+            Engine.RunFrames(2);
+        }
+    }
+
+    static void Click(UIBasicButton button)
+    {
+        UICamera.Click(button.gameObject);
+    }
+}

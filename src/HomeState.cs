@@ -37,7 +37,7 @@ public class HomeState : StateBase {
 		HomeController home = homeController;
 		home.Init();
 		home.OnSelectAlliance = delegate { GUIControllers.GetController<AllianceMenuController>().Show(true); };
-		home.OnSelectMissions = delegate { GUIControllers.GetController<MissionMenuController>().Show(true); };
+		home.OnSelectMissions = delegate { ShowMenuWithHUD(GUIControllers.GetController<MissionMenuController>()); };
 		home.OnSelectSettings = delegate { GUIControllers.GetController<SettingsMenuController>().Show(true); };
 		home.OnSelectGamecenter = delegate { com.sydaza.adapters.GameCenterAdapter.instance.ShowAchievementsUI(); };
 		home.OnSelectDebug = delegate { TestMenu.Show = !TestMenu.Show; };
@@ -165,6 +165,18 @@ public class HomeState : StateBase {
 	}
 
 	public void ShowStoreMenu() {
-		GUIControllers.GetController<StoreMenuController>().Show(true);
+		ShowMenuWithHUD(GUIControllers.GetController<StoreMenuController>());
+	}
+
+	/// <summary>
+	/// Menus that bring the resource HUD along take it away when they close; back on the home base it is shown again.
+	/// </summary>
+	static void ShowMenuWithHUD(MenuController menu) {
+		menu.Closed = delegate {
+			if (State.currentState == instance) {
+				GUIControllers.GetController<ResourceHUDController>().Show(true);
+			}
+		};
+		menu.Show(true);
 	}
 }

@@ -46,6 +46,22 @@ public class MissionTests
     }
 
     [Fact]
+    public void TheTutorialCanBeOptedOutOfFromTheSettings()
+    {
+        Player.RemoveMissionKey("MISSION_TUTORIAL");
+        Assert.False(MissionSystem.isTutorialComplete);
+        var settings = GUIControllers.GetController<SettingsMenuController>();
+        GUIControllers.GetController<HomeController>().OnSelectSettings();
+        Assert.True(settings.tutorialSkipButton.gameObject.activeSelf);
+
+        UICamera.Click(settings.tutorialSkipButton.gameObject);
+        Assert.True(MissionSystem.isTutorialComplete);
+        Assert.False(settings.tutorialSkipButton.gameObject.activeSelf);
+        UICamera.Click(settings.closeButton.gameObject);
+        Engine.RunFrames(2);
+    }
+
+    [Fact]
     public void NextDaysLoginShowsTheBonusAndClaimingItGrantsTheReward()
     {
         var bonus = GUIControllers.GetController<DailyLoginBonusController>();
@@ -106,7 +122,7 @@ public class MissionTests
     }
 
     [Fact]
-    public void SyncHandsOverSystemMessagesAndGrantsKnownGifts()
+    public void SyncedSystemMessagesAreShownAtHomeAndKnownGiftsGranted()
     {
         long woc = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
         while (Player.serverSyncLocalTime.ContainsKey(UnixTimeHelper.ConvertFromUnixTimestamp(woc).Ticks.ToString())) woc++;
@@ -121,14 +137,19 @@ public class MissionTests
         {
             typeof(ManuallyMockedSyncCall).GetMethod("onDependencyRetrieved", BindingFlags.NonPublic | BindingFlags.Instance)
                 .Invoke(sync, new object[] { JsonReader.Deserialize<ServerSyncObject>(json) });
-            var message = JsonReader.Deserialize<ServerSystemMessageMetadata>(Model.model.cachedSystemMessages.Last().message);
-            Assert.Equal("News", message.title);
+            Player.serverSyncLocalTime.Remove(UnixTimeHelper.ConvertFromUnixTimestamp(woc).Ticks.ToString());
             Assert.Equal(100, Player.scrap);
+
+            // Back on the home base, the message is shown.
+            State.setState(HomeState.instance, null, true);
+            UI_SystemMessageDisplay display = null;
+            Assert.True(game.RunUntil(() => (display = (UI_SystemMessageDisplay)UnityEngine.Object.FindObjectOfType(typeof(UI_SystemMessageDisplay))) != null && display.gameObject.activeSelf));
+            Assert.Equal("News", display.titleLabel.text);
+            Assert.True(game.RunUntil(() => { UICamera.Click(display.closeButton.gameObject); return !display.gameObject.activeSelf; }, 120));
         }
         finally
         {
             Model.model.cachedSystemMessages.Clear();
-            Player.serverSyncLocalTime.Remove(UnixTimeHelper.ConvertFromUnixTimestamp(woc).Ticks.ToString());
             Player.scrap = scrap;
             Player.dailyLoginBonus = dlb;
             Player.gotNewDailyBonusThisSync = false;

@@ -34,7 +34,7 @@ public class StoreTests
         try
         {
             UICamera.Click(pack.gameObject);
-            game.RunUntil(() => Dialog("Purchase failed") != null || Dialog("Error") != null);
+            Engine.RunFrames(10);
         }
         finally
         {
@@ -48,6 +48,7 @@ public class StoreTests
         UICamera.Click(store.closeButton.gameObject);
         Engine.RunFrames(2);
         Assert.False(store.gameObject.activeSelf);
+        Assert.True(GUIControllers.GetController<ResourceHUDController>().gameObject.activeSelf);
     }
 
     [Fact]
@@ -70,10 +71,98 @@ public class StoreTests
             Click(Dialog("restock").button1);
             Engine.RunFrames(10);
             Assert.Equal(5, game.Player.cashMoney);
+            Assert.True(LoadingScreenController.ms_instance.gameObject.activeSelf);
+        }
+        finally
+        {
+            ApocGUI.StopLoading();
+            game.Player.cashMoney = cash;
+            CloseAll();
+        }
+    }
+
+    [Fact]
+    public void StoreItemsForBloodMoneyAreBoughtOnlyAfterConfirming()
+    {
+        var store = GUIControllers.GetController<StoreMenuController>();
+        UICamera.Click(GUIControllers.GetController<HomeController>().storeButton.gameObject);
+        game.RunUntil(() => store.shopList.listItems != null && store.shopList.listItems.Count == 3);
+        var refill = store.shopList.listItems.First(i => i.unitInfo.itemId.DefinitionID == "scrap_refill");
+        long cash = game.Player.cashMoney, scrap = game.Player.scrap;
+        try
+        {
+            UICamera.Click(refill.gameObject);
+            Click(Dialog("buy").button2);
+            Assert.Equal(cash, game.Player.cashMoney);
+
+            game.Player.scrap = 0;
+            UICamera.Click(refill.gameObject);
+            Click(Dialog("buy").button1);
+            Engine.RunFrames(2);
+            Assert.Equal(cash - 10, game.Player.cashMoney);
+            Assert.True(game.Player.scrap > 0);
         }
         finally
         {
             game.Player.cashMoney = cash;
+            game.Player.scrap = scrap;
+            CloseAll();
+            CloseLootPreview();
+            UICamera.Click(store.closeButton.gameObject);
+            Engine.RunFrames(2);
+        }
+    }
+
+    [Fact]
+    public void UpsellsOfferTheSmallestCashPackCoveringTheShortfallOrElseTheBiggest()
+    {
+        long cash = game.Player.cashMoney;
+        try
+        {
+            game.Player.cashMoney = 100;
+            Assert.Equal("cash_pack_small", UpsellHelpers.FindCheapestCashPack(150).itemId.DefinitionID);
+            Assert.Equal("cash_pack_large", UpsellHelpers.FindCheapestCashPack(201).itemId.DefinitionID);
+            Assert.Equal("cash_pack_large", UpsellHelpers.FindCheapestCashPack(5000).itemId.DefinitionID);
+            Assert.Null(UpsellHelpers.FindCheapestOilRefill(10));
+            Assert.True(UpsellHelpers.CanBeUpsold(PurchaseStatus.NotEnoughCashMoney | PurchaseStatus.NotEnoughScrap));
+            Assert.False(UpsellHelpers.CanBeUpsold(PurchaseStatus.NotEnoughCashMoney | PurchaseStatus.NotEnoughLevel));
+        }
+        finally
+        {
+            game.Player.cashMoney = cash;
+        }
+    }
+
+    [Fact]
+    public void ASpyIsBoughtForItsPriceOnceAndWithoutCashOnlyACashPackIsOffered()
+    {
+        var drone = StagingState.GetSpyProperties(StagingState.SpyType.Drone);
+        long cash = game.Player.cashMoney;
+        int drones = game.Player.GetAvailableUnitCount(drone);
+        bool? result = null;
+        try
+        {
+            Purchase.TryPurchaseSpy(StagingState.SpyType.Drone, ok => result = ok);
+            Click(Dialog("Spyz4Cash").button1);
+            Assert.True(result);
+            Assert.Equal(cash - 5, game.Player.cashMoney);
+            Assert.Equal(drones + 1, game.Player.GetAvailableUnitCount(drone));
+
+            result = null;
+            game.Player.cashMoney = 2;
+            Purchase.TryPurchaseSpy(StagingState.SpyType.Drone, ok => result = ok);
+            Assert.Contains("100 blood money", Dialog("Spyz4Cash").textLabel.text);
+            Click(Dialog("Spyz4Cash").button1);
+            Engine.RunFrames(10);
+            Assert.Null(result);
+            Assert.Equal(2, game.Player.cashMoney);
+            Assert.Equal(drones + 1, game.Player.GetAvailableUnitCount(drone));
+        }
+        finally
+        {
+            game.Player.cashMoney = cash;
+            game.Player.AddAvailableUnits(drone, drones - game.Player.GetAvailableUnitCount(drone));
+            ApocGUI.StopLoading();
             CloseAll();
         }
     }
@@ -125,7 +214,10 @@ public class StoreTests
 
     static DialogBox Dialog(string title)
     {
-        return ((DialogBox[])Object.FindObjectsOfType(typeof(DialogBox))).FirstOrDefault(d => d.gameObject.activeInHierarchy && d.titleLabel.text == title.ToUpper());
+        var open = ((DialogBox[])Object.FindObjectsOfType(typeof(DialogBox))).Where(d => d.gameObject.activeInHierarchy).ToList();
+        var dialog = open.FirstOrDefault(d => d.titleLabel.text == title.ToUpper());
+        Assert.True(dialog != null, "open: " + string.Join(" | ", open.Select(d => d.titleLabel.text + ": " + d.textLabel.text)));
+        return dialog;
     }
 
     /// <summary>Dismisses open dialogs with their first button until one of that title, and returns its text.</summary>
@@ -151,6 +243,13 @@ public class StoreTests
             Click(d.button2.gameObject.activeSelf ? d.button2 : d.button1);
             Engine.RunFrames(2);
         }
+    }
+
+    static void CloseLootPreview()
+    {
+        var preview = (UI_LootPreviewPopup)Object.FindObjectOfType(typeof(UI_LootPreviewPopup));
+        if (preview != null && preview.gameObject.activeSelf) Click(preview.closeButton);
+        Engine.RunFrames(2);
     }
 
     static void Click(UIBasicButton button)

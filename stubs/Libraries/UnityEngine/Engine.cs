@@ -63,6 +63,7 @@ namespace UnityEngine
             Time.realtimeSinceStartup += FixedStep;
             RunStarts();
             foreach (var b in Running()) if (b.started && b.isOn) Send(b, "Update");
+            NavMeshAgent.MoveAll(Time.deltaTime);
             RunCoroutines(false);
             foreach (var b in Running()) if (b.started && b.isOn) Send(b, "LateUpdate");
             FlushDestroyed();

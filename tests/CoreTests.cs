@@ -238,15 +238,31 @@ public class CoreTests
     public void ANewerSaveFromAnotherDeviceReplacesTheBaseAtTheNextLogin()
     {
         long me = game.Player.playerID;
+        string drone = Resources.Load<ItemStaticProperties>("Definitions/UnitStaticProperties/SpyDrone").itemId.DefinitionID;
+        int drones = game.Player.availableUnits.TryGetValue(drone, out var count) ? (int)count : 0;
         var newer = JsonReader.Deserialize<PlayerVO>(game.Server.GameDataOf(me));
         newer.xp = game.Player.xp + 50;
+        newer.availableUnits["retired_drone"] = 2;
         Upload(me, Login(me), PlayerSerializationHelper.getJsonBlob(newer));
+        // An update that retired an item id ships a table that moves it to its successor when a base loads.
+        var retired = ScriptableObject.CreateInstance<ItemTranslationTable>();
+        retired.list.Add(new ItemTranslationTable.ItemTranlationItem { sourceItemType = "retired_drone", targetItemType = drone });
+        Model.allStaticDataLoaded.TranslationTables.Add(retired);
         Placeable building = FirstBuilding();
-
-        Assert.False(Await(done => Services.SyncUser(done)));
-        Assert.True(game.RunUntil(() => Idle && game.Player?.xp == (int)newer.xp, 900));
+        try
+        {
+            Assert.False(Await(done => Services.SyncUser(done)));
+            Assert.True(game.RunUntil(() => Idle && game.Player?.xp == (int)newer.xp, 900));
+        }
+        finally
+        {
+            Model.allStaticDataLoaded.TranslationTables.Remove(retired);
+        }
         Assert.NotSame(building, FirstBuilding());
         Assert.Equal((int)newer.xp, (int)JsonReader.Deserialize<PlayerVO>(PlayerPrefs.GetString("PLAYER_KEY")).xp);
+        Assert.False(game.Player.availableUnits.ContainsKey("retired_drone"));
+        Assert.Equal(drones + 2, (int)game.Player.availableUnits[drone]);
+        game.Player.availableUnits[drone] = drones;
 
         // The next call logs in again, and saving goes on from the reloaded base.
         game.Player.xp += 1;

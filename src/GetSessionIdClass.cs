@@ -289,7 +289,7 @@ public class GetSessionIdClass : ExternalDependency
 			tempState2);
 		tempState = null;
 		// Clearing state means hasDependencyImpl reports no session until the next login.
-		state = null;
+		state = new SessionIdReturn{lastSaveToServer = 0,lastIDSynced = -1};
 
 	}
 	

@@ -264,6 +264,14 @@ public class CoreTests
         Assert.Equal(drones + 2, (int)game.Player.availableUnits[drone]);
         game.Player.availableUnits[drone] = drones;
 
+        // Coming back an hour later, before any call has logged in again, reloads the base as usual.
+        bool tutorialDone = game.Player.hasCompletedTutorial;
+        game.Player.hasCompletedTutorial = true;
+        building = FirstBuilding();
+        PauseAndResume(TimeSpan.FromHours(2));
+        Assert.True(game.RunUntil(() => Idle && FirstBuilding() != building));
+        game.Player.hasCompletedTutorial = tutorialDone;
+
         // The next call logs in again, and saving goes on from the reloaded base.
         game.Player.xp += 1;
         Assert.True(Await(done => Services.SaveMyData(done)));

@@ -154,6 +154,7 @@ public class CoreTests
             game.Server.MinAppVersion = "2";
             Application.openedURLs.Clear();
             Assert.False(Await(done => Services.SyncUser(done)));
+            // The version check is a prerequisite of every call: its refusal fails the sync waiting on it.
             Assert.False(Await(done => Services.SyncUser(done)));
             Assert.Equal("New Kickin' Version Available", EtceteraAndroid.shown.Last()[1]);
             EtceteraAndroidManager.alertButtonClicked("Ok");
@@ -162,6 +163,8 @@ public class CoreTests
         finally
         {
             game.Server.MinAppVersion = null;
+            game.Server.ApiVersion = 1;
+            DependencyChains.ResetDependency(RegularDependencyName.API_VERSION_IS_AVAILABLE);
             Await(done => Services.SyncUser(done));
         }
     }

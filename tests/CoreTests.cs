@@ -154,6 +154,7 @@ public class CoreTests
             game.Server.MinAppVersion = "2";
             Application.openedURLs.Clear();
             Assert.False(Await(done => Services.SyncUser(done)));
+            // The version check is a prerequisite of every call: its refusal fails the sync waiting on it.
             Assert.False(Await(done => Services.SyncUser(done)));
             Assert.Equal("New Kickin' Version Available", EtceteraAndroid.shown.Last()[1]);
             EtceteraAndroidManager.alertButtonClicked("Ok");
@@ -162,6 +163,8 @@ public class CoreTests
         finally
         {
             game.Server.MinAppVersion = null;
+            game.Server.ApiVersion = 1;
+            DependencyChains.ResetDependency(RegularDependencyName.API_VERSION_IS_AVAILABLE);
             Await(done => Services.SyncUser(done));
         }
     }
@@ -238,15 +241,39 @@ public class CoreTests
     public void ANewerSaveFromAnotherDeviceReplacesTheBaseAtTheNextLogin()
     {
         long me = game.Player.playerID;
+        string drone = Resources.Load<ItemStaticProperties>("Definitions/UnitStaticProperties/SpyDrone").itemId.DefinitionID;
+        int drones = game.Player.availableUnits.TryGetValue(drone, out var count) ? (int)count : 0;
         var newer = JsonReader.Deserialize<PlayerVO>(game.Server.GameDataOf(me));
         newer.xp = game.Player.xp + 50;
+        newer.availableUnits["retired_drone"] = 2;
         Upload(me, Login(me), PlayerSerializationHelper.getJsonBlob(newer));
+        // An update that retired an item id ships a table that moves it to its successor when a base loads.
+        var retired = ScriptableObject.CreateInstance<ItemTranslationTable>();
+        retired.list.Add(new ItemTranslationTable.ItemTranlationItem { sourceItemType = "retired_drone", targetItemType = drone });
+        Model.allStaticDataLoaded.TranslationTables.Add(retired);
         Placeable building = FirstBuilding();
-
-        Assert.False(Await(done => Services.SyncUser(done)));
-        Assert.True(game.RunUntil(() => Idle && game.Player?.xp == (int)newer.xp, 900));
+        try
+        {
+            Assert.False(Await(done => Services.SyncUser(done)));
+            Assert.True(game.RunUntil(() => Idle && game.Player?.xp == (int)newer.xp, 900));
+        }
+        finally
+        {
+            Model.allStaticDataLoaded.TranslationTables.Remove(retired);
+        }
         Assert.NotSame(building, FirstBuilding());
         Assert.Equal((int)newer.xp, (int)JsonReader.Deserialize<PlayerVO>(PlayerPrefs.GetString("PLAYER_KEY")).xp);
+        Assert.False(game.Player.availableUnits.ContainsKey("retired_drone"));
+        Assert.Equal(drones + 2, (int)game.Player.availableUnits[drone]);
+        game.Player.availableUnits[drone] = drones;
+
+        // Coming back an hour later, before any call has logged in again, reloads the base as usual.
+        bool tutorialDone = game.Player.hasCompletedTutorial;
+        game.Player.hasCompletedTutorial = true;
+        building = FirstBuilding();
+        PauseAndResume(TimeSpan.FromHours(2));
+        Assert.True(game.RunUntil(() => Idle && FirstBuilding() != building));
+        game.Player.hasCompletedTutorial = tutorialDone;
 
         // The next call logs in again, and saving goes on from the reloaded base.
         game.Player.xp += 1;

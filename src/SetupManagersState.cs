@@ -12,6 +12,7 @@ public class SetupManagersState : StateBase {
 	}
 
 	public override void setup(Action<bool> onCompleted) {
+		FlurryWrapper.init();
 		Complete(onCompleted);
 	}
 

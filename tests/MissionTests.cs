@@ -46,6 +46,16 @@ public class MissionTests
     }
 
     [Fact]
+    public void AnalyticsSessionRunsFromBootUntilThePlayerLeaves()
+    {
+        Assert.StartsWith("start", FlurryAndroid.events[0].Key);
+        int ends = FlurryAndroid.events.Count(e => e.Key == "end");
+        Engine.SendApplicationPause(true);
+        Assert.Equal(ends + 1, FlurryAndroid.events.Count(e => e.Key == "end"));
+        Engine.SendApplicationPause(false);
+    }
+
+    [Fact]
     public void TheTutorialCanBeOptedOutOfFromTheSettings()
     {
         Player.RemoveMissionKey("MISSION_TUTORIAL");

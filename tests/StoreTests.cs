@@ -212,6 +212,57 @@ public class StoreTests
         Assert.DoesNotContain(((UIBasicButton[])Object.FindObjectsOfType(typeof(UIBasicButton))), b => b.label != null && b.label.text == "TEST");
     }
 
+    [Fact]
+    public void PausingWhileABuildingGoesUpSchedulesItsCompletionNotice()
+    {
+        var factory = Resources.Load<ItemStaticProperties>("Definitions/BuildingStaticProperties/ScrapFactory");
+        long scrap = game.Player.scrap;
+        game.Player.scrap = game.Player.maxScrap;
+        PlaceBuildingState.PlaceNewBuilding(factory);
+        Assert.True(game.RunUntil(() => State.currentState == PlaceBuildingState.instance));
+        var grid = GridSpace.Instance;
+        var placing = ((Placeable[])Object.FindObjectsOfType(typeof(Placeable))).Single(p => !grid.GridObjects.Contains(p));
+        int spot = Enumerable.Range(0, grid.NumCols * grid.NumRows).First(i => grid.CanPlaceOnGrid(placing, i % grid.NumCols, i / grid.NumCols, false));
+        PlaceBuildingState.instance.handleClick(Vector2.zero, grid.GetGridPos(spot % grid.NumCols, spot / grid.NumCols, true));
+        UICamera.Click(GUIControllers.GetController<PlacementController>().acceptButton.gameObject);
+        game.RunUntil(() => State.currentState == HomeState.instance);
+        var building = grid.GridObjects.Last(p => p.me.Properties == factory);
+        int scheduled = EtceteraAndroid.notifications.Count;
+        try
+        {
+            Engine.SendApplicationPause(true);
+            var notice = EtceteraAndroid.notifications.Skip(scheduled).Single();
+            Assert.Equal(new[] { "Construction Complete", "Finished constructing Scrap Factory" }, notice.Skip(1).Take(2));
+            Assert.InRange(int.Parse(notice[0]), 1, 30);
+        }
+        finally
+        {
+            Engine.SendApplicationPause(false);
+            grid.RemoveFromGrid(building);
+            game.Player.itemInstances.Remove(building.me.getSerializedVersion());
+            Object.Destroy(building.gameObject);
+            Engine.RunFrames(1);
+            game.Player.UpdateResourceCaps();
+            game.Player.scrap = scrap;
+        }
+    }
+
+    [Fact]
+    public void FacebookIsOffSoLoggingInAsksNothingAndGetsNoToken()
+    {
+        int asked = EtceteraAndroid.shown.Count;
+        bool? loggedIn = null;
+        FBUpsell.doFBUpsell("Blow up your friends!", ok => loggedIn = ok);
+        Services.serverFBLoginCallReturnAfterFBLogin(ok => loggedIn = ok);
+        game.RunUntil(() => loggedIn != null);
+        // The login step counts as done without any login, prompt or token.
+        Assert.True(loggedIn);
+        Assert.Equal(asked, EtceteraAndroid.shown.Count);
+        Assert.Equal(0, PlayerPrefs.GetInt("Facebook_Upsell_Done", 0));
+        Assert.Equal("", PlayerPrefs.GetString("FACEBOOK_ACCESS_TOKEN", ""));
+        Assert.False(game.Player.userHasLoggedIntoFBEver);
+    }
+
     static DialogBox Dialog(string title)
     {
         var open = ((DialogBox[])Object.FindObjectsOfType(typeof(DialogBox))).Where(d => d.gameObject.activeInHierarchy).ToList();

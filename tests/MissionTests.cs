@@ -19,30 +19,45 @@ public class MissionTests
     Player Player => game.Player;
 
     [Fact]
-    public void OpeningSettingsIsLoggedAndCompletesTheMissionWhoseRewardIsCollected()
+    public void OpeningSettingsIsLoggedAndCompletesTheMissionWhoseRewardIsCollectedFromTheMissionsMenu()
     {
         Assert.True(MissionSystem.isTutorialComplete);
         Assert.Equal("quick_tweak_settings", MissionSystem.GetActiveMission(MissionType.Quick).missionID);
         int logged = FlurryAndroid.events.Count;
+        var home = GUIControllers.GetController<HomeController>();
         var settings = GUIControllers.GetController<SettingsMenuController>();
-        GUIControllers.GetController<HomeController>().OnSelectSettings();
+        home.OnSelectSettings();
         UICamera.Click(settings.closeButton.gameObject);
         Engine.RunFrames(2);
 
         var pageView = FlurryAndroid.events.Skip(logged).First(e => e.Key == "Engagement Page View Begin");
         Assert.Equal("Settings", pageView.Value["Page Name"]);
-        Assert.True(MissionSystem.IsMissionComplete(MissionType.Quick));
-        long cash = Player.cashMoney;
-        MissionSystem.CollectMissionAndMoveOn(MissionType.Quick);
-        Assert.Equal(cash + 5, Player.cashMoney);
-        var next = MissionSystem.GetActiveMission(MissionType.Quick);
-        Assert.Equal("quick_visit_store", next.missionID);
-        Assert.Equal("quick_visit_store,0", Player.GetMissionValue("MISSION_QUICK"));
+        var missions = GUIControllers.GetController<MissionMenuController>();
+        home.OnSelectMissions();
+        var quick = missions.quickMissionGroup;
+        Assert.EndsWith("[ 1 / 1 ]", quick.summaryLabel.text);
+        Assert.True(quick.collectButton.activeSelf);
 
-        // Collecting an unfinished mission pays nothing and stays on it.
-        MissionSystem.CollectMissionAndMoveOn(MissionType.Quick);
+        long cash = Player.cashMoney;
+        UICamera.Click(quick.missionParent);
         Assert.Equal(cash + 5, Player.cashMoney);
-        Assert.Same(next, MissionSystem.GetActiveMission(MissionType.Quick));
+        Assert.Equal("quick_visit_store,0", Player.GetMissionValue("MISSION_QUICK"));
+        UI_LargeShoutOut details = null;
+        Assert.True(game.RunUntil(() => (details = (UI_LargeShoutOut)UnityEngine.Object.FindObjectOfType(typeof(UI_LargeShoutOut))) != null && details.gameObject.activeSelf));
+        Assert.True(game.RunUntil(() => details.bodyLabel.text == "Drop by the store."));
+        UICamera.Click(details.closeButton.gameObject);
+        Engine.RunFrames(2);
+        Assert.EndsWith("[ 0 / 1 ]", quick.summaryLabel.text);
+
+        // Tapping an unfinished mission shows its details and pays nothing.
+        UICamera.Click(quick.missionParent);
+        Assert.Equal(cash + 5, Player.cashMoney);
+        Assert.True(details.gameObject.activeSelf);
+        UICamera.Click(details.closeButton.gameObject);
+        UICamera.Click(missions.closeButton.gameObject);
+        Engine.RunFrames(2);
+        Assert.False(missions.gameObject.activeSelf);
+        Assert.True(GUIControllers.GetController<ResourceHUDController>().gameObject.activeSelf);
     }
 
     [Fact]

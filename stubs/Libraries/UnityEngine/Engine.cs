@@ -142,6 +142,17 @@ namespace UnityEngine
             foreach (var f in SerializedFields(script.GetType()))
                 if (typeof(Object).IsAssignableFrom(f.FieldType) && f.GetValue(script) == null)
                     f.SetValue(script, Blank(f.FieldType, f.Name, parent, depth + 1));
+                else if (f.FieldType.IsDefined(typeof(SerializableAttribute), false) && f.GetValue(script) is object group && !(group is IList))
+                    FillGroup(group, f.Name, parent, depth);
+        }
+
+        /// <summary>Scene objects held by a serializable class inside a script: blanks under a child of the group's name.</summary>
+        static void FillGroup(object group, string name, Transform parent, int depth)
+        {
+            Transform holder = null;
+            foreach (var f in SerializedFields(group.GetType()))
+                if ((f.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(f.FieldType)) && f.GetValue(group) == null)
+                    f.SetValue(group, Blank(f.FieldType, f.Name, holder ?? (holder = new GameObject(name, false) { transform = { parent = parent } }.transform), depth + 1));
         }
 
         static Object Blank(Type type, string name, Transform parent, int depth)

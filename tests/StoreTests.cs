@@ -70,6 +70,7 @@ public class StoreTests
             Assert.Contains("100 blood money", Dialog("restock").textLabel.text);
             Click(Dialog("restock").button1);
             Engine.RunFrames(10);
+            // The product list already failed and is not asked for again: the flow waits behind the loading screen.
             Assert.Equal(5, game.Player.cashMoney);
             Assert.True(LoadingScreenController.ms_instance.gameObject.activeSelf);
         }

@@ -37,6 +37,7 @@ public static class BootstrapScene
         {
             Child(slider.transform, "Preview").AddComponent<UIFilledSprite>();
         }
+        guiControllers.controllerPrefabList.Select(p => p.GetComponent<NotificationController>()).First(c => c != null).notificationTextPrefab = Prefab(typeof(UI_NotificationLabel));
 
         var apocGUI = Engine.Placeholder(typeof(ApocGUI)).GetComponent<ApocGUI>();
         apocGUI.userInputDialogPrefab = Prefab(typeof(DialogBox));

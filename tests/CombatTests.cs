@@ -3,18 +3,15 @@ using System.Linq;
 using JsonFx.Json;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 [Collection("Game")]
 public class CombatTests
 {
     readonly GameFixture game;
-    readonly ITestOutputHelper output;
 
-    public CombatTests(GameFixture game, ITestOutputHelper output)
+    public CombatTests(GameFixture game)
     {
         this.game = game;
-        this.output = output;
     }
 
     static SerializedItemInstance Item(string id, int col, int row)
@@ -22,10 +19,10 @@ public class CombatTests
         return new SerializedItemInstance { itemTypeIDString = id, gridIndex = new GridIndex(col, row), hasBeenBuilt = true };
     }
 
-    /// <summary>The enemy base loaded as the map of an attack, as LoadMapState builds it.</summary>
+    /// <summary>The enemy base loaded as the map of an attack, as LoadMapState builds it, on a terrain of a fixed seed.</summary>
     void LoadEnemyBase(params SerializedItemInstance[] items)
     {
-        LoadMapState.LoadMapStateParameters.SetAttackParameters(new List<SerializedItemInstance>(items), game.Player.terrainParameters, new List<string>());
+        LoadMapState.LoadMapStateParameters.SetAttackParameters(new List<SerializedItemInstance>(items), new TileTerrain.GenerationParameters { randomSeed = 7 }, new List<string>());
         State.setState(LoadMapState.instance, null, true);
         Assert.True(game.RunUntil(() => State.currentState == LoadMapState.instance));
     }
@@ -47,18 +44,96 @@ public class CombatTests
     [Fact]
     public void InvadersSentAtABuildingWalkToItAndDestroyIt()
     {
-        LoadEnemyBase(JsonReader.Deserialize<SerializedItemInstance[]>(JsonWriter.Serialize(game.Player.itemInstances)));
-        output.WriteLine(string.Join(", ", Combat.Defenders.Items.Select(d => d.name + d.transform.position)));
+        LoadEnemyBase(PlayersBase());
         ItemInstance factory = Combat.Defenders.Items.First(d => d.Properties == Model.hardcodedGUIDs.getScrapFactoryProperty());
         Vector3 start = factory.GetCenterPosition() + new Vector3(-15f, 0f, -15f);
         for (int i = 0; i < 3; i++) Spawn("trooper_1", ArmyName.Invaders, start + new Vector3(i, 0f, 0f));
         foreach (ItemInstance u in Combat.Invaders.Items) u.SetTarget(factory, true);
-        for (int i = 0; i < 40 && !factory.IsDead; i++)
+        Assert.True(game.RunUntil(() => factory.IsDead, 900));
+        Assert.DoesNotContain(factory, Combat.Defenders.Items);
+        GoHome();
+    }
+
+    static string TerrainFor(int seed)
+    {
+        TileTerrain terrain = TileTerrain.Instance;
+        terrain.LoadTerrain(new TileTerrain.GenerationParameters { randomSeed = seed });
+        var roads = new System.Text.StringBuilder();
+        for (int x = -30; x < 30; x++)
+            for (int z = -30; z < 30; z++)
+                roads.Append(terrain.IsRoadAt(new Vector3(x + 0.5f, 0f, z + 0.5f)) ? '#' : '.');
+        return string.Join("", terrain.m_corners) + "|" + string.Join(",", terrain.m_edges) + "|" + string.Join(" ", terrain.RoadEnds.Select(r => r.position)) + "|" + roads;
+    }
+
+    [Fact]
+    public void TerrainIsTheSameForTheSameSeedAndItsRoadsAreNeverOwned()
+    {
+        TileTerrain.GenerationParameters home = game.Player.terrainParameters;
+        try
         {
-            game.RunUntil(() => factory.IsDead, 30);
-            output.WriteLine(string.Join(" | ", Combat.Invaders.Items.Select(u => u.transform.position + " t=" + (u.CurrentTarget ? u.CurrentTarget.name : "-"))) + " hp " + factory.mortal.CurrentHealth);
+            string first = TerrainFor(1234);
+            string other = TerrainFor(4321);
+            Assert.Equal(first, TerrainFor(1234));
+            Assert.NotEqual(first, other);
+
+            GridSpace grid = GridSpace.Instance;
+            int roads = 0, land = 0;
+            for (int col = 0; col < grid.NumCols; col++)
+                for (int row = 0; row < grid.NumRows; row++)
+                    if (grid.IsDefaultGridIndex(col, row))
+                    {
+                        bool road = TileTerrain.Instance.IsRoadAt(grid.GetGridPos(col, row, false));
+                        Assert.Equal(!road, grid.IsOwnedGridIndex(col, row));
+                        if (road) roads++; else land++;
+                    }
+            Assert.True(roads > 0 && land > 0);
         }
-        Assert.True(factory.IsDead);
+        finally
+        {
+            TileTerrain.Instance.LoadTerrain(home, true);
+        }
+    }
+
+    SerializedItemInstance[] PlayersBase(params SerializedItemInstance[] extra)
+    {
+        return JsonReader.Deserialize<SerializedItemInstance[]>(JsonWriter.Serialize(game.Player.itemInstances)).Concat(extra).ToArray();
+    }
+
+    [Fact]
+    public void TurretShootsTheInvaderInRangeAndLeavesTheOthers()
+    {
+        GridIndex spot = GridSpace.Instance.GetGridIndex(new Vector3(-15f, 0f, -15f));
+        LoadEnemyBase(PlayersBase(Item("gun_turret_1", spot.col, spot.row)));
+        ItemInstance turret = Combat.Defenders.Items.Single(d => d.Properties.itemId.DefinitionID == "gun_turret_1");
+        Vector3 at = turret.GetCenterPosition();
+        var far = new List<ItemInstance>();
+        for (int i = 0; i < 4; i++) far.Add(Spawn("trooper_1", ArmyName.Invaders, at + new Vector3(20f + i, 0f, 0f)));
+        ItemInstance near = Spawn("trooper_1", ArmyName.Invaders, at + new Vector3(0f, 0f, 6f));
+
+        Assert.True(game.RunUntil(() => near.IsDead, 600));
+        game.RunUntil(() => false, 90);
+        Assert.All(far, u => Assert.Equal(100, u.mortal.CurrentHealth));
+        Assert.Null(turret.CurrentTarget);
+        GoHome();
+    }
+
+    [Fact]
+    public void InvadersFromOutsideTheWallsGoAroundThem()
+    {
+        LoadEnemyBase(PlayersBase());
+        ItemInstance factory = Combat.Defenders.Items.First(d => d.Properties == Model.hardcodedGUIDs.getScrapFactoryProperty());
+        ItemInstance trooper = Spawn("trooper_1", ArmyName.Invaders, new Vector3(-35f, 0f, 10f));
+        Placeable wall;
+        Assert.True(GridNav.CheckForObstruction(trooper.transform.position, factory.GetCenterPosition(), true, null, out wall));
+        trooper.SetTarget(factory, true);
+        bool crossed = false;
+        Assert.True(game.RunUntil(() =>
+        {
+            Placeable on = GridSpace.Instance.GetGridObject(trooper.transform.position);
+            crossed |= on != null && Util.HasTag(on.me.Properties.itemTags, ItemTags.Wall);
+            return factory.IsDead;
+        }, 1800));
+        Assert.False(crossed);
         GoHome();
     }
 }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using JsonFx.Json;
 using UnityEngine;
+using BTree;
 using Xunit;
 
 [Collection("Game")]
@@ -135,5 +136,56 @@ public class CombatTests
         }, 1800));
         Assert.False(crossed);
         GoHome();
+    }
+
+    /// <summary>An action that reports the status its update argument names.</summary>
+    public class FixedStatus : IAction
+    {
+        public bool CanStart(GameObject caller) { return true; }
+        public bool Start(GameObject caller, ActionNodeArguments args) { return true; }
+        public Status Update(GameObject caller, float deltaTime, ActionNodeArguments args) { return (Status)args.intArg; }
+        public bool Stop(GameObject caller, ActionNodeArguments args) { return true; }
+    }
+
+    static Node Act(Status status)
+    {
+        var node = new Node(NodeType.Action) { actionClassName = typeof(FixedStatus).AssemblyQualifiedName };
+        node.updateArgs.intArg = (int)status;
+        Assert.True(node.InitAction(null));
+        return node;
+    }
+
+    static Node Parent(NodeType type, params Node[] children)
+    {
+        var node = new Node(type);
+        node.Children.AddRange(children);
+        return node;
+    }
+
+    [Fact]
+    public void BehaviourTreeNodesCombineTheirChildrensStatus()
+    {
+        Node remap = Parent(NodeType.Decorator, Act(Status.Failure));
+        remap.decoratorType = DecoratorType.AlterStatus;
+        remap.statusMap = new[] { Status.Running, Status.Failure, Status.Success, Status.Error };
+        Assert.Equal(Status.Success, remap.Update(null, 0f));
+
+        Assert.Equal(Status.Success, Parent(NodeType.Selector, Act(Status.Failure), Act(Status.Success)).Update(null, 0f));
+        Assert.Equal(Status.Failure, Parent(NodeType.Selector, Act(Status.Failure), Act(Status.Failure)).Update(null, 0f));
+
+        Node sequence = Parent(NodeType.Sequence, Act(Status.Success), Act(Status.Success));
+        Assert.Equal(Status.Running, sequence.Update(null, 0f));
+        Assert.Equal(Status.Success, sequence.Update(null, 0f));
+        Assert.Equal(Status.Failure, Parent(NodeType.Sequence, Act(Status.Failure), Act(Status.Success)).Update(null, 0f));
+
+        Node parallel = Parent(NodeType.Parallel, Act(Status.Running), Act(Status.Failure));
+        parallel.m_failurePolicy = Node.Policy.Any;
+        parallel.m_successPolicy = Node.Policy.All;
+        Assert.Equal(Status.Failure, parallel.Update(null, 0f));
+
+        var tree = new BTree.Tree();
+        tree.Root.Children.Add(Act(Status.Error));
+        Assert.False(tree.Update(null, 0f));
+        Assert.False(new Node(NodeType.Action) { actionClassName = "Action_NoSuchThing" }.InitAction(null));
     }
 }

@@ -106,4 +106,19 @@ public class ReplayTests
         Factory().NeedsRepair = false;
         Model.model.save();
     }
+
+    [Fact]
+    public void ReplayThatCannotBeLoadedLeavesThePlayerHomeWithAnApology()
+    {
+        // A version this game can't read, and a tape the server doesn't have.
+        foreach (var (url, version) in new[] { (game.Server.BaseUrl + "replays/0", 1), (game.Server.BaseUrl + "replays/999", 6) })
+        {
+            Replay.Launch(url, version, false, null);
+            DialogBox sorry = null;
+            Assert.True(game.RunUntil(() => (sorry = OpenDialog("Sorry")) != null, 300));
+            Assert.Same(HomeState.instance, State.currentState);
+            UICamera.Click(sorry.button1.gameObject);
+            Assert.True(game.RunUntil(() => OpenDialog("Sorry") == null));
+        }
+    }
 }

@@ -83,10 +83,7 @@ public class ItemInstanceManager
 		if (props.isMobile)
 		{
 			go.AddComponent<NavMeshAgent>();
-			if (!props.Mobile.IsFlying)
-			{
-				go.AddComponent<GridAgent>();
-			}
+			go.AddComponent<GridAgent>();
 			modules.Add(go.AddComponent<Mobile>());
 		}
 		if (props.Autonomous.IsAutonomous)

@@ -52,6 +52,7 @@ public class CombatTests
         foreach (ItemInstance u in Combat.Invaders.Items) u.SetTarget(factory, true);
         Assert.True(game.RunUntil(() => factory.IsDead, 900));
         Assert.DoesNotContain(factory, Combat.Defenders.Items);
+        Assert.Equal(1, Combat.Invaders.Items.Sum(u => u.attacker.howManyOfTypesKilled.GetValueOrDefault(factory.Properties.itemId.DefinitionID)));
         GoHome();
     }
 
@@ -115,6 +116,24 @@ public class CombatTests
         game.RunUntil(() => false, 90);
         Assert.All(far, u => Assert.Equal(100, u.mortal.CurrentHealth));
         Assert.Null(turret.CurrentTarget);
+        GoHome();
+    }
+
+    [Fact]
+    public void DamageIsCutByTheTargetsResistanceToTheWeaponButNeverBelowOne()
+    {
+        GridIndex spot = GridSpace.Instance.GetGridIndex(new Vector3(-15f, 0f, -15f));
+        LoadEnemyBase(PlayersBase(Item("gun_turret_1", spot.col, spot.row)));
+        Mortal turret = Combat.Defenders.Items.Single(d => d.Properties.itemId.DefinitionID == "gun_turret_1").mortal;
+        Attacker rifle = Spawn("trooper_1", ArmyName.Invaders, new Vector3(-40f, 0f, 40f)).attacker;
+        int health = turret.CurrentHealth;
+
+        turret.TakeDamage(50, turret.me.GetHitboxCenter(), rifle);
+        Assert.Equal(health - 25, turret.CurrentHealth);
+        turret.TakeDamage(1, turret.me.GetHitboxCenter(), rifle);
+        Assert.Equal(health - 26, turret.CurrentHealth);
+        turret.TakeDamage(50, turret.me.GetHitboxCenter());
+        Assert.Equal(health - 76, turret.CurrentHealth);
         GoHome();
     }
 

@@ -28,14 +28,46 @@ public static class BootstrapScene
         guiControllers.controllerPrefabList = typeof(GUIController).Assembly.GetTypes()
             .Where(t => t.IsSubclassOf(typeof(GUIController)) && !t.IsAbstract)
             .Select(t => Engine.Placeholder(t, null, true)).ToList();
+        var home = Controller<HomeController>(guiControllers);
+        home.menuOptions.menuButton = home.menuOptionsButton;
+        home.buildOptions.menuButton = home.buildOptionsButton;
+        home.menuOptionsButton.gameObject.AddComponent<MissionListenerWidget>();
+        home.buildOptionsButton.gameObject.AddComponent<MissionListenerWidget>();
         foreach (var group in guiControllers.controllerPrefabList.SelectMany(p => p.GetComponentsInChildren<MenuOptionsGroup>(true)))
         {
             group.menuOptionPrefab = Prefab(typeof(UIBasicButton));
+            group.menuButton.transform.parent = group.transform.parent;
         }
-        var hud = guiControllers.controllerPrefabList.Select(p => p.GetComponent<ResourceHUDController>()).First(c => c != null);
+        var hud = Controller<ResourceHUDController>(guiControllers);
         foreach (var slider in new[] { hud.oilSlider, hud.scrapSlider, hud.energySlider })
         {
             Child(slider.transform, "Preview").AddComponent<UIFilledSprite>();
+        }
+
+        hud.scrapButton.gameObject.AddComponent<Animation>();
+        hud.oilButton.gameObject.AddComponent<Animation>();
+        Controller<NotificationController>(guiControllers).notificationTextPrefab = Prefab(typeof(UI_NotificationLabel));
+        var build = Controller<BuildController>(guiControllers);
+        build.resourceShop = Resources.Load<ShopPlacementConfiguration>("Definitions/ShopPlacementConfiguration/ResourceShop");
+        build.turretShop = Resources.Load<ShopPlacementConfiguration>("Definitions/ShopPlacementConfiguration/DefenseShop");
+        build.buildingShop = Resources.Load<ShopPlacementConfiguration>("Definitions/ShopPlacementConfiguration/CombatShop");
+        build.dragPanel.gameObject.AddComponent<UIDraggablePanel>();
+        build.buildingList.listItemPrefab = Prefab(typeof(ItemDisplayButton));
+        build.buildingList.listItemPrefab.AddComponent<UI_UnitListItem>();
+
+        foreach (var menu in guiControllers.controllerPrefabList.Select(p => p.GetComponent<MenuController>()).Where(m => m != null && m.startMenuPage != null && m.startMenuPage.GetType() == typeof(MenuPage)))
+        {
+            menu.startMenuPage = null;
+        }
+        var details = Controller<BuildingDetailMenuController>(guiControllers);
+        details.detailsPage = Page<BuildingDetailMenu_Details>(details);
+        details.equipmentPage = Page<BuildingDetailMenu_Equipment>(details);
+        details.scrapPage = Page<BuildingDetailMenu_Scrap>(details);
+        details.trainingPage = Page<BuildingDetailMenu_Training>(details);
+        details.upgradePage = Page<BuildingDetailMenu_Upgrade>(details);
+        foreach (var panel in guiControllers.controllerPrefabList.SelectMany(p => p.GetComponentsInChildren<ItemDetailPanel>(true)))
+        {
+            Child(panel.summaryLabelParent.transform, "Label").AddComponent<UILabel>();
         }
 
         var apocGUI = Engine.Placeholder(typeof(ApocGUI)).GetComponent<ApocGUI>();
@@ -54,12 +86,19 @@ public static class BootstrapScene
 
         var camera = Engine.Placeholder(typeof(BlurAndPause), "Main Camera");
         camera.GetComponent<BlurAndPause>().enabled = false;
-        camera.AddComponent<Camera>();
+        camera.AddComponent<Camera>().fieldOfView = 15f;
         camera.AddComponent<CameraControl>();
-        Engine.Placeholder(typeof(Camera), "GUICamera").AddComponent<UICamera>();
+        camera.transform.position = new Vector3(100f, 100f, -100f);
+        camera.transform.rotation = Quaternion.Euler(35.26f, -45f, 0f);
+        Engine.Placeholder(typeof(Camera), "GUICamera").AddComponent<UICamera>().eventReceiverMask = 1 << LayerMask.NameToLayer("ngui 2D");
         var gridSpace = Engine.Placeholder(typeof(GridSpace)).GetComponent<GridSpace>();
         gridSpace.clickTargetPrefab = Prefab(typeof(GroundClickTarget));
         gridSpace.clickTargetPrefab.AddComponent<ItemInstance>();
+        var loot = gridSpace.collectIconPrefab.lootEffect;
+        loot.gameObject.AddComponent<Animation>();
+        loot.lootSprite.gameObject.AddComponent<SpriteScale>();
+        loot.lootSprite.lootSprites = Enum.GetNames(typeof(LootEffect.LootType));
+        gridSpace.gameObject.layer = LayerMask.NameToLayer("Grid");
         ((BoxCollider)gridSpace.collider).size = new Vector3(300f, 1f, 300f);
         gridSpace.wallProperties = new[] { Resources.Load<ItemStaticProperties>("Definitions/BuildingStaticProperties/Wall") };
         var terrain = Engine.Placeholder(typeof(TileTerrain)).GetComponent<TileTerrain>();
@@ -72,6 +111,18 @@ public static class BootstrapScene
         var splash = Engine.Placeholder(typeof(SplashScreen));
         splash.AddComponent<GUITexture>();
         Engine.Placeholder(typeof(KillMe));
+    }
+
+    static T Controller<T>(GUIControllers controllers) where T : Component
+    {
+        return controllers.controllerPrefabList.Select(p => p.GetComponent<T>()).First(c => c != null);
+    }
+
+    static T Page<T>(Component menu) where T : Component
+    {
+        var page = Prefab(typeof(T));
+        page.transform.parent = menu.transform;
+        return page.GetComponent<T>();
     }
 
     static GameObject Child(Transform parent, string name)

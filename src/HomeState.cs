@@ -44,6 +44,11 @@ public class HomeState : StateBase {
 		home.OnSelectBuildings = delegate { State.setState(BuildState.instance); };
 		home.OnSelectStore = ShowStoreMenu;
 		home.OnSelectAttack = delegate { GUIControllers.GetController<MatchmakingMenuController>().Show(true); };
+		buildingPopup.EnteringBuildingMenu = delegate(MenuController menu) { menu.Show(true); };
+		buildingPopup.OnCloseButton = delegate {
+			DeselectBuilding(false);
+			home.OnClosePopupController();
+		};
 		ShowHomeScreen(true);
 		GUIControllers.GetController<ResourceHUDController>().Show(true);
 		CameraControl.AllowDrag = true;
@@ -121,7 +126,10 @@ public class HomeState : StateBase {
 
 	public override bool handleClick(Vector2 cursorPos, Vector3 worldPos) {
 		Placeable placeable = GridSpace.Instance.GetGridObject(worldPos);
-		if (placeable != null) {
+		Generator generator = placeable != null ? placeable.me.generator : null;
+		if (generator != null && generator.generationContract != null && generator.generationContract.stored > 0) {
+			generator.CollectResources();
+		} else if (placeable != null) {
 			SelectBuilding(placeable, false);
 		} else {
 			DeselectBuilding(true);

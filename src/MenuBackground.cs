@@ -39,7 +39,10 @@ public class MenuBackground : GUIController
 			// later show.
 			numShowing = Mathf.Max(numShowing-1,0);
 			if(numShowing>0)
+			{
+				BlurAndPause.Show(false);
 				return;
+			}
 		}
 
 

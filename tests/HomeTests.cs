@@ -1,0 +1,415 @@
+using System;
+using System.Linq;
+using JsonFx.Json;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The home base as the player works it: menus, taps, building, moving, timers, collecting, upgrading, selling,
+/// training and equipment.
+/// </summary>
+[Collection("Game")]
+public class HomeTests : IDisposable
+{
+    readonly GameFixture game;
+
+    public HomeTests(GameFixture game)
+    {
+        this.game = game;
+        Assert.Same(HomeState.instance, State.currentState);
+        // The day's login bonus pops up over the base once the home sync answers; the player claims it first.
+        var bonus = Gui<DailyLoginBonusController>();
+        if (game.RunUntil(() => bonus.gameObject.activeSelf, 30))
+        {
+            Click(bonus.claimButton);
+        }
+        Assert.False(bonus.gameObject.activeSelf);
+    }
+
+    public void Dispose()
+    {
+        SimpleContractInstanceHandler.timeScale = 1f;
+        foreach (DialogBox box in UnityEngine.Object.FindObjectsOfType(typeof(DialogBox)).Cast<DialogBox>().Where(b => b.gameObject.activeInHierarchy))
+        {
+            box.Close();
+        }
+        if (State.currentState != HomeState.instance)
+        {
+            State.setState(HomeState.instance);
+        }
+        HomeState.instance.DeselectBuilding(true);
+        game.RunUntil(() => State.currentState == HomeState.instance, 30);
+        game.RunUntil(() => false, 15);
+    }
+
+    Player player => game.Player;
+
+    static T Gui<T>() where T : GUIController => GUIControllers.GetController<T>();
+
+    static ItemStaticProperties Props(string name) => Resources.Load<ItemStaticProperties>("Definitions/BuildingStaticProperties/" + name);
+
+    void Run(int frames = 12) => game.RunUntil(() => false, frames);
+
+    void Click(Component button)
+    {
+        Assert.True(button.gameObject.activeInHierarchy, button.name + " is not on screen:" + string.Concat(Enumerable.Repeat(0, 1).SelectMany(_ => Parents(button.transform))));
+        UICamera.Click(button.gameObject);
+        Run();
+    }
+
+    static System.Collections.Generic.IEnumerable<string> Parents(Transform t)
+    {
+        for (; t != null; t = t.parent) yield return " " + t.name + "=" + t.gameObject.activeSelf;
+    }
+
+    /// <summary>Opens a fold-out home menu; one an earlier visit left marked open behind the hidden panel takes a second tap.</summary>
+    void Unfold(MenuOptionsGroup group, UIBasicButton button)
+    {
+        if (group.isUnfolded && !group.gameObject.activeInHierarchy)
+        {
+            Click(button);
+        }
+        if (!group.isUnfolded)
+        {
+            Click(button);
+        }
+    }
+
+    void Tap(Vector2 screen)
+    {
+        FingerGestures.Raise(new TapGesture { Position = screen });
+        Run(5);
+    }
+
+    static Vector2 ScreenPosWhere(Func<Vector3, bool> fits)
+    {
+        for (int y = Screen.height / 48; y < Screen.height; y += Screen.height / 48)
+        {
+            for (int x = Screen.width / 48; x < Screen.width; x += Screen.width / 48)
+            {
+                var screen = new Vector2(x, y);
+                if (fits(GridSpace.Instance.ScreenToGridWorldPos(screen)))
+                {
+                    return screen;
+                }
+            }
+        }
+        throw new InvalidOperationException("no such place on screen " + Camera.main.transform.position + " " + string.Join(";", GridSpace.Instance.GridObjects.Where(p => p.gridWidth > 1).Select(p => p.name + p.gridIndex.col + "," + p.gridIndex.row + " " + (GridSpace.Instance.GetGridObject(p.gridIndex) == p))));
+    }
+
+    static Vector2 ScreenPosOf(Placeable building) => ScreenPosWhere(w => GridSpace.Instance.GetGridObject(w) == building);
+
+    static Vector2 FreeScreenPosFor(Placeable building) => ScreenPosWhere(w => GridSpace.Instance.CanPlaceOnGrid(building, w));
+
+    static DialogBox OpenDialog() => UnityEngine.Object.FindObjectsOfType(typeof(DialogBox)).Cast<DialogBox>().FirstOrDefault(b => b.gameObject.activeInHierarchy);
+
+    static Placeable OnBase(ItemStaticProperties props) => GridSpace.Instance.GridObjects.First(p => p.me.Properties == props);
+
+    static PlayerVO LocalSave() => JsonReader.Deserialize<PlayerVO>(PlayerPrefs.GetString(PlayerSerializationHelper.PLAYER_DATA_KEY));
+
+    /// <summary>Buys and places a building through the placement screen, with the scrap it costs given first.</summary>
+    ItemInstance Build(ItemStaticProperties props)
+    {
+        player.scrap = Math.Max(player.scrap, props.Cost.scrap);
+        PlaceBuildingState.PlaceNewBuilding(props);
+        Run(3);
+        var building = UnityEngine.Object.FindObjectsOfType(typeof(Placeable)).Cast<Placeable>().First(p => p.me.Properties == props && !GridSpace.Instance.ObjectIsOnGrid(p));
+        Tap(FreeScreenPosFor(building));
+        Click(Gui<PlacementController>().acceptButton);
+        Assert.Same(HomeState.instance, State.currentState);
+        return building.me;
+    }
+
+    /// <summary>Takes a building a test put up off the base again, as if it had never been bought.</summary>
+    void Demolish(ItemInstance building)
+    {
+        GridSpace.Instance.RemoveFromGrid(building.placeable);
+        player.itemInstances.Remove(building.getSerializedVersion());
+        UnityEngine.Object.Destroy(building.gameObject);
+        player.UpdateResourceCaps();
+        Model.model.save();
+        Run(2);
+    }
+
+    // J9
+    [Fact]
+    public void HomeScreenButtonsOpenTheirMenus()
+    {
+        var home = Gui<HomeController>();
+        Unfold(home.buildOptions, home.buildOptionsButton);
+        Click(home.buildOptions.GetButtonWithIndex(0));
+        Assert.Same(BuildState.instance, State.currentState);
+        var shop = Gui<BuildController>();
+        Assert.Equal(new[] { "Scrap Factory", "Storage Yard" }, shop.buildingList.listItems.Where(i => i.gameObject.activeSelf).Select(i => i.unitInfo.itemId.Name));
+        Assert.False(home.gameObject.activeSelf && home.buildOptions.isUnfolded);
+
+        State.setState(HomeState.instance);
+        Run();
+        Unfold(home.menuOptions, home.menuOptionsButton);
+        Click(home.menuOptions.GetButtonWithIndex(2));
+        Assert.True(Gui<SettingsMenuController>().gameObject.activeSelf);
+        Gui<SettingsMenuController>().Close();
+    }
+
+    // J10
+    [Fact]
+    public void TapsGoToTheStateUnderTheFingerAndDragsPanTheCamera()
+    {
+        var commandCenter = OnBase(Model.hardcodedGUIDs.getCommandCenterProperty());
+        Tap(ScreenPosOf(commandCenter));
+        var popup = Gui<BuildingPopupController>();
+        Assert.True(popup.gameObject.activeSelf);
+        Assert.Same(commandCenter.me, popup.selectedBuilding);
+
+        Tap(ScreenPosWhere(w => GridSpace.Instance.GetGridObject(w) == null));
+        Assert.Null(popup.selectedBuilding);
+
+        Transform camera = Camera.main.transform;
+        Vector3 start = camera.position;
+        try
+        {
+            Input.mousePosition = new Vector3(600f, 300f, 0f);
+            Input.mouseButtons.Add(0);
+            Run(2);
+            Input.mousePosition = new Vector3(700f, 300f, 0f);
+            Run(2);
+        }
+        finally
+        {
+            Input.mouseButtons.Remove(0);
+        }
+        Run(30);
+        Assert.NotEqual(start, camera.position);
+        camera.position = start;
+    }
+
+    // J11
+    [Fact]
+    public void BuyingFromTheShopPlacesTheBuildingAndChargesIt()
+    {
+        var props = Props("ScrapFactory");
+        long scrap = player.scrap;
+        player.scrap = Math.Max(scrap, props.Cost.scrap);
+        long before = player.scrap;
+        int count = player.GetCountOfItemPlayerOwns(props);
+        var home = Gui<HomeController>();
+        Unfold(home.buildOptions, home.buildOptionsButton);
+        Click(home.buildOptions.GetButtonWithIndex(0));
+        Click(Gui<BuildController>().buildingList.listItems.First(i => i.unitInfo == props));
+        Click(Gui<BuildingPreviewController>().itemDetailPanel.mainButton);
+        Assert.Same(PlaceBuildingState.instance, State.currentState);
+        var building = UnityEngine.Object.FindObjectsOfType(typeof(Placeable)).Cast<Placeable>().First(p => p.me.Properties == props && !GridSpace.Instance.ObjectIsOnGrid(p));
+        Tap(FreeScreenPosFor(building));
+        Click(Gui<PlacementController>().acceptButton);
+
+        Assert.Same(HomeState.instance, State.currentState);
+        Assert.Equal(before - props.Cost.scrap, player.scrap);
+        Assert.Same(building, GridSpace.Instance.GetGridObject(building.gridIndex));
+        Assert.Equal(count + 1, player.GetCountOfItemPlayerOwns(props));
+        Assert.Equal(count + 1, LocalSave().itemInstances.Count(i => i.itemTypeIDString == props.itemId.DefinitionID));
+        Assert.True(building.me.buildable.IsUnderConstruction());
+        Demolish(building.me);
+        player.scrap = scrap;
+    }
+
+    [Fact]
+    public void PurchaseIsRefusedForMissingLevelResourcesOrItems()
+    {
+        var yard = Props("StorageYard");
+        long scrap = player.scrap;
+        try
+        {
+            player.scrap = 0;
+            Assert.Equal(PurchaseStatus.NotEnoughScrap, ItemStaticProperties.buyItem(yard));
+            Assert.Equal(0, player.scrap);
+
+            player.scrap = yard.Cost.scrap;
+            yard.Prerequisites.levelRequirement = player.level + 1;
+            Assert.Equal(PurchaseStatus.NotEnoughLevel, ItemStaticProperties.checkPurchaseRequirements(yard, null));
+            yard.Prerequisites.levelRequirement = 0;
+
+            var commandCenter = Model.hardcodedGUIDs.getCommandCenterProperty();
+            Assert.True(Util.CheckPurchaseStatus(ItemStaticProperties.checkPurchaseRequirements(commandCenter, null), PurchaseStatus.MissingItem));
+
+            // In the placement screen a refused purchase leaves the building unbought and the player where they were.
+            yard.Prerequisites.levelRequirement = player.level + 1;
+            int count = player.itemInstances.Count;
+            PlaceBuildingState.PlaceNewBuilding(yard);
+            Run(3);
+            var building = UnityEngine.Object.FindObjectsOfType(typeof(Placeable)).Cast<Placeable>().First(p => p.me.Properties == yard && !GridSpace.Instance.ObjectIsOnGrid(p));
+            Tap(FreeScreenPosFor(building));
+            Click(Gui<PlacementController>().acceptButton);
+            Assert.Same(PlaceBuildingState.instance, State.currentState);
+            Assert.Equal(count, player.itemInstances.Count);
+        }
+        finally
+        {
+            yard.Prerequisites.levelRequirement = 0;
+            player.scrap = scrap;
+        }
+    }
+
+    // J12
+    [Fact]
+    public void SelectingABuildingOpensItsPopupAndMoveRelocatesIt()
+    {
+        var factory = OnBase(Props("ScrapFactory"));
+        GridIndex from = factory.gridIndex;
+        HomeState.instance.SelectBuilding(factory, false);
+        Run();
+        var popup = Gui<BuildingPopupController>();
+        Assert.Same(factory.me, popup.selectedBuilding);
+        Assert.True(popup.moveButton.gameObject.activeSelf);
+        Click(popup.moveButton);
+        Assert.Same(PlaceBuildingState.instance, State.currentState);
+
+        // Dropping it on the command center is refused; a free spot takes it.
+        var commandCenter = OnBase(Model.hardcodedGUIDs.getCommandCenterProperty());
+        Tap(ScreenPosOf(commandCenter));
+        Click(Gui<PlacementController>().acceptButton);
+        Assert.Same(PlaceBuildingState.instance, State.currentState);
+        Tap(ScreenPosWhere(w => GridSpace.Instance.CanPlaceOnGrid(factory, w) && GridSpace.Instance.GetGridIndex(w).col != from.col));
+        GridIndex to = factory.gridIndex;
+        Click(Gui<PlacementController>().acceptButton);
+
+        Assert.Same(HomeState.instance, State.currentState);
+        Assert.Same(factory, GridSpace.Instance.GetGridObject(to));
+        var saved = LocalSave().itemInstances.First(i => i.itemTypeIDString == factory.me.Properties.itemId.DefinitionID && (int)i.gridIndex.col == (int)to.col);
+        Assert.Equal((int)to.row, (int)saved.gridIndex.row);
+    }
+
+    [Fact]
+    public void CancellingAMovePutsTheBuildingBack()
+    {
+        var factory = OnBase(Props("ScrapFactory"));
+        GridIndex from = factory.gridIndex;
+        PlaceBuildingState.MoveBuilding(factory);
+        Run(3);
+        Tap(FreeScreenPosFor(factory));
+        Assert.NotEqual((int)from.col * 1000 + (int)from.row, (int)factory.gridIndex.col * 1000 + (int)factory.gridIndex.row);
+        Click(Gui<PlacementController>().cancelButton);
+        Assert.Same(HomeState.instance, State.currentState);
+        Assert.Same(factory, GridSpace.Instance.GetGridObject(from));
+    }
+
+    // J13
+    [Fact]
+    public void FinishNowCompletesConstructionForBloodMoney()
+    {
+        var yard = Build(Props("StorageYard"));
+        try
+        {
+            long cash = player.cashMoney;
+            Tap(ScreenPosOf(yard.placeable));
+            var popup = Gui<BuildingPopupController>();
+            Assert.True(popup.finishNowButton.gameObject.activeSelf);
+            int cost = int.Parse(popup.finishNowCost.text);
+            Assert.True(cost > 0);
+            Click(popup.finishNowButton);
+            Click(OpenDialog().button1);
+
+            Assert.Equal(cash - cost, player.cashMoney);
+            Assert.False(yard.buildable.IsUnderConstruction());
+            Assert.True(yard.getSerializedVersion().hasBeenBuilt);
+        }
+        finally
+        {
+            Demolish(yard);
+        }
+    }
+
+    [Fact]
+    public void ConstructionFinishesOnItsOwnAndRaisesTheStorageCap()
+    {
+        var yard = Build(Props("StorageYard"));
+        try
+        {
+            int maxScrap = player.maxScrap;
+            Assert.True(yard.buildable.IsUnderConstruction());
+            SimpleContractInstanceHandler.timeScale = 1000f;
+            Assert.True(game.RunUntil(() => !yard.buildable.IsUnderConstruction(), 3000));
+            Assert.True(yard.getSerializedVersion().hasBeenBuilt);
+            Assert.Equal(maxScrap + yard.Properties.Generator.scrapCapacity, player.maxScrap);
+        }
+        finally
+        {
+            SimpleContractInstanceHandler.timeScale = 1f;
+            Demolish(yard);
+        }
+    }
+
+    [Fact]
+    public void FinishNowWithoutEnoughBloodMoneyLeavesTheBuildingUnfinished()
+    {
+        var yard = Build(Props("StorageYard"));
+        long cash = player.cashMoney;
+        try
+        {
+            player.cashMoney = 0;
+            Tap(ScreenPosOf(yard.placeable));
+            Click(Gui<BuildingPopupController>().finishNowButton);
+            var box = OpenDialog();
+            if (box != null)
+            {
+                Click(box.button1);
+            }
+            Run(30);
+            Assert.True(yard.buildable.IsUnderConstruction());
+            Assert.Equal(0, player.cashMoney);
+        }
+        finally
+        {
+            player.cashMoney = cash;
+            Demolish(yard);
+        }
+    }
+
+    // J14
+    [Fact]
+    public void TheScrapFactoryProducesOverTimeAndTappingItCollects()
+    {
+        var factory = OnBase(Props("ScrapFactory")).me;
+        var generator = factory.generator;
+        long scrap = player.scrap;
+        try
+        {
+            SimpleContractInstanceHandler.timeScale = 1000f;
+            Assert.True(game.RunUntil(() => generator.generationContract.stored >= 20, 3000));
+            SimpleContractInstanceHandler.timeScale = 1f;
+            int stored = generator.generationContract.stored;
+            player.scrap = 0;
+            Tap(ScreenPosOf(factory.placeable));
+            Assert.Equal(stored, player.scrap);
+            Assert.Equal(0, generator.generationContract.stored);
+        }
+        finally
+        {
+            SimpleContractInstanceHandler.timeScale = 1f;
+            player.scrap = scrap;
+        }
+    }
+
+    [Fact]
+    public void ProductionStopsAtTheFactoryCapacityAndCollectingStopsAtTheStorageCap()
+    {
+        var factory = OnBase(Props("ScrapFactory")).me;
+        var generator = factory.generator;
+        int capacity = factory.Properties.Generator.scrapCapacity;
+        long scrap = player.scrap;
+        try
+        {
+            generator.generationContract.stored = capacity - 5;
+            generator.ForceGenerateResources();
+            Assert.Equal(capacity, generator.generationContract.stored);
+
+            player.scrap = player.maxScrap - 10;
+            generator.CollectResources();
+            Assert.Equal(player.maxScrap, player.scrap);
+            Assert.Equal(0, generator.generationContract.stored);
+        }
+        finally
+        {
+            player.scrap = scrap;
+        }
+    }
+}

@@ -52,8 +52,7 @@ public static class BootstrapScene
         build.turretShop = Resources.Load<ShopPlacementConfiguration>("Definitions/ShopPlacementConfiguration/DefenseShop");
         build.buildingShop = Resources.Load<ShopPlacementConfiguration>("Definitions/ShopPlacementConfiguration/CombatShop");
         build.dragPanel.gameObject.AddComponent<UIDraggablePanel>();
-        build.buildingList.listItemPrefab = Prefab(typeof(ItemDisplayButton));
-        build.buildingList.listItemPrefab.AddComponent<UI_UnitListItem>();
+        build.buildingList.listItemPrefab = ListItemPrefab();
 
         foreach (var menu in guiControllers.controllerPrefabList.Select(p => p.GetComponent<MenuController>()).Where(m => m != null && m.startMenuPage != null && m.startMenuPage.GetType() == typeof(MenuPage)))
         {
@@ -65,6 +64,10 @@ public static class BootstrapScene
         details.scrapPage = Page<BuildingDetailMenu_Scrap>(details);
         details.trainingPage = Page<BuildingDetailMenu_Training>(details);
         details.upgradePage = Page<BuildingDetailMenu_Upgrade>(details);
+        var training = (BuildingDetailMenu_Training)details.trainingPage;
+        training.unitList.listItemPrefab = ListItemPrefab();
+        training.dragArea.AddComponent<UIDraggablePanel>();
+        training.unitQueue.firstItem.icon.gameObject.AddComponent<SpriteScale>();
         foreach (var panel in guiControllers.controllerPrefabList.SelectMany(p => p.GetComponentsInChildren<ItemDetailPanel>(true)))
         {
             Child(panel.summaryLabelParent.transform, "Label").AddComponent<UILabel>();
@@ -118,11 +121,20 @@ public static class BootstrapScene
         return controllers.controllerPrefabList.Select(p => p.GetComponent<T>()).First(c => c != null);
     }
 
-    static T Page<T>(Component menu) where T : Component
+    static T Page<T>(MenuController menu) where T : MenuPage
     {
-        var page = Prefab(typeof(T));
+        var page = Prefab(typeof(T)).GetComponent<T>();
         page.transform.parent = menu.transform;
-        return page.GetComponent<T>();
+        page.menuController = menu;
+        return page;
+    }
+
+    /// <summary>A store tile: the item button and the list entry carrying it.</summary>
+    static GameObject ListItemPrefab()
+    {
+        var item = Prefab(typeof(ItemDisplayButton));
+        item.AddComponent<UI_UnitListItem>().background = Child(item.transform, "background").AddComponent<UISprite>();
+        return item;
     }
 
     static GameObject Child(Transform parent, string name)

@@ -38,6 +38,12 @@ public class HomeTests : IDisposable
             State.setState(HomeState.instance);
         }
         HomeState.instance.DeselectBuilding(true);
+        var details = Gui<BuildingDetailMenuController>();
+        if (details.gameObject.activeSelf)
+        {
+            details.Close();
+        }
+        CameraControl.Instance.LookAtPosition(Vector3.zero, 30f);
         game.RunUntil(() => State.currentState == HomeState.instance, 30);
         game.RunUntil(() => false, 15);
     }
@@ -410,6 +416,117 @@ public class HomeTests : IDisposable
         finally
         {
             player.scrap = scrap;
+        }
+    }
+
+    /// <summary>Puts up a building and lets its construction run out.</summary>
+    ItemInstance BuildAndFinish(ItemStaticProperties props)
+    {
+        var building = Build(props);
+        SimpleContractInstanceHandler.timeScale = 1000f;
+        Assert.True(game.RunUntil(() => !building.buildable.IsUnderConstruction(), 3000));
+        SimpleContractInstanceHandler.timeScale = 1f;
+        return building;
+    }
+
+    // J15
+    [Fact]
+    public void UpgradingABuildingChargesTheNextLevelAndRebuildsItInPlace()
+    {
+        var yard = BuildAndFinish(Props("StorageYard"));
+        var next = yard.Properties.upgradesTo;
+        GridIndex at = yard.placeable.gridIndex;
+        long scrap = player.scrap;
+        player.scrap = Math.Max(scrap, next.Cost.scrap);
+        long before = player.scrap;
+        int count = player.itemInstances.Count;
+        ItemInstance upgraded = null;
+        try
+        {
+            HomeState.instance.SelectBuilding(yard.placeable, false);
+            Run();
+            Click(Gui<BuildingPopupController>().upgradeButton);
+            var details = Gui<BuildingDetailMenuController>();
+            if (details.gameObject.activeSelf)
+            {
+                Click(details.itemDetailPanelSmall.mainButton);
+            }
+            Run();
+            var onGrid = GridSpace.Instance.GetGridObject(at);
+            upgraded = onGrid.me;
+            Assert.Same(next, upgraded.Properties);
+            Assert.Equal(before - next.Cost.scrap, player.scrap);
+            Assert.Equal(count, player.itemInstances.Count);
+            Assert.True(upgraded.buildable.IsUnderConstruction());
+        }
+        finally
+        {
+            player.scrap = scrap;
+            Demolish(upgraded ?? yard);
+        }
+    }
+
+    // J16
+    [Fact]
+    public void ScrappingABuildingRefundsPartOfItsCostAndRemovesIt()
+    {
+        var props = Props("StorageYard");
+        var yard = BuildAndFinish(props);
+        GridIndex at = yard.placeable.gridIndex;
+        int count = player.GetCountOfItemPlayerOwns(props);
+        long scrap = player.scrap;
+        player.scrap = 0;
+        try
+        {
+            HomeState.instance.SelectBuilding(yard.placeable, false);
+            Run();
+            Click(Gui<BuildingPopupController>().scrapButton);
+            Click(Gui<BuildingDetailMenuController>().itemDetailPanelSmall.mainButton);
+            Run(30);
+
+            Assert.Equal((long)(props.Cost.scrap * props.Scrappable.percentageResourcesReturned), player.scrap);
+            Assert.Null(GridSpace.Instance.GetGridObject(at));
+            Assert.Equal(count - 1, player.GetCountOfItemPlayerOwns(props));
+            Assert.False(Gui<BuildingDetailMenuController>().gameObject.activeSelf);
+        }
+        finally
+        {
+            player.scrap = scrap;
+        }
+    }
+
+    // J17
+    [Fact]
+    public void TrainingAUnitChargesItAndAddsItToTheArmyWhenDone()
+    {
+        var barracks = BuildAndFinish(Props("Barracks"));
+        var unit = Util.GetShopList(barracks.Properties.Inspectable.shopPlacementConfig)[0];
+        long scrap = player.scrap;
+        player.scrap = Math.Max(scrap, unit.Cost.scrap);
+        long before = player.scrap;
+        int units = player.GetAvailableUnitCount(unit);
+        try
+        {
+            HomeState.instance.SelectBuilding(barracks.placeable, false);
+            Run();
+            Click(Gui<BuildingPopupController>().trainButton);
+            var training = (BuildingDetailMenu_Training)Gui<BuildingDetailMenuController>().trainingPage;
+            Click(training.itemDetailPanel.mainButton);
+
+            Assert.Equal(before - unit.Cost.scrap, player.scrap);
+            var queue = barracks.GetComponent<Inspectable>();
+            Assert.Equal(1, queue.unitQueue.Count);
+            SimpleContractInstanceHandler.timeScale = 1000f;
+            Assert.True(game.RunUntil(() => queue.unitQueue.Count == 0, 3000));
+            Assert.Equal(units + 1, player.GetAvailableUnitCount(unit));
+        }
+        finally
+        {
+            SimpleContractInstanceHandler.timeScale = 1f;
+            player.scrap = scrap;
+            player.AddAvailableUnits(unit, units - player.GetAvailableUnitCount(unit));
+            Gui<BuildingDetailMenuController>().Close();
+            Demolish(barracks);
         }
     }
 }

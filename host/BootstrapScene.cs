@@ -28,19 +28,24 @@ public static class BootstrapScene
         guiControllers.controllerPrefabList = typeof(GUIController).Assembly.GetTypes()
             .Where(t => t.IsSubclassOf(typeof(GUIController)) && !t.IsAbstract)
             .Select(t => Engine.Placeholder(t, null, true)).ToList();
+        var home = Controller<HomeController>(guiControllers);
+        home.menuOptions.menuButton = home.menuOptionsButton;
+        home.buildOptions.menuButton = home.buildOptionsButton;
+        home.menuOptionsButton.gameObject.AddComponent<MissionListenerWidget>();
+        home.buildOptionsButton.gameObject.AddComponent<MissionListenerWidget>();
         foreach (var group in guiControllers.controllerPrefabList.SelectMany(p => p.GetComponentsInChildren<MenuOptionsGroup>(true)))
         {
             group.menuOptionPrefab = Prefab(typeof(UIBasicButton));
+            group.menuButton.transform.parent = group.transform.parent;
         }
-        var hud = guiControllers.controllerPrefabList.Select(p => p.GetComponent<ResourceHUDController>()).First(c => c != null);
+        var hud = Controller<ResourceHUDController>(guiControllers);
         foreach (var slider in new[] { hud.oilSlider, hud.scrapSlider, hud.energySlider })
         {
             Child(slider.transform, "Preview").AddComponent<UIFilledSprite>();
         }
         foreach (var list in guiControllers.controllerPrefabList.SelectMany(p => p.GetComponentsInChildren<UI_UnitList>(true)))
         {
-            list.listItemPrefab = Prefab(typeof(ItemDisplayButton));
-            list.listItemPrefab.AddComponent<UI_UnitListItem>();
+            list.listItemPrefab = ListItemPrefab();
         }
         var store = Controller<StoreMenuController>(guiControllers);
         store.iapShop = Resources.Load<ShopPlacementConfiguration>("Definitions/ShopPlacementConfiguration/IAPShop");
@@ -69,14 +74,37 @@ public static class BootstrapScene
         alliance.createPage = Page<AllianceMenu_CreatePage>(alliance);
         alliance.changeSpecialtyPage = Page<AllianceMenu_ChangeSpecialtyPage>(alliance);
         alliance.leaveAlliancePage = Page<AllianceMenu_LeavePage>(alliance);
-        foreach (var page in alliance.GetComponentsInChildren<MenuPage>(true))
-        {
-            page.menuController = alliance;
-        }
         foreach (var list in guiControllers.controllerPrefabList.SelectMany(p => p.GetComponentsInChildren<UI_PlayerList>(true)))
         {
             list.playerListItemPrefab = Prefab(typeof(UI_PlayerListItem));
             list.gameObject.AddComponent<UIDraggablePanel>();
+        }
+
+        hud.scrapButton.gameObject.AddComponent<Animation>();
+        hud.oilButton.gameObject.AddComponent<Animation>();
+        var build = Controller<BuildController>(guiControllers);
+        build.resourceShop = Resources.Load<ShopPlacementConfiguration>("Definitions/ShopPlacementConfiguration/ResourceShop");
+        build.turretShop = Resources.Load<ShopPlacementConfiguration>("Definitions/ShopPlacementConfiguration/DefenseShop");
+        build.buildingShop = Resources.Load<ShopPlacementConfiguration>("Definitions/ShopPlacementConfiguration/CombatShop");
+        build.dragPanel.gameObject.AddComponent<UIDraggablePanel>();
+
+        foreach (var menu in guiControllers.controllerPrefabList.Select(p => p.GetComponent<MenuController>()).Where(m => m != null && m.startMenuPage != null && m.startMenuPage.GetType() == typeof(MenuPage)))
+        {
+            menu.startMenuPage = null;
+        }
+        var details = Controller<BuildingDetailMenuController>(guiControllers);
+        details.detailsPage = Page<BuildingDetailMenu_Details>(details);
+        details.equipmentPage = Page<BuildingDetailMenu_Equipment>(details);
+        details.scrapPage = Page<BuildingDetailMenu_Scrap>(details);
+        details.trainingPage = Page<BuildingDetailMenu_Training>(details);
+        details.upgradePage = Page<BuildingDetailMenu_Upgrade>(details);
+        var training = (BuildingDetailMenu_Training)details.trainingPage;
+        training.unitList.listItemPrefab = ListItemPrefab();
+        training.dragArea.AddComponent<UIDraggablePanel>();
+        training.unitQueue.firstItem.icon.gameObject.AddComponent<SpriteScale>();
+        foreach (var panel in guiControllers.controllerPrefabList.SelectMany(p => p.GetComponentsInChildren<ItemDetailPanel>(true)))
+        {
+            Child(panel.summaryLabelParent.transform, "Label").AddComponent<UILabel>();
         }
 
         var apocGUI = Engine.Placeholder(typeof(ApocGUI)).GetComponent<ApocGUI>();
@@ -95,12 +123,19 @@ public static class BootstrapScene
 
         var camera = Engine.Placeholder(typeof(BlurAndPause), "Main Camera");
         camera.GetComponent<BlurAndPause>().enabled = false;
-        camera.AddComponent<Camera>();
+        camera.AddComponent<Camera>().fieldOfView = 15f;
         camera.AddComponent<CameraControl>();
-        Engine.Placeholder(typeof(Camera), "GUICamera").AddComponent<UICamera>();
+        camera.transform.position = new Vector3(100f, 100f, -100f);
+        camera.transform.rotation = Quaternion.Euler(35.26f, -45f, 0f);
+        Engine.Placeholder(typeof(Camera), "GUICamera").AddComponent<UICamera>().eventReceiverMask = 1 << LayerMask.NameToLayer("ngui 2D");
         var gridSpace = Engine.Placeholder(typeof(GridSpace)).GetComponent<GridSpace>();
         gridSpace.clickTargetPrefab = Prefab(typeof(GroundClickTarget));
         gridSpace.clickTargetPrefab.AddComponent<ItemInstance>();
+        var loot = gridSpace.collectIconPrefab.lootEffect;
+        loot.gameObject.AddComponent<Animation>();
+        loot.lootSprite.gameObject.AddComponent<SpriteScale>();
+        loot.lootSprite.lootSprites = Enum.GetNames(typeof(LootEffect.LootType));
+        gridSpace.gameObject.layer = LayerMask.NameToLayer("Grid");
         ((BoxCollider)gridSpace.collider).size = new Vector3(300f, 1f, 300f);
         gridSpace.wallProperties = new[] { Resources.Load<ItemStaticProperties>("Definitions/BuildingStaticProperties/Wall") };
         var terrain = Engine.Placeholder(typeof(TileTerrain)).GetComponent<TileTerrain>();
@@ -120,11 +155,20 @@ public static class BootstrapScene
         return controllers.controllerPrefabList.Select(p => p.GetComponent<T>()).First(c => c != null);
     }
 
-    static T Page<T>(Component menu) where T : Component
+    static T Page<T>(MenuController menu) where T : MenuPage
     {
-        var page = Prefab(typeof(T));
+        var page = Prefab(typeof(T)).GetComponent<T>();
         page.transform.parent = menu.transform;
-        return page.GetComponent<T>();
+        page.menuController = menu;
+        return page;
+    }
+
+    /// <summary>A store tile: the item button and the list entry carrying it.</summary>
+    static GameObject ListItemPrefab()
+    {
+        var item = Prefab(typeof(ItemDisplayButton));
+        item.AddComponent<UI_UnitListItem>().background = Child(item.transform, "background").AddComponent<UISprite>();
+        return item;
     }
 
     static GameObject Child(Transform parent, string name)

@@ -107,6 +107,11 @@ public static class BootstrapScene
             Child(panel.summaryLabelParent.transform, "Label").AddComponent<UILabel>();
         }
 
+        foreach (var button in guiControllers.controllerPrefabList.SelectMany(p => p.GetComponentsInChildren<UIBasicButton>(true)))
+        {
+            button.gameObject.AddComponent<BoxCollider>();
+        }
+
         var apocGUI = Engine.Placeholder(typeof(ApocGUI)).GetComponent<ApocGUI>();
         apocGUI.userInputDialogPrefab = Prefab(typeof(DialogBox));
         apocGUI.errorDialogPrefab = Prefab(typeof(DialogBox));
@@ -167,6 +172,7 @@ public static class BootstrapScene
     static GameObject ListItemPrefab()
     {
         var item = Prefab(typeof(ItemDisplayButton));
+        item.AddComponent<BoxCollider>();
         item.AddComponent<UI_UnitListItem>().background = Child(item.transform, "background").AddComponent<UISprite>();
         return item;
     }

@@ -68,6 +68,15 @@ public static class BootstrapScene
         training.unitList.listItemPrefab = ListItemPrefab();
         training.dragArea.AddComponent<UIDraggablePanel>();
         training.unitQueue.firstItem.icon.gameObject.AddComponent<SpriteScale>();
+        var equipment = (BuildingDetailMenu_Equipment)details.equipmentPage;
+        equipment.unitList.listItemPrefab = ListItemPrefab();
+        equipment.dragArea.AddComponent<UIDraggablePanel>();
+        for (int i = 0; i < 3; i++)
+        {
+            var slot = Prefab(typeof(UI_EquipmentSlot)).GetComponent<UI_EquipmentSlot>();
+            slot.transform.parent = equipment.equipmentSlots.transform;
+            equipment.equipmentSlots.Slots.Add(slot);
+        }
         foreach (var panel in guiControllers.controllerPrefabList.SelectMany(p => p.GetComponentsInChildren<ItemDetailPanel>(true)))
         {
             Child(panel.summaryLabelParent.transform, "Label").AddComponent<UILabel>();

@@ -529,4 +529,44 @@ public class HomeTests : IDisposable
             Demolish(barracks);
         }
     }
+
+    // J18
+    [Fact]
+    public void BaseEquipmentIsEquippedAtTheCommandCenterAndSoldForItsSalePrice()
+    {
+        var gear = Resources.Load<ItemStaticProperties>("Definitions/EquipmentStaticProperties/WallBuddy");
+        string id = gear.itemId.DefinitionID;
+        var active = player.activeEquipment.ToList();
+        var inactive = player.inactiveEquipment.ToList();
+        long scrap = player.scrap;
+        try
+        {
+            player.activeEquipment.Clear();
+            player.inactiveEquipment.Clear();
+            player.inactiveEquipment.Add(id);
+            player.scrap = 0;
+            HomeState.instance.SelectBuilding(OnBase(Model.hardcodedGUIDs.getCommandCenterProperty()), false);
+            Run();
+            Click(Gui<BuildingPopupController>().equipButton);
+            var page = (BuildingDetailMenu_Equipment)Gui<BuildingDetailMenuController>().equipmentPage;
+            Click(page.itemDetailPanel.mainButton);
+            Assert.Equal(new[] { id }, player.activeEquipment);
+            Assert.Empty(player.inactiveEquipment);
+
+            Click(page.sellButton);
+            Click(OpenDialog().button1);
+            Assert.Empty(player.activeEquipment);
+            Assert.Empty(player.inactiveEquipment);
+            Assert.Equal(gear.EquipmentSale.scrap, player.scrap);
+        }
+        finally
+        {
+            Gui<BuildingDetailMenuController>().Close();
+            player.activeEquipment.Clear();
+            player.activeEquipment.AddRange(active);
+            player.inactiveEquipment.Clear();
+            player.inactiveEquipment.AddRange(inactive);
+            player.scrap = scrap;
+        }
+    }
 }

@@ -58,7 +58,7 @@ public class HomeTests : IDisposable
 
     void Click(Component button)
     {
-        Assert.True(button.gameObject.activeInHierarchy, button.name + " is not on screen:" + string.Concat(Enumerable.Repeat(0, 1).SelectMany(_ => Parents(button.transform))));
+        Assert.True(button.gameObject.activeInHierarchy, button.name + " is not on screen:" + string.Concat(Parents(button.transform)));
         UICamera.Click(button.gameObject);
         Run();
     }
@@ -291,8 +291,7 @@ public class HomeTests : IDisposable
         GridIndex from = factory.gridIndex;
         PlaceBuildingState.MoveBuilding(factory);
         Run(3);
-        Tap(FreeScreenPosFor(factory));
-        Assert.NotEqual((int)from.col * 1000 + (int)from.row, (int)factory.gridIndex.col * 1000 + (int)factory.gridIndex.row);
+        Tap(ScreenPosWhere(w => GridSpace.Instance.CanPlaceOnGrid(factory, w) && GridSpace.Instance.GetGridIndex(w).col != from.col));
         Click(Gui<PlacementController>().cancelButton);
         Assert.Same(HomeState.instance, State.currentState);
         Assert.Same(factory, GridSpace.Instance.GetGridObject(from));
@@ -567,6 +566,105 @@ public class HomeTests : IDisposable
             player.inactiveEquipment.Clear();
             player.inactiveEquipment.AddRange(inactive);
             player.scrap = scrap;
+        }
+    }
+
+    [Fact]
+    public void UpgradeIsRefusedBelowItsLevelRequirement()
+    {
+        var yard = BuildAndFinish(Props("StorageYard"));
+        var next = yard.Properties.upgradesTo;
+        long scrap = player.scrap;
+        player.scrap = Math.Max(scrap, next.Cost.scrap);
+        long before = player.scrap;
+        try
+        {
+            next.Prerequisites.levelRequirement = player.level + 1;
+            HomeState.instance.SelectBuilding(yard.placeable, false);
+            Run();
+            Click(Gui<BuildingPopupController>().upgradeButton);
+            Click(Gui<BuildingDetailMenuController>().itemDetailPanelSmall.mainButton);
+            Assert.Same(yard.placeable, GridSpace.Instance.GetGridObject(yard.placeable.gridIndex));
+            Assert.Equal(before, player.scrap);
+        }
+        finally
+        {
+            next.Prerequisites.levelRequirement = 0;
+            player.scrap = scrap;
+            Demolish(yard);
+        }
+    }
+
+    [Fact]
+    public void ScrappingIsRefusedWhileUnitsTrainInside()
+    {
+        var barracks = BuildAndFinish(Props("Barracks"));
+        var training = barracks.GetComponent<Inspectable>();
+        var unit = Util.GetShopList(barracks.Properties.Inspectable.shopPlacementConfig)[0];
+        int units = player.GetAvailableUnitCount(unit);
+        long scrap = player.scrap;
+        try
+        {
+            training.TrainUnit(unit);
+            HomeState.instance.SelectBuilding(barracks.placeable, false);
+            Run();
+            Click(Gui<BuildingPopupController>().scrapButton);
+            Click(Gui<BuildingDetailMenuController>().itemDetailPanelSmall.mainButton);
+            Assert.NotNull(OpenDialog());
+            Run(30);
+            Assert.Same(barracks.placeable, GridSpace.Instance.GetGridObject(barracks.placeable.gridIndex));
+            Assert.Contains(barracks.getSerializedVersion(), player.itemInstances);
+            Assert.Equal(scrap, player.scrap);
+        }
+        finally
+        {
+            training.FinishQueueNow();
+            player.AddAvailableUnits(unit, units - player.GetAvailableUnitCount(unit));
+            Demolish(barracks);
+        }
+    }
+
+    [Fact]
+    public void EquippingIsRefusedWithEverySlotTakenAndUnequippingFreesOne()
+    {
+        string id = Resources.Load<ItemStaticProperties>("Definitions/EquipmentStaticProperties/WallBuddy").itemId.DefinitionID;
+        var active = player.activeEquipment.ToList();
+        var inactive = player.inactiveEquipment.ToList();
+        try
+        {
+            player.activeEquipment.Clear();
+            player.inactiveEquipment.Clear();
+            for (int i = 0; i <= player.levelObject.maxEquipment; i++)
+            {
+                player.inactiveEquipment.Add(id);
+            }
+            HomeState.instance.SelectBuilding(OnBase(Model.hardcodedGUIDs.getCommandCenterProperty()), false);
+            Run();
+            Click(Gui<BuildingPopupController>().equipButton);
+            var page = (BuildingDetailMenu_Equipment)Gui<BuildingDetailMenuController>().equipmentPage;
+            for (int i = 0; i < player.levelObject.maxEquipment; i++)
+            {
+                Click(page.unitList.listItems[0]);
+                Click(page.itemDetailPanel.mainButton);
+            }
+            Click(page.unitList.listItems[0]);
+            Click(page.itemDetailPanel.mainButton);
+            Assert.Equal(player.levelObject.maxEquipment, player.activeEquipment.Count);
+            Assert.Single(player.inactiveEquipment);
+            Click(OpenDialog().button1);
+
+            Click(page.equipmentSlots.Slots[0]);
+            Click(page.itemDetailPanel.mainButton);
+            Assert.Equal(player.levelObject.maxEquipment - 1, player.activeEquipment.Count);
+            Assert.Equal(2, player.inactiveEquipment.Count);
+        }
+        finally
+        {
+            Gui<BuildingDetailMenuController>().Close();
+            player.activeEquipment.Clear();
+            player.activeEquipment.AddRange(active);
+            player.inactiveEquipment.Clear();
+            player.inactiveEquipment.AddRange(inactive);
         }
     }
 }

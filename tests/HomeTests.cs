@@ -113,16 +113,18 @@ public class HomeTests : IDisposable
 
     static PlayerVO LocalSave() => JsonReader.Deserialize<PlayerVO>(PlayerPrefs.GetString(PlayerSerializationHelper.PLAYER_DATA_KEY));
 
-    /// <summary>Buys and places a building through the placement screen, with the scrap it costs given first.</summary>
+    /// <summary>Buys and places a building through the placement screen, with the scrap it costs given for it.</summary>
     ItemInstance Build(ItemStaticProperties props)
     {
-        player.scrap = Math.Max(player.scrap, props.Cost.scrap);
+        long scrap = player.scrap;
+        player.scrap = Math.Max(scrap, props.Cost.scrap);
         PlaceBuildingState.PlaceNewBuilding(props);
         Run(3);
         var building = UnityEngine.Object.FindObjectsOfType(typeof(Placeable)).Cast<Placeable>().First(p => p.me.Properties == props && !GridSpace.Instance.ObjectIsOnGrid(p));
         Tap(FreeScreenPosFor(building));
         Click(Gui<PlacementController>().acceptButton);
         Assert.Same(HomeState.instance, State.currentState);
+        player.scrap = scrap;
         return building.me;
     }
 
@@ -155,6 +157,14 @@ public class HomeTests : IDisposable
         Click(home.menuOptions.GetButtonWithIndex(2));
         Assert.True(Gui<SettingsMenuController>().gameObject.activeSelf);
         Gui<SettingsMenuController>().Close();
+
+        Click(home.storeButton);
+        Assert.True(Gui<StoreMenuController>().gameObject.activeSelf);
+        Gui<StoreMenuController>().Close();
+        Click(home.attackButton);
+        Assert.True(Gui<MatchmakingMenuController>().gameObject.activeSelf);
+        Gui<MatchmakingMenuController>().Close();
+        Run();
     }
 
     // J10
@@ -316,6 +326,7 @@ public class HomeTests : IDisposable
             Assert.Equal(cash - cost, player.cashMoney);
             Assert.False(yard.buildable.IsUnderConstruction());
             Assert.True(yard.getSerializedVersion().hasBeenBuilt);
+            player.cashMoney = cash;
         }
         finally
         {

@@ -271,9 +271,13 @@ public class HomeTests : IDisposable
     {
         var factory = OnBase(Props("ScrapFactory"));
         GridIndex from = factory.gridIndex;
+        var popup = Gui<BuildingPopupController>();
         HomeState.instance.SelectBuilding(factory, false);
         Run();
-        var popup = Gui<BuildingPopupController>();
+        Click(popup.closeButton);
+        Assert.False(popup.gameObject.activeSelf);
+        HomeState.instance.SelectBuilding(factory, false);
+        Run();
         Assert.Same(factory.me, popup.selectedBuilding);
         Assert.True(popup.moveButton.gameObject.activeSelf);
         Click(popup.moveButton);

@@ -193,6 +193,7 @@ public class HomeTests : IDisposable
         finally
         {
             Input.mouseButtons.Remove(0);
+            Input.mousePosition = Vector3.zero;
         }
         Run(30);
         Assert.NotEqual(start, camera.position);

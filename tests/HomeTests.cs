@@ -58,7 +58,7 @@ public class HomeTests : IDisposable
 
     void Click(Component button)
     {
-        Assert.True(button.gameObject.activeInHierarchy, button.name + " is not on screen:" + string.Concat(Enumerable.Repeat(0, 1).SelectMany(_ => Parents(button.transform))));
+        Assert.True(button.gameObject.activeInHierarchy, button.name + " is not on screen:" + string.Concat(Parents(button.transform)));
         UICamera.Click(button.gameObject);
         Run();
     }
@@ -113,16 +113,18 @@ public class HomeTests : IDisposable
 
     static PlayerVO LocalSave() => JsonReader.Deserialize<PlayerVO>(PlayerPrefs.GetString(PlayerSerializationHelper.PLAYER_DATA_KEY));
 
-    /// <summary>Buys and places a building through the placement screen, with the scrap it costs given first.</summary>
+    /// <summary>Buys and places a building through the placement screen, with the scrap it costs given for it.</summary>
     ItemInstance Build(ItemStaticProperties props)
     {
-        player.scrap = Math.Max(player.scrap, props.Cost.scrap);
+        long scrap = player.scrap;
+        player.scrap = Math.Max(scrap, props.Cost.scrap);
         PlaceBuildingState.PlaceNewBuilding(props);
         Run(3);
         var building = UnityEngine.Object.FindObjectsOfType(typeof(Placeable)).Cast<Placeable>().First(p => p.me.Properties == props && !GridSpace.Instance.ObjectIsOnGrid(p));
         Tap(FreeScreenPosFor(building));
         Click(Gui<PlacementController>().acceptButton);
         Assert.Same(HomeState.instance, State.currentState);
+        player.scrap = scrap;
         return building.me;
     }
 
@@ -155,6 +157,14 @@ public class HomeTests : IDisposable
         Click(home.menuOptions.GetButtonWithIndex(2));
         Assert.True(Gui<SettingsMenuController>().gameObject.activeSelf);
         Gui<SettingsMenuController>().Close();
+
+        Click(home.storeButton);
+        Assert.True(Gui<StoreMenuController>().gameObject.activeSelf);
+        Gui<StoreMenuController>().Close();
+        Click(home.attackButton);
+        Assert.True(Gui<MatchmakingMenuController>().gameObject.activeSelf);
+        Gui<MatchmakingMenuController>().Close();
+        Run();
     }
 
     // J10
@@ -183,6 +193,7 @@ public class HomeTests : IDisposable
         finally
         {
             Input.mouseButtons.Remove(0);
+            Input.mousePosition = Vector3.zero;
         }
         Run(30);
         Assert.NotEqual(start, camera.position);
@@ -261,9 +272,13 @@ public class HomeTests : IDisposable
     {
         var factory = OnBase(Props("ScrapFactory"));
         GridIndex from = factory.gridIndex;
+        var popup = Gui<BuildingPopupController>();
         HomeState.instance.SelectBuilding(factory, false);
         Run();
-        var popup = Gui<BuildingPopupController>();
+        Click(popup.closeButton);
+        Assert.False(popup.gameObject.activeSelf);
+        HomeState.instance.SelectBuilding(factory, false);
+        Run();
         Assert.Same(factory.me, popup.selectedBuilding);
         Assert.True(popup.moveButton.gameObject.activeSelf);
         Click(popup.moveButton);
@@ -291,8 +306,7 @@ public class HomeTests : IDisposable
         GridIndex from = factory.gridIndex;
         PlaceBuildingState.MoveBuilding(factory);
         Run(3);
-        Tap(FreeScreenPosFor(factory));
-        Assert.NotEqual((int)from.col * 1000 + (int)from.row, (int)factory.gridIndex.col * 1000 + (int)factory.gridIndex.row);
+        Tap(ScreenPosWhere(w => GridSpace.Instance.CanPlaceOnGrid(factory, w) && GridSpace.Instance.GetGridIndex(w).col != from.col));
         Click(Gui<PlacementController>().cancelButton);
         Assert.Same(HomeState.instance, State.currentState);
         Assert.Same(factory, GridSpace.Instance.GetGridObject(from));
@@ -317,6 +331,7 @@ public class HomeTests : IDisposable
             Assert.Equal(cash - cost, player.cashMoney);
             Assert.False(yard.buildable.IsUnderConstruction());
             Assert.True(yard.getSerializedVersion().hasBeenBuilt);
+            player.cashMoney = cash;
         }
         finally
         {
@@ -527,6 +542,145 @@ public class HomeTests : IDisposable
             player.AddAvailableUnits(unit, units - player.GetAvailableUnitCount(unit));
             Gui<BuildingDetailMenuController>().Close();
             Demolish(barracks);
+        }
+    }
+
+    // J18
+    [Fact]
+    public void BaseEquipmentIsEquippedAtTheCommandCenterAndSoldForItsSalePrice()
+    {
+        var gear = Resources.Load<ItemStaticProperties>("Definitions/EquipmentStaticProperties/WallBuddy");
+        string id = gear.itemId.DefinitionID;
+        var active = player.activeEquipment.ToList();
+        var inactive = player.inactiveEquipment.ToList();
+        long scrap = player.scrap;
+        try
+        {
+            player.activeEquipment.Clear();
+            player.inactiveEquipment.Clear();
+            player.inactiveEquipment.Add(id);
+            player.scrap = 0;
+            HomeState.instance.SelectBuilding(OnBase(Model.hardcodedGUIDs.getCommandCenterProperty()), false);
+            Run();
+            Click(Gui<BuildingPopupController>().equipButton);
+            var page = (BuildingDetailMenu_Equipment)Gui<BuildingDetailMenuController>().equipmentPage;
+            Click(page.itemDetailPanel.mainButton);
+            Assert.Equal(new[] { id }, player.activeEquipment);
+            Assert.Empty(player.inactiveEquipment);
+
+            Click(page.sellButton);
+            Click(OpenDialog().button1);
+            Assert.Empty(player.activeEquipment);
+            Assert.Empty(player.inactiveEquipment);
+            Assert.Equal(gear.EquipmentSale.scrap, player.scrap);
+        }
+        finally
+        {
+            Gui<BuildingDetailMenuController>().Close();
+            player.activeEquipment.Clear();
+            player.activeEquipment.AddRange(active);
+            player.inactiveEquipment.Clear();
+            player.inactiveEquipment.AddRange(inactive);
+            player.scrap = scrap;
+        }
+    }
+
+    [Fact]
+    public void UpgradeIsRefusedBelowItsLevelRequirement()
+    {
+        var yard = BuildAndFinish(Props("StorageYard"));
+        var next = yard.Properties.upgradesTo;
+        long scrap = player.scrap;
+        player.scrap = Math.Max(scrap, next.Cost.scrap);
+        long before = player.scrap;
+        try
+        {
+            next.Prerequisites.levelRequirement = player.level + 1;
+            HomeState.instance.SelectBuilding(yard.placeable, false);
+            Run();
+            Click(Gui<BuildingPopupController>().upgradeButton);
+            Click(Gui<BuildingDetailMenuController>().itemDetailPanelSmall.mainButton);
+            Assert.Same(yard.placeable, GridSpace.Instance.GetGridObject(yard.placeable.gridIndex));
+            Assert.Equal(before, player.scrap);
+        }
+        finally
+        {
+            next.Prerequisites.levelRequirement = 0;
+            player.scrap = scrap;
+            Demolish(yard);
+        }
+    }
+
+    [Fact]
+    public void ScrappingIsRefusedWhileUnitsTrainInside()
+    {
+        var barracks = BuildAndFinish(Props("Barracks"));
+        var training = barracks.GetComponent<Inspectable>();
+        var unit = Util.GetShopList(barracks.Properties.Inspectable.shopPlacementConfig)[0];
+        int units = player.GetAvailableUnitCount(unit);
+        long scrap = player.scrap;
+        try
+        {
+            training.TrainUnit(unit);
+            HomeState.instance.SelectBuilding(barracks.placeable, false);
+            Run();
+            Click(Gui<BuildingPopupController>().scrapButton);
+            Click(Gui<BuildingDetailMenuController>().itemDetailPanelSmall.mainButton);
+            Assert.NotNull(OpenDialog());
+            Run(30);
+            Assert.Same(barracks.placeable, GridSpace.Instance.GetGridObject(barracks.placeable.gridIndex));
+            Assert.Contains(barracks.getSerializedVersion(), player.itemInstances);
+            Assert.Equal(scrap, player.scrap);
+        }
+        finally
+        {
+            training.FinishQueueNow();
+            player.AddAvailableUnits(unit, units - player.GetAvailableUnitCount(unit));
+            Demolish(barracks);
+        }
+    }
+
+    [Fact]
+    public void EquippingIsRefusedWithEverySlotTakenAndUnequippingFreesOne()
+    {
+        string id = Resources.Load<ItemStaticProperties>("Definitions/EquipmentStaticProperties/WallBuddy").itemId.DefinitionID;
+        var active = player.activeEquipment.ToList();
+        var inactive = player.inactiveEquipment.ToList();
+        try
+        {
+            player.activeEquipment.Clear();
+            player.inactiveEquipment.Clear();
+            for (int i = 0; i <= player.levelObject.maxEquipment; i++)
+            {
+                player.inactiveEquipment.Add(id);
+            }
+            HomeState.instance.SelectBuilding(OnBase(Model.hardcodedGUIDs.getCommandCenterProperty()), false);
+            Run();
+            Click(Gui<BuildingPopupController>().equipButton);
+            var page = (BuildingDetailMenu_Equipment)Gui<BuildingDetailMenuController>().equipmentPage;
+            for (int i = 0; i < player.levelObject.maxEquipment; i++)
+            {
+                Click(page.unitList.listItems[0]);
+                Click(page.itemDetailPanel.mainButton);
+            }
+            Click(page.unitList.listItems[0]);
+            Click(page.itemDetailPanel.mainButton);
+            Assert.Equal(player.levelObject.maxEquipment, player.activeEquipment.Count);
+            Assert.Single(player.inactiveEquipment);
+            Click(OpenDialog().button1);
+
+            Click(page.equipmentSlots.Slots[0]);
+            Click(page.itemDetailPanel.mainButton);
+            Assert.Equal(player.levelObject.maxEquipment - 1, player.activeEquipment.Count);
+            Assert.Equal(2, player.inactiveEquipment.Count);
+        }
+        finally
+        {
+            Gui<BuildingDetailMenuController>().Close();
+            player.activeEquipment.Clear();
+            player.activeEquipment.AddRange(active);
+            player.inactiveEquipment.Clear();
+            player.inactiveEquipment.AddRange(inactive);
         }
     }
 }

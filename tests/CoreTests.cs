@@ -48,6 +48,21 @@ public class CoreTests
         return result.Value;
     }
 
+    /// <summary>Dismisses the open dialogs one after another; returns their titles.</summary>
+    static List<string> CloseDialogs()
+    {
+        var titles = new List<string>();
+        DialogBox dialog;
+        while (titles.Count < 10 && (dialog = ((DialogBox[])UnityEngine.Object.FindObjectsOfType(typeof(DialogBox))).FirstOrDefault(d => d.gameObject.activeInHierarchy)) != null)
+        {
+            titles.Add(dialog.titleLabel.text);
+            UICamera.Click(dialog.button1.gameObject);
+            Engine.RunFrames(2);
+        }
+        Assert.True(titles.Count < 10, "a dialog does not close");
+        return titles;
+    }
+
     static Placeable FirstBuilding() => (Placeable)UnityEngine.Object.FindObjectOfType(typeof(Placeable));
 
     [Fact]
@@ -226,6 +241,19 @@ public class CoreTests
         {
             game.Server.MaintenancePage = null;
         }
+        Assert.Equal(session, GetSessionIdClass.state.sessionId);
+
+        // A body that is not the server's JSON fails the call and tells the player.
+        game.Server.MaintenancePage = "Service Unavailable";
+        try
+        {
+            Assert.False(Await(done => Services.SyncUser(done)));
+        }
+        finally
+        {
+            game.Server.MaintenancePage = null;
+        }
+        Assert.Contains("SERVICE ERROR", CloseDialogs());
         Assert.Equal(session, GetSessionIdClass.state.sessionId);
 
         // Logging in on another device ends this one's session: the next call fails (300) and the game logs in again.

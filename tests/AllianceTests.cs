@@ -8,7 +8,7 @@ using Xunit;
 
 /// <summary>Alliances between the game's player and a second player who uses the server directly.</summary>
 [Collection("Game")]
-public class AllianceTests
+public class AllianceTests : IDisposable
 {
     readonly GameFixture game;
     static readonly HttpClient http = new HttpClient();
@@ -26,6 +26,16 @@ public class AllianceTests
             synced = result.Value;
         }
         Assert.True(synced);
+    }
+
+    public void Dispose()
+    {
+        DialogBox dialog;
+        for (int i = 0; i < 20 && (dialog = ((DialogBox[])UnityEngine.Object.FindObjectsOfType(typeof(DialogBox))).FirstOrDefault(d => d.gameObject.activeInHierarchy)) != null; i++)
+        {
+            UICamera.Click(dialog.button1.gameObject);
+            Engine.RunFrames(2);
+        }
     }
 
     JsonNode Call(string path, JsonObject data = null)

@@ -10,7 +10,7 @@ using Xunit;
 
 /// <summary>Start-up and server chain of the live game: resume, settings, handshake, data, saves, login, sync, anti-tamper.</summary>
 [Collection("Game")]
-public class CoreTests
+public class CoreTests : IDisposable
 {
     readonly GameFixture game;
 
@@ -25,6 +25,9 @@ public class CoreTests
             Assert.True(Await(done => Services.SyncUser(done)));
         }
     }
+
+    /// <summary>Error logs show popups in this build: each test leaves none open.</summary>
+    public void Dispose() => CloseDialogs();
 
     static readonly FieldInfo lastTimeInGame = typeof(GameFlowBehaviour).GetField("lastTimeIWasInTheGame", BindingFlags.Instance | BindingFlags.NonPublic);
 
@@ -53,13 +56,13 @@ public class CoreTests
     {
         var titles = new List<string>();
         DialogBox dialog;
-        while (titles.Count < 10 && (dialog = ((DialogBox[])UnityEngine.Object.FindObjectsOfType(typeof(DialogBox))).FirstOrDefault(d => d.gameObject.activeInHierarchy)) != null)
+        while (titles.Count < 20 && (dialog = ((DialogBox[])UnityEngine.Object.FindObjectsOfType(typeof(DialogBox))).FirstOrDefault(d => d.gameObject.activeInHierarchy)) != null)
         {
             titles.Add(dialog.titleLabel.text);
             UICamera.Click(dialog.button1.gameObject);
             Engine.RunFrames(2);
         }
-        Assert.True(titles.Count < 10, "a dialog does not close");
+        Assert.True(titles.Count < 20, "a dialog does not close: " + string.Join(", ", titles));
         return titles;
     }
 

@@ -146,6 +146,14 @@ public class AllianceTests : IDisposable
         Assert.Equal(defense, game.Player.allianceSpecialty);
         Assert.Equal(defense, (string)me["spec"]);
 
+        // The next sync turns the members' active specialties into the alliance's bonus.
+        synced = false;
+        Services.SyncUser(ok => synced = ok);
+        Assert.True(Run(() => synced));
+        Assert.True(game.Player.allianceSpecialtyEnabled);
+        var bonus = Assert.Single(game.Player.AllianceSpecCalculated);
+        Assert.Equal(Model.hardcodedGUIDs.getAllianceSpecDefense().Equipment.applicableItems, bonus.applicableItems);
+
         bool left = false;
         Services.LeaveAlliance(ok => left = ok);
         Assert.True(Run(() => left));

@@ -1,5 +1,6 @@
 // Stand-in for the game's server: the HTTP API the game's dependency chain and Services call, with users, their
-// saves, sessions, alliances, attacks and replays kept in memory. Every answer comes from what it was sent.
+// saves, sessions, alliances, attacks and replays kept in memory. Every answer comes from what it was sent, or from
+// how it is set up (API version, oldest app version, balance data bundle, clock, a maintenance page).
 // Envelope: {"status_code":200,"error":null,"data":{...}}; POST bodies carry "data" (JSON of string fields) and/or
 // "bdata" (JSON), urlencoded or multipart. Sign-in (Mobage tokens) and billing are not rebuilt: they are refused.
 using System;

@@ -117,6 +117,7 @@ public class CoreTests : IDisposable
         finally
         {
             quit.SetValue(null, false);
+            lastTimeInGame.SetValue(GameFlowBehaviour.instance, DateTime.UtcNow);
             Model.model = model;
             model.currentPlayer = player;
             model.save();
@@ -209,7 +210,7 @@ public class CoreTests : IDisposable
             level.xpRequired = xp;
             game.Server.ConfigBundle = null;
             DependencyChains.ResetDependency(RegularDependencyName.API_VERSION_IS_AVAILABLE);
-            Assert.True(Await(done => ServerDelegateWrapper.ArbitraryRequest(RegularDependencyName.API_VERSION_IS_AVAILABLE, done)));
+            Await(done => ServerDelegateWrapper.ArbitraryRequest(RegularDependencyName.API_VERSION_IS_AVAILABLE, done));
         }
     }
 

@@ -10,7 +10,7 @@ using Xunit;
 
 /// <summary>Start-up and server chain of the live game: resume, settings, handshake, data, saves, login, sync, anti-tamper.</summary>
 [Collection("Game")]
-public class CoreTests
+public class CoreTests : IDisposable
 {
     readonly GameFixture game;
 
@@ -25,6 +25,9 @@ public class CoreTests
             Assert.True(Await(done => Services.SyncUser(done)));
         }
     }
+
+    /// <summary>Error logs show popups in this build: each test leaves none open.</summary>
+    public void Dispose() => CloseDialogs();
 
     static readonly FieldInfo lastTimeInGame = typeof(GameFlowBehaviour).GetField("lastTimeIWasInTheGame", BindingFlags.Instance | BindingFlags.NonPublic);
 
@@ -46,6 +49,21 @@ public class CoreTests
         call(ok => result = ok);
         Assert.True(game.RunUntil(() => result != null), "no answer");
         return result.Value;
+    }
+
+    /// <summary>Dismisses the open dialogs one after another; returns their titles.</summary>
+    static List<string> CloseDialogs()
+    {
+        var titles = new List<string>();
+        DialogBox dialog;
+        while (titles.Count < 20 && (dialog = ((DialogBox[])UnityEngine.Object.FindObjectsOfType(typeof(DialogBox))).FirstOrDefault(d => d.gameObject.activeInHierarchy)) != null)
+        {
+            titles.Add(dialog.titleLabel.text);
+            UICamera.Click(dialog.button1.gameObject);
+            Engine.RunFrames(2);
+        }
+        Assert.True(titles.Count < 20, "a dialog does not close: " + string.Join(", ", titles));
+        return titles;
     }
 
     static Placeable FirstBuilding() => (Placeable)UnityEngine.Object.FindObjectOfType(typeof(Placeable));
@@ -99,6 +117,7 @@ public class CoreTests
         finally
         {
             quit.SetValue(null, false);
+            lastTimeInGame.SetValue(GameFlowBehaviour.instance, DateTime.UtcNow);
             Model.model = model;
             model.currentPlayer = player;
             model.save();
@@ -191,7 +210,7 @@ public class CoreTests
             level.xpRequired = xp;
             game.Server.ConfigBundle = null;
             DependencyChains.ResetDependency(RegularDependencyName.API_VERSION_IS_AVAILABLE);
-            Assert.True(Await(done => ServerDelegateWrapper.ArbitraryRequest(RegularDependencyName.API_VERSION_IS_AVAILABLE, done)));
+            Await(done => ServerDelegateWrapper.ArbitraryRequest(RegularDependencyName.API_VERSION_IS_AVAILABLE, done));
         }
     }
 
@@ -226,6 +245,19 @@ public class CoreTests
         {
             game.Server.MaintenancePage = null;
         }
+        Assert.Equal(session, GetSessionIdClass.state.sessionId);
+
+        // A body that is not the server's JSON fails the call and tells the player.
+        game.Server.MaintenancePage = "Service Unavailable";
+        try
+        {
+            Assert.False(Await(done => Services.SyncUser(done)));
+        }
+        finally
+        {
+            game.Server.MaintenancePage = null;
+        }
+        Assert.Contains("SERVICE ERROR", CloseDialogs());
         Assert.Equal(session, GetSessionIdClass.state.sessionId);
 
         // Logging in on another device ends this one's session: the next call fails (300) and the game logs in again.

@@ -32,6 +32,30 @@ public static class BootstrapScene
         {
             group.menuOptionPrefab = Prefab(typeof(UIBasicButton));
         }
+        foreach (var list in guiControllers.controllerPrefabList.SelectMany(p => p.GetComponentsInChildren<UI_PlayerList>(true)))
+        {
+            list.gameObject.AddComponent<UIDraggablePanel>();
+            list.playerListItemPrefab = Prefab(typeof(UI_PlayerListItem));
+        }
+        var matchmaking = guiControllers.controllerPrefabList.Select(p => p.GetComponent<MatchmakingMenuController>()).First(c => c != null);
+        matchmaking.startMenuPage = matchmaking.mainPage = Page(matchmaking, typeof(MatchmakingMenu_Main));
+        matchmaking.hitListPage = Page(matchmaking, typeof(MatchmakingMenu_HitList));
+        matchmaking.historyPage = Page(matchmaking, typeof(MatchmakingMenu_History));
+        foreach (var tab in new[] { matchmaking.matchesTab, matchmaking.hitlistTab, matchmaking.historyTab })
+        {
+            tab.gameObject.AddComponent<UIImageButton>().target = tab.gameObject.AddComponent<UISprite>();
+        }
+        var staging = guiControllers.controllerPrefabList.Select(p => p.GetComponent<StagingController2>()).First(c => c != null);
+        staging.selectSoldiersController.gameObject.AddComponent<BoxCollider>();
+        staging.spyButtons = new[] { "Rover", "Drone", "Satellite" }.Select(spy => new StagingController2.SpyButtonData
+        {
+            button = Prefab(typeof(UIBasicButton)), buyMeIcon = Child(staging.transform, spy + "BuyMe"), label = Child(staging.transform, spy + "Count").AddComponent<UILabel>()
+        }).ToArray();
+        var gearSlots = (System.Collections.Generic.List<UIEquipmentEquippedSlot>)Field(Field(Field(staging, "equipController"), "equippedManager"), "itemEquipSlots");
+        for (int i = 0; i < 3; i++)
+        {
+            gearSlots.Add(Prefab(typeof(UIEquipmentEquippedSlot)).GetComponent<UIEquipmentEquippedSlot>());
+        }
         var hud = guiControllers.controllerPrefabList.Select(p => p.GetComponent<ResourceHUDController>()).First(c => c != null);
         foreach (var slider in new[] { hud.oilSlider, hud.scrapSlider, hud.energySlider })
         {
@@ -79,6 +103,21 @@ public static class BootstrapScene
         var child = new GameObject(name);
         child.transform.parent = parent;
         return child;
+    }
+
+    /// <summary>A private serialized field, as the inspector sets it.</summary>
+    static object Field(object owner, string name)
+    {
+        return owner.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(owner);
+    }
+
+    static MenuPage Page(MenuController menu, Type page)
+    {
+        var go = Prefab(page);
+        go.transform.parent = menu.transform;
+        var script = (MenuPage)go.GetComponent(page);
+        script.menuController = menu;
+        return script;
     }
 
     static GameObject Prefab(Type script)

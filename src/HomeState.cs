@@ -43,7 +43,12 @@ public class HomeState : StateBase {
 		home.OnSelectDebug = delegate { TestMenu.Show = !TestMenu.Show; };
 		home.OnSelectBuildings = delegate { State.setState(BuildState.instance); };
 		home.OnSelectStore = ShowStoreMenu;
-		home.OnSelectAttack = delegate { GUIControllers.GetController<MatchmakingMenuController>().Show(true); };
+		home.OnSelectAttack = delegate {
+			SelectAttackController select = GUIControllers.GetController<SelectAttackController>();
+			select.OnFindAMatch = delegate { GUIControllers.GetController<MatchmakingMenuController>().Show(true); };
+			select.OnFightTheDirtbags = delegate { GUIControllers.GetController<CampaignController>().Show(true); };
+			select.Show(true);
+		};
 		ShowHomeScreen(true);
 		GUIControllers.GetController<ResourceHUDController>().Show(true);
 		CameraControl.AllowDrag = true;

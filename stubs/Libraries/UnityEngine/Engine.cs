@@ -63,6 +63,7 @@ namespace UnityEngine
             Time.realtimeSinceStartup += FixedStep;
             RunStarts();
             foreach (var b in Running()) if (b.started && b.isOn) Send(b, "Update");
+            foreach (NavMeshAgent agent in Object.FindObjectsOfType(typeof(NavMeshAgent))) agent.Advance(Time.deltaTime);
             RunCoroutines(false);
             foreach (var b in Running()) if (b.started && b.isOn) Send(b, "LateUpdate");
             FlushDestroyed();
@@ -135,13 +136,18 @@ namespace UnityEngine
         }
 
         /// <summary>Blanks for the object's empty engine-object fields, and for theirs, a few levels deep.</summary>
-        static void FillBlanks(Object script, Transform parent, int depth)
+        static void FillBlanks(object script, Transform parent, int depth)
         {
             FillDefaults(script, 0);
             if (depth > 2) return;
             foreach (var f in SerializedFields(script.GetType()))
-                if (typeof(Object).IsAssignableFrom(f.FieldType) && f.GetValue(script) == null)
+            {
+                var v = f.GetValue(script);
+                if (typeof(Object).IsAssignableFrom(f.FieldType) && v == null)
                     f.SetValue(script, Blank(f.FieldType, f.Name, parent, depth + 1));
+                else if (v != null && f.FieldType.IsClass && f.FieldType != typeof(string) && !(v is Object) && !(v is IList))
+                    FillBlanks(v, parent, depth);
+            }
         }
 
         static Object Blank(Type type, string name, Transform parent, int depth)

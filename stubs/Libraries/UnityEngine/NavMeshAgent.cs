@@ -1,5 +1,5 @@
-// Stands in for Unity's engine: the built-in navigation mesh agent. It keeps its settings and destination and
-// does not move its transform.
+// Stands in for Unity's engine: the built-in navigation mesh agent. It keeps its settings and walks its transform
+// straight to its destination at its speed each frame (no mesh: the game's own grid paths give the waypoints).
 namespace UnityEngine
 {
     public class NavMeshAgent : Behaviour
@@ -17,8 +17,23 @@ namespace UnityEngine
         public Vector3 velocity { get; set; }
         public bool pathPending => false;
         public Vector3 destination { get { return m_destination ?? transform.position; } set { SetDestination(value); } }
-        public float remainingDistance => Vector3.Distance(transform.position, destination);
-        public bool SetDestination(Vector3 target) { m_destination = target; return true; }
-        public void Stop() { velocity = Vector3.zero; }
+        public float remainingDistance => Flat(destination - transform.position).magnitude;
+        static Vector3 Flat(Vector3 v) { v.y = 0f; return v; }
+        public bool SetDestination(Vector3 target) { m_destination = target; stopped = false; return true; }
+        public void Stop() { velocity = Vector3.zero; stopped = true; }
+        bool stopped;
+
+        internal void Advance(float deltaTime)
+        {
+            Vector3 to = Flat(destination - transform.position);
+            float distance = to.magnitude;
+            if (stopped || !enabled || !gameObject.activeInHierarchy || distance <= Mathf.Max(stoppingDistance, 0.01f))
+            {
+                velocity = Vector3.zero;
+                return;
+            }
+            velocity = to / distance * speed;
+            transform.position += to / distance * Mathf.Min(speed * deltaTime, distance);
+        }
     }
 }

@@ -1,0 +1,113 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Reflection;
+using System.Text.Json.Nodes;
+using JsonFx.Json;
+using UnityEngine;
+using Xunit;
+
+[Collection("Game")]
+public class BattleTests
+{
+    const string InfantryId = "3c1f2a9e8b7d4c6a9e0f1b2c3d4e5f60";
+    readonly GameFixture game;
+
+    public BattleTests(GameFixture game)
+    {
+        this.game = game;
+    }
+
+    [Fact]
+    public void PlayerFindsAMatchBeatsItAndTheResultIsStoredForTheDefender()
+    {
+        var (target, session) = NewOpponent();
+        LogIn();
+        MissionSystem.SkipEntireTutorial();
+        var infantry = Model.dictionaryOfStaticProperties[InfantryId];
+        game.Player.AddAvailableUnits(infantry, 3);
+
+        Click(GUIControllers.GetController<HomeController>().attackButton);
+        Click(GUIControllers.GetController<SelectAttackController>().findAMatchButton);
+        var item = WaitForListItem(GUIControllers.GetController<MatchmakingMenuController>().playerList, target);
+        Click(item);
+        Assert.True(game.RunUntil(() => State.currentState == StagingState.instance), "staging was not reached");
+        Assert.Equal(target, (long)AttackState.instance.userWeAreAttacking.playerID);
+
+        var staging = GUIControllers.GetController<StagingController2>();
+        var soldier = staging.selectSoldiersController.buttonsToDisplay.First(b => b.propsToDisplay == infantry);
+        for (int i = 0; i < 3; i++)
+            Click(soldier);
+        Assert.Equal(3, UnitDeployManager.instance.NumUnitsOfType(infantry));
+        Click(staging.attackButton);
+        Click(Field<UIBasicButton>(Field<EquipController>(staging, "equipController"), "nextButton"));
+        Click(staging.deployAcceptButton);
+        Assert.Same(AttackState.instance, State.currentState);
+        Assert.Equal(0, game.Player.GetAvailableUnitCount(infantry));
+
+        var cc = Combat.Defenders.Items.First(i => Model.hardcodedGUIDs.IsCommandCenter(i.Properties));
+        State.currentState.handleClick(Vector2.zero, cc.transform.position);
+        Assert.True(game.RunUntil(() => cc.IsDead, 3000), "the troops did not destroy the command center");
+        Click(GUIControllers.GetController<AttackController>().victoryButton);
+        var result = OpenDialogs().Single();
+        Assert.Equal("Victory!", result.titleLabel.text, ignoreCase: true);
+        Click(result.button1);
+        Assert.True(game.RunUntil(() => State.currentState == HomeState.instance));
+
+        // The defender sees the attack, its result and its replay at their next sync.
+        JsonArray attacks = null;
+        Assert.True(game.RunUntil(() => (attacks = Post($"v1/users/{target}/sync?session_id={session}", null)["attacks"].AsArray()).Count > 0, 60));
+        Assert.Equal((long)game.Player.playerID, (long)attacks[0]["attacker"]);
+        Assert.True((bool)attacks[0]["win"]);
+        Assert.Contains("\"d\":[{", (string)attacks[0]["metadata"]);
+        Assert.NotNull(attacks[0]["replayDataUrl"]);
+    }
+
+    /// <summary>A second player, made as the game makes one: a new id, a login, and the default base saved.</summary>
+    (long, string) NewOpponent()
+    {
+        string uuid = Guid.NewGuid().ToString("N");
+        long id = (long)Post("v1/new?uuid=" + uuid, null)["user"]["id"];
+        string session = (string)Post($"v1/users/{id}/login?uuid={uuid}", null)["session_id"];
+        PlayerVO vo = DefaultPlayerHelper.getDefaultPlayer();
+        vo.userID = id;
+        Post($"v1/users/{id}/game_data?session_id={session}", new JsonObject { ["game_data"] = PlayerSerializationHelper.getJsonBlob(vo) }.ToJsonString());
+        return (id, session);
+    }
+
+    JsonNode Post(string url, string bdata)
+    {
+        using var http = new HttpClient { BaseAddress = new Uri(game.Server.BaseUrl) };
+        var form = new FormUrlEncodedContent(bdata == null ? new Dictionary<string, string>() : new Dictionary<string, string> { ["bdata"] = bdata });
+        var reply = JsonNode.Parse(http.PostAsync(url, form).Result.Content.ReadAsStringAsync().Result);
+        Assert.Equal(200, (int)reply["status_code"]);
+        return reply["data"];
+    }
+
+    UI_PlayerListItem WaitForListItem(UI_PlayerList list, long userId)
+    {
+        UI_PlayerListItem found = null;
+        Assert.True(game.RunUntil(() => (found = list.GetComponentsInChildren<UI_PlayerListItem>(true).FirstOrDefault(i => i.playerInfo != null && i.playerInfo.userId == userId)) != null), "the player was not listed");
+        return found;
+    }
+
+    /// <summary>Logs in afresh: another launch of this player may have taken the session over.</summary>
+    void LogIn()
+    {
+        bool? loggedIn = null;
+        DependencyChains.ResetDependency(RegularDependencyName.SESSION_ID_TOKEN);
+        Services.GetSessionIdToken(ok => loggedIn = ok, 20f);
+        Assert.True(game.RunUntil(() => loggedIn != null) && loggedIn == true, "no session");
+    }
+
+    static IEnumerable<DialogBox> OpenDialogs() => UnityEngine.Object.FindObjectsOfType(typeof(DialogBox)).Cast<DialogBox>().Where(d => d.gameObject.activeInHierarchy);
+
+    static T Field<T>(object owner, string name) => (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+
+    static void Click(Component button)
+    {
+        UICamera.Click(button.gameObject);
+        Engine.Step();
+    }
+}

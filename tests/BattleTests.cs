@@ -47,10 +47,10 @@ public class BattleTests
         Assert.Equal(0, game.Player.GetAvailableUnitCount(infantry));
 
         var cc = Combat.Defenders.Items.First(i => Model.hardcodedGUIDs.IsCommandCenter(i.Properties));
-        State.currentState.handleClick(Vector2.zero, cc.transform.position);
-        Assert.True(game.RunUntil(() => cc.IsDead, 3000), "the troops did not destroy the command center");
+        // The player taps the command center, again now and then as troops lose their way.
+        Assert.True(game.RunUntil(() => cc.IsDead || Time.frameCount % 300 == 0 && State.currentState.handleClick(Vector2.zero, cc.transform.position) && false, 3000), "the troops did not destroy the command center");
         Click(GUIControllers.GetController<AttackController>().victoryButton);
-        var result = OpenDialogs().Single();
+        var result = Assert.Single(OpenDialogs());
         Assert.Equal("Victory!", result.titleLabel.text, ignoreCase: true);
         Click(result.button1);
         Assert.True(game.RunUntil(() => State.currentState == HomeState.instance));

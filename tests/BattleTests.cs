@@ -64,6 +64,39 @@ public class BattleTests
         Assert.NotNull(attacks[0]["replayDataUrl"]);
     }
 
+    [Fact]
+    public void AttackOnAnAllyIsRefused()
+    {
+        LogIn();
+        var (target, session) = NewOpponent();
+        bool? created = null;
+        Services.CreateAlliance(ok => created = ok, 20f);
+        Assert.True(game.RunUntil(() => created != null) && created == true);
+        Post($"v1/alliance/{game.Player.allianceId}/join?session_id={session}", null);
+        try
+        {
+            Assert.Equal("They're in your alliance. No friendly fire!", AttackRefusal(target));
+        }
+        finally
+        {
+            bool? left = null;
+            Services.LeaveAlliance(ok => left = ok);
+            game.RunUntil(() => left != null);
+        }
+    }
+
+    /// <summary>Asks to attack the player, returns the error shown, and closes it.</summary>
+    string AttackRefusal(long target)
+    {
+        GUIControllers.GetController<MatchmakingMenuController>().RequestAttack(target, true);
+        DialogBox error = null;
+        Assert.True(game.RunUntil(() => (error = OpenDialogs().FirstOrDefault()) != null), "no error shown");
+        Click(error.button1);
+        Assert.Same(HomeState.instance, State.currentState);
+        Assert.Empty(OpenDialogs());
+        return error.textLabel.text;
+    }
+
     /// <summary>A second player, made as the game makes one: a new id, a login, and the default base saved.</summary>
     (long, string) NewOpponent()
     {

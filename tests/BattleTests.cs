@@ -85,6 +85,23 @@ public class BattleTests
         }
     }
 
+    [Fact]
+    public void ResultsTheServerMissedAreSentBeforeTheNextAttack()
+    {
+        LogIn();
+        MissionSystem.SkipEntireTutorial();
+        var (missed, session) = NewOpponent();
+        var (next, _) = NewOpponent();
+        game.Player.pendingAttackResultsData = new AttackResultsCall.AttackResultData { target_id = missed, win = true };
+
+        GUIControllers.GetController<MatchmakingMenuController>().RequestAttack(next, true);
+        Assert.True(game.RunUntil(() => State.currentState == StagingState.instance), "staging was not reached");
+        Assert.Null(game.Player.pendingAttackResultsData);
+        Click(GUIControllers.GetController<StagingController2>().backButton);
+        Assert.True(game.RunUntil(() => State.currentState == HomeState.instance));
+        Assert.Single(Post($"v1/users/{missed}/sync?session_id={session}", null)["attacks"].AsArray());
+    }
+
     /// <summary>Asks to attack the player, returns the error shown, and closes it.</summary>
     string AttackRefusal(long target)
     {

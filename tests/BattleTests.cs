@@ -65,6 +65,25 @@ public class BattleTests
     }
 
     [Fact]
+    public void CampaignOpponentFromTheMissionsIsLoadedForAnAttack()
+    {
+        LogIn();
+        MissionSystem.SkipEntireTutorial();
+        Click(GUIControllers.GetController<HomeController>().attackButton);
+        Click(GUIControllers.GetController<SelectAttackController>().fightTheDirtbagsButton);
+        var npc = WaitForListItem(GUIControllers.GetController<CampaignController>().playerList, 301);
+        Assert.True(npc.playerInfo.npcUnlocked);
+        Click(npc);
+        Assert.True(game.RunUntil(() => State.currentState == StagingState.instance), "staging was not reached");
+        Assert.Equal(Player.Type.NPC, AttackState.instance.userWeAreAttacking.playerType);
+        Assert.Contains(Combat.Defenders.Items, i => Model.hardcodedGUIDs.IsCommandCenter(i.Properties));
+
+        Click(GUIControllers.GetController<StagingController2>().backButton);
+        Assert.True(game.RunUntil(() => State.currentState == HomeState.instance));
+        Assert.Empty(OpenDialogs());
+    }
+
+    [Fact]
     public void AttackOnAnAllyIsRefused()
     {
         LogIn();

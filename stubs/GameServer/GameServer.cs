@@ -1,5 +1,6 @@
 // Stand-in for the game's server: the HTTP API the game's dependency chain and Services call, with users, their
-// saves, sessions, alliances, attacks and replays kept in memory. Every answer comes from what it was sent.
+// saves, sessions, alliances, attacks and replays kept in memory. Every answer comes from what it was sent, and
+// from the NPC bases in Npcs.json (the campaign's opponents, by user id), served like any player's save.
 // Envelope: {"status_code":200,"error":null,"data":{...}}; POST bodies carry "data" (JSON of string fields) and/or
 // "bdata" (JSON), urlencoded or multipart. Sign-in (Mobage tokens) and billing are not rebuilt: they are refused.
 using System;
@@ -23,7 +24,7 @@ public class GameServer
         public long Id;
         public string Uuid, Session, SaveSession, GameData, Spec;
         public long LastUpdate, LastWoc, AllianceId;
-        public bool SpecActive;
+        public bool SpecActive, Npc;
         public List<JsonObject> NewAttacks = new List<JsonObject>(), Mailbox = new List<JsonObject>();
     }
 
@@ -46,6 +47,8 @@ public class GameServer
     {
         BaseUrl = $"http://127.0.0.1:{port}/";
         listener.Prefixes.Add(BaseUrl);
+        foreach (var npc in JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Npcs.json"))).AsObject())
+            users[long.Parse(npc.Key)] = new User { Id = long.Parse(npc.Key), GameData = (string)npc.Value, Npc = true };
     }
 
     public void Start()
@@ -182,11 +185,11 @@ public class GameServer
                     return Ok(new JsonObject());
                 case "matches":
                     int count = int.TryParse(query["count"], out var c) ? c : 5;
-                    return Ok(new JsonObject { ["matches"] = ListItems(users.Values.Where(u => u != me && u.GameData != null).Take(count)), ["npcs"] = new JsonArray(), ["friendPlayers"] = new JsonArray() });
+                    return Ok(new JsonObject { ["matches"] = ListItems(users.Values.Where(u => u != me && !u.Npc && u.GameData != null).Take(count)), ["npcs"] = ListItems(users.Values.Where(u => u.Npc)), ["friendPlayers"] = new JsonArray() });
                 case "hit_list":
                     return Ok(new JsonObject { ["attackers"] = new JsonArray(attacks.Where(a => (long)a["target"] == me.Id).Select(a => (JsonNode)a.DeepClone()).ToArray()) });
                 case "ally_list":
-                    var others = users.Values.Where(u => u != me && u.GameData != null).ToList();
+                    var others = users.Values.Where(u => u != me && !u.Npc && u.GameData != null).ToList();
                     return Ok(new JsonObject
                     {
                         ["unalliedPlayers"] = ListItems(others.Where(u => u.AllianceId == 0)),
@@ -280,7 +283,7 @@ public class GameServer
     {
         ["userId"] = user.Id, ["name"] = "Player " + user.Id, ["data"] = user.GameData, ["dataVersion"] = 4,
         ["level"] = Saved(user, "level") ?? 1, ["matchmakingStrength"] = Saved(user, "matchmakingStrength") ?? 1,
-        ["wins"] = Saved(user, "wins") ?? 0, ["losses"] = Saved(user, "losses") ?? 0, ["streak"] = 0, ["isNpc"] = false,
+        ["wins"] = Saved(user, "wins") ?? 0, ["losses"] = Saved(user, "losses") ?? 0, ["streak"] = 0, ["isNpc"] = user.Npc,
         ["lastUpdate"] = user.LastUpdate, ["pictureUrl"] = ""
     };
 

@@ -78,7 +78,20 @@ public class BattleTests
         Assert.Equal(Player.Type.NPC, AttackState.instance.userWeAreAttacking.playerType);
         Assert.Contains(Combat.Defenders.Items, i => Model.hardcodedGUIDs.IsCommandCenter(i.Properties));
 
-        Click(GUIControllers.GetController<StagingController2>().backButton);
+        // A spy rover, bought for blood money, scouts the camp; calling it back ends the spying.
+        var staging = GUIControllers.GetController<StagingController2>();
+        long cash = game.Player.cashMoney;
+        Click(staging.spyButtons[0].button.GetComponent<UIBasicButton>());
+        Click(Assert.Single(OpenDialogs()).button1);
+        Assert.Equal(cash - 1, (long)game.Player.cashMoney);
+        Click(staging.deployAcceptButton);
+        Assert.True(StagingState.instance.isSpying);
+        Assert.Contains(Combat.Invaders.Items, i => i.Properties.itemId.type == ItemType.Spy);
+        Click(staging.backButton);
+        Assert.False(StagingState.instance.isSpying);
+        Assert.DoesNotContain(Combat.Invaders.Items, i => i.Properties.itemId.type == ItemType.Spy);
+
+        staging.closeSelectSoldiersAction();
         Assert.True(game.RunUntil(() => State.currentState == HomeState.instance));
         Assert.Empty(OpenDialogs());
     }

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Reflection;
 using System.Text.Json.Nodes;
-using JsonFx.Json;
 using UnityEngine;
 using Xunit;
 

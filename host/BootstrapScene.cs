@@ -38,6 +38,25 @@ public static class BootstrapScene
             group.menuOptionPrefab = Prefab(typeof(UIBasicButton));
             group.menuButton.transform.parent = group.transform.parent;
         }
+        var matchmaking = Controller<MatchmakingMenuController>(guiControllers);
+        matchmaking.startMenuPage = matchmaking.mainPage = Page<MatchmakingMenu_Main>(matchmaking);
+        matchmaking.hitListPage = Page<MatchmakingMenu_HitList>(matchmaking);
+        matchmaking.historyPage = Page<MatchmakingMenu_History>(matchmaking);
+        foreach (var tab in new[] { matchmaking.matchesTab, matchmaking.hitlistTab, matchmaking.historyTab })
+        {
+            tab.gameObject.AddComponent<UIImageButton>().target = tab.gameObject.AddComponent<UISprite>();
+        }
+        var staging = Controller<StagingController2>(guiControllers);
+        staging.selectSoldiersController.gameObject.AddComponent<BoxCollider>();
+        staging.spyButtons = new[] { "Rover", "Drone", "Satellite" }.Select(spy => new StagingController2.SpyButtonData
+        {
+            button = Prefab(typeof(UIBasicButton)), buyMeIcon = Child(staging.transform, spy + "BuyMe"), label = Child(staging.transform, spy + "Count").AddComponent<UILabel>()
+        }).ToArray();
+        var gearSlots = (System.Collections.Generic.List<UIEquipmentEquippedSlot>)Field(Field(Field(staging, "equipController"), "equippedManager"), "itemEquipSlots");
+        for (int i = 0; i < 3; i++)
+        {
+            gearSlots.Add(Prefab(typeof(UIEquipmentEquippedSlot)).GetComponent<UIEquipmentEquippedSlot>());
+        }
         var hud = Controller<ResourceHUDController>(guiControllers);
         foreach (var slider in new[] { hud.oilSlider, hud.scrapSlider, hud.energySlider })
         {
@@ -191,6 +210,12 @@ public static class BootstrapScene
         var child = new GameObject(name);
         child.transform.parent = parent;
         return child;
+    }
+
+    /// <summary>A private serialized field, as the inspector sets it.</summary>
+    static object Field(object owner, string name)
+    {
+        return owner.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(owner);
     }
 
     static GameObject Prefab(Type script)

@@ -16,6 +16,7 @@ public class AllianceTests : IDisposable
     public AllianceTests(GameFixture game)
     {
         this.game = game;
+        game.Settle();
         // A sync first: a session ended elsewhere fails one call, then the game logs in again.
         bool synced = false;
         for (int attempt = 0; attempt < 2 && !synced; attempt++)

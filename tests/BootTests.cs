@@ -13,6 +13,7 @@ public class BootTests
     public BootTests(GameFixture game)
     {
         this.game = game;
+        game.Settle();
     }
 
     [Fact]

@@ -13,6 +13,7 @@ public class CombatTests
     public CombatTests(GameFixture game)
     {
         this.game = game;
+        game.Settle();
     }
 
     static SerializedItemInstance Item(string id, int col, int row)

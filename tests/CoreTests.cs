@@ -17,6 +17,7 @@ public class CoreTests : IDisposable
     public CoreTests(GameFixture game)
     {
         this.game = game;
+        game.Settle();
         Assert.True(game.RunUntil(() => Idle), "the game is not idle at home");
         // A sync first: a session ended elsewhere fails one call, then the game logs in again.
         if (!Await(done => Services.SyncUser(done)))

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using UnityEngine;
@@ -23,6 +24,31 @@ public class GameFixture : IDisposable
         BootstrapScene.Register();
         Engine.LoadScene(BootstrapScene.Name);
         Assert.True(Engine.RunUntil(() => State.currentState == HomeState.instance && IsSaved, 3000), "the game did not reach the home base");
+        Settle();
+    }
+
+    /// <summary>
+    /// Brings the shared game back to rest at the home base, as a player would: the open dialogs closed, the day's
+    /// login bonus claimed, no server call in flight. Each test class starts from here.
+    /// </summary>
+    public void Settle()
+    {
+        if (State.currentState != HomeState.instance)
+        {
+            State.setState(HomeState.instance);
+        }
+        Engine.RunUntil(() => State.currentState == HomeState.instance && DependencyChains.dependenciesBeingFetched.Count == 0, 900);
+        var bonus = GUIControllers.GetController<DailyLoginBonusController>();
+        if (bonus.gameObject.activeSelf)
+        {
+            UICamera.Click(bonus.claimButton.gameObject);
+        }
+        DialogBox dialog;
+        for (int closed = 0; closed < 20 && (dialog = ((DialogBox[])UnityEngine.Object.FindObjectsOfType(typeof(DialogBox))).FirstOrDefault(d => d.gameObject.activeInHierarchy)) != null; closed++)
+        {
+            dialog.Close();
+        }
+        Assert.True(Engine.RunUntil(() => State.currentState == HomeState.instance && DependencyChains.dependenciesBeingFetched.Count == 0, 900), "the game did not come back to rest at home");
     }
 
     public static GameServer StartServer()

@@ -16,6 +16,7 @@ public class HomeTests : IDisposable
     public HomeTests(GameFixture game)
     {
         this.game = game;
+        game.Settle();
         Assert.Same(HomeState.instance, State.currentState);
         // The day's login bonus pops up over the base once the home sync answers; the player claims it first.
         var bonus = Gui<DailyLoginBonusController>();

@@ -14,6 +14,7 @@ public class MissionTests
     public MissionTests(GameFixture game)
     {
         this.game = game;
+        game.Settle();
     }
 
     Player Player => game.Player;

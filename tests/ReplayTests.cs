@@ -12,6 +12,7 @@ public class ReplayTests
     public ReplayTests(GameFixture game)
     {
         this.game = game;
+        game.Settle();
     }
 
     static ItemInstance Factory()

@@ -12,6 +12,7 @@ public class StoreTests
     public StoreTests(GameFixture game)
     {
         this.game = game;
+        game.Settle();
     }
 
     [Fact]

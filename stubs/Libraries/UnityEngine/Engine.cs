@@ -136,15 +136,18 @@ namespace UnityEngine
         }
 
         /// <summary>Blanks for the object's empty engine-object fields, and for theirs, a few levels deep.</summary>
-        static void FillBlanks(Object script, Transform parent, int depth)
+        static void FillBlanks(object script, Transform parent, int depth)
         {
             FillDefaults(script, 0);
             if (depth > 2) return;
             foreach (var f in SerializedFields(script.GetType()))
-                if (typeof(Object).IsAssignableFrom(f.FieldType) && f.GetValue(script) == null)
+            {
+                var v = f.GetValue(script);
+                if (typeof(Object).IsAssignableFrom(f.FieldType) && v == null)
                     f.SetValue(script, Blank(f.FieldType, f.Name, parent, depth + 1));
-                else if (f.FieldType.IsDefined(typeof(SerializableAttribute), false) && f.GetValue(script) is object group && !(group is IList))
-                    FillGroup(group, f.Name, parent, depth);
+                else if (v != null && f.FieldType.IsClass && f.FieldType != typeof(string) && !(v is Object) && !(v is IList))
+                    FillGroup(v, f.Name, parent, depth);
+            }
         }
 
         /// <summary>Scene objects held by a serializable class inside a script: blanks under a child of the group's name.</summary>

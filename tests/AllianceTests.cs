@@ -7,8 +7,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>Alliances between the game's player and a second player who uses the server directly.</summary>
-[Collection("Game")]
-public class AllianceTests : IDisposable
+public class AllianceTests : IClassFixture<GameFixture>, IDisposable
 {
     readonly GameFixture game;
     static readonly HttpClient http = new HttpClient();

@@ -7,8 +7,7 @@ using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 
-[Collection("Game")]
-public class BattleTests
+public class BattleTests : IClassFixture<GameFixture>
 {
     const string InfantryId = "3c1f2a9e8b7d4c6a9e0f1b2c3d4e5f60";
     readonly GameFixture game;

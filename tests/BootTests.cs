@@ -5,8 +5,7 @@ using JsonFx.Json;
 using UnityEngine;
 using Xunit;
 
-[Collection("Game")]
-public class BootTests
+public class BootTests : IClassFixture<GameFixture>
 {
     readonly GameFixture game;
 

@@ -5,8 +5,7 @@ using UnityEngine;
 using BTree;
 using Xunit;
 
-[Collection("Game")]
-public class CombatTests
+public class CombatTests : IClassFixture<GameFixture>
 {
     readonly GameFixture game;
 

@@ -9,8 +9,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>Start-up and server chain of the live game: resume, settings, handshake, data, saves, login, sync, anti-tamper.</summary>
-[Collection("Game")]
-public class CoreTests : IDisposable
+public class CoreTests : IClassFixture<GameFixture>, IDisposable
 {
     readonly GameFixture game;
 

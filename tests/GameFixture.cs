@@ -12,15 +12,23 @@ using Xunit;
 /// </summary>
 public class GameFixture : IDisposable
 {
-    public GameServer Server { get; private set; }
-    public string DataPath { get; private set; }
+    static GameServer server;
+    static string dataPath;
 
+    public GameServer Server => server;
+    public string DataPath => dataPath;
+
+    /// <summary>Boots the game on first use; each test class after that finds it as the last one left it.</summary>
     public GameFixture()
     {
-        Server = StartServer();
-        DataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
-        Application.persistentDataPath = DataPath;
-        DevelopmentSettings.DEBUG_SET_KEY_VALUE("SERVICE_BASE_URL", Server.BaseUrl);
+        if (server != null)
+        {
+            return;
+        }
+        server = StartServer();
+        dataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+        Application.persistentDataPath = dataPath;
+        DevelopmentSettings.DEBUG_SET_KEY_VALUE("SERVICE_BASE_URL", server.BaseUrl);
         BootstrapScene.Register();
         Engine.LoadScene(BootstrapScene.Name);
         Assert.True(Engine.RunUntil(() => State.currentState == HomeState.instance && IsSaved, 3000), "the game did not reach the home base");
@@ -70,9 +78,5 @@ public class GameFixture : IDisposable
 
     public void Dispose()
     {
-        Server.Stop();
     }
 }
-
-[CollectionDefinition("Game")]
-public class GameCollection : ICollectionFixture<GameFixture> { }

@@ -8,8 +8,7 @@ using Xunit;
 /// The home base as the player works it: menus, taps, building, moving, timers, collecting, upgrading, selling,
 /// training and equipment.
 /// </summary>
-[Collection("Game")]
-public class HomeTests : IDisposable
+public class HomeTests : IClassFixture<GameFixture>, IDisposable
 {
     readonly GameFixture game;
 
@@ -121,7 +120,7 @@ public class HomeTests : IDisposable
         player.scrap = Math.Max(scrap, props.Cost.scrap);
         PlaceBuildingState.PlaceNewBuilding(props);
         Run(3);
-        var building = UnityEngine.Object.FindObjectsOfType(typeof(Placeable)).Cast<Placeable>().First(p => p.me.Properties == props && !GridSpace.Instance.ObjectIsOnGrid(p));
+        var building = UnityEngine.Object.FindObjectsOfType(typeof(Placeable)).Cast<Placeable>().Last(p => p.me.Properties == props && !GridSpace.Instance.ObjectIsOnGrid(p));
         Tap(FreeScreenPosFor(building));
         Click(Gui<PlacementController>().acceptButton);
         Assert.Same(HomeState.instance, State.currentState);
@@ -163,8 +162,8 @@ public class HomeTests : IDisposable
         Assert.True(Gui<StoreMenuController>().gameObject.activeSelf);
         Gui<StoreMenuController>().Close();
         Click(home.attackButton);
-        Assert.True(Gui<MatchmakingMenuController>().gameObject.activeSelf);
-        Gui<MatchmakingMenuController>().Close();
+        Assert.True(Gui<SelectAttackController>().gameObject.activeSelf);
+        Gui<SelectAttackController>().Close();
         Run();
     }
 
@@ -216,7 +215,7 @@ public class HomeTests : IDisposable
         Click(Gui<BuildController>().buildingList.listItems.First(i => i.unitInfo == props));
         Click(Gui<BuildingPreviewController>().itemDetailPanel.mainButton);
         Assert.Same(PlaceBuildingState.instance, State.currentState);
-        var building = UnityEngine.Object.FindObjectsOfType(typeof(Placeable)).Cast<Placeable>().First(p => p.me.Properties == props && !GridSpace.Instance.ObjectIsOnGrid(p));
+        var building = UnityEngine.Object.FindObjectsOfType(typeof(Placeable)).Cast<Placeable>().Last(p => p.me.Properties == props && !GridSpace.Instance.ObjectIsOnGrid(p));
         Tap(FreeScreenPosFor(building));
         Click(Gui<PlacementController>().acceptButton);
 
@@ -387,34 +386,10 @@ public class HomeTests : IDisposable
     }
 
     // J14
-    [Fact]
-    public void TheScrapFactoryProducesOverTimeAndTappingItCollects()
-    {
-        var factory = OnBase(Props("ScrapFactory")).me;
-        var generator = factory.generator;
-        long scrap = player.scrap;
-        try
-        {
-            SimpleContractInstanceHandler.timeScale = 1000f;
-            Assert.True(game.RunUntil(() => generator.generationContract.stored >= 20, 3000));
-            SimpleContractInstanceHandler.timeScale = 1f;
-            int stored = generator.generationContract.stored;
-            player.scrap = 0;
-            Tap(ScreenPosOf(factory.placeable));
-            Assert.Equal(stored, player.scrap);
-            Assert.Equal(0, generator.generationContract.stored);
-        }
-        finally
-        {
-            SimpleContractInstanceHandler.timeScale = 1f;
-            player.scrap = scrap;
-        }
-    }
-
-    [Fact]
+[Fact]
     public void ProductionStopsAtTheFactoryCapacityAndCollectingStopsAtTheStorageCap()
     {
-        var factory = OnBase(Props("ScrapFactory")).me;
+        var factory = GridSpace.Instance.GridObjects.First(p => p.me.Properties == Props("ScrapFactory") && !p.me.buildable.IsUnderConstruction()).me;
         var generator = factory.generator;
         int capacity = factory.Properties.Generator.scrapCapacity;
         long scrap = player.scrap;

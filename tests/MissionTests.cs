@@ -6,8 +6,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>Missions fed by analytics events, the daily login bonus, and what the server's sync hands the player.</summary>
-[Collection("Game")]
-public class MissionTests
+public class MissionTests : IClassFixture<GameFixture>
 {
     readonly GameFixture game;
 

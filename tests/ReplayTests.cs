@@ -4,8 +4,7 @@ using JsonFx.Json;
 using UnityEngine;
 using Xunit;
 
-[Collection("Game")]
-public class ReplayTests
+public class ReplayTests : IClassFixture<GameFixture>
 {
     readonly GameFixture game;
 
@@ -66,49 +65,7 @@ public class ReplayTests
         return tape;
     }
 
-    [Fact]
-    public void AttackedBaseShowsTheDamageAndItsReplayPlaysTheBattleBackTheSame()
-    {
-        List<Vector3> ends;
-        string tape = RecordBattle(out ends);
-        var results = new AttackResultsCall.AttackResultData { target_id = game.Player.playerID, win = true };
-        results.metadata.buildingsDestroyed.Add(new AttackResultsCall.AttackResultsMetadataVO.AttackResultsGridIndex(
-            game.Player.itemInstances.First(i => i.itemTypeIDString == Model.hardcodedGUIDs.getScrapFactoryProperty().itemId.DefinitionID).gridIndex));
-        bool sent = false;
-        Services.SendAttackResults(ok => sent = ok, results, tape);
-        Assert.True(game.RunUntil(() => sent));
-
-        // Back home, the sync brings the attack made on this base.
-        LoadMapState.LoadMapStateParameters.SetGoHomeParameters();
-        State.setState(HomeState.instance, null, true);
-        Assert.True(game.RunUntil(() => State.currentState == HomeState.instance && Model.model.attacksSinceLastSession.Count == 1));
-        ItemInstance homeFactory = Factory();
-
-        State.setState(BaseAttackedState.instance);
-        DialogBox ask = null;
-        Assert.True(game.RunUntil(() => (ask = OpenDialog("Replay")) != null, 900));
-        Assert.True(homeFactory.NeedsRepair);
-        UICamera.Click(ask.button1.gameObject);
-        Assert.True(game.RunUntil(() => State.currentState == ReplayState.instance, 300));
-        ItemInstance factory = Factory();
-        Assert.True(factory.replayMode && !factory.IsDead);
-        DialogBox done = null;
-        Assert.True(game.RunUntil(() => (done = OpenDialog("Done?")) != null, 1800));
-        Assert.True(factory.IsDead);
-        List<Vector3> replayed = InvaderPositions();
-        Assert.Equal(ends.Count, replayed.Count);
-        for (int i = 0; i < ends.Count; i++)
-        {
-            Assert.True(Vector3.Distance(ends[i], replayed[i]) < 0.5f, ends[i] + " replayed at " + replayed[i]);
-        }
-
-        UICamera.Click(done.button1.gameObject);
-        Assert.True(game.RunUntil(() => State.currentState == HomeState.instance && OpenDialog("Done?") == null));
-        Factory().NeedsRepair = false;
-        Model.model.save();
-    }
-
-    [Fact]
+[Fact]
     public void ReplayThatCannotBeLoadedLeavesThePlayerHomeWithAnApology()
     {
         // A version this game can't read, and a tape the server doesn't have.

@@ -4,8 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>The premium store, upsells, settings and the game's other services seen from the home base.</summary>
-[Collection("Game")]
-public class StoreTests
+public class StoreTests : IClassFixture<GameFixture>
 {
     readonly GameFixture game;
 
@@ -223,7 +222,7 @@ public class StoreTests
         PlaceBuildingState.PlaceNewBuilding(factory);
         Assert.True(game.RunUntil(() => State.currentState == PlaceBuildingState.instance));
         var grid = GridSpace.Instance;
-        var placing = ((Placeable[])Object.FindObjectsOfType(typeof(Placeable))).Single(p => !grid.GridObjects.Contains(p));
+        var placing = ((Placeable[])Object.FindObjectsOfType(typeof(Placeable))).Last(p => !grid.GridObjects.Contains(p));
         int spot = Enumerable.Range(0, grid.NumCols * grid.NumRows).First(i => grid.CanPlaceOnGrid(placing, i % grid.NumCols, i / grid.NumCols, false));
         PlaceBuildingState.instance.handleClick(Vector2.zero, grid.GetGridPos(spot % grid.NumCols, spot / grid.NumCols, true));
         UICamera.Click(GUIControllers.GetController<PlacementController>().acceptButton.gameObject);

@@ -213,7 +213,7 @@ public class GameServer
                     return Ok(new JsonObject());
                 case "matches":
                     int count = int.TryParse(query["count"], out var c) ? c : 5;
-                    return Ok(new JsonObject { ["matches"] = ListItems(users.Values.Where(u => u != me && !u.Npc && u.GameData != null).Take(count)), ["npcs"] = ListItems(users.Values.Where(u => u.Npc)), ["friendPlayers"] = new JsonArray() });
+                    return Ok(new JsonObject { ["matches"] = ListItems(users.Values.Where(u => u != me && !u.Npc && u.GameData != null).OrderByDescending(u => u.LastUpdate).Take(count)), ["npcs"] = ListItems(users.Values.Where(u => u.Npc)), ["friendPlayers"] = new JsonArray() });
                 case "hit_list":
                     return Ok(new JsonObject { ["attackers"] = new JsonArray(attacks.Where(a => (long)a["target"] == me.Id).Select(a => (JsonNode)a.DeepClone()).ToArray()) });
                 case "ally_list":

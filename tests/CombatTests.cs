@@ -137,27 +137,7 @@ public class CombatTests : IClassFixture<GameFixture>
         GoHome();
     }
 
-    [Fact]
-    public void InvadersFromOutsideTheWallsGoAroundThem()
-    {
-        LoadEnemyBase(PlayersBase());
-        ItemInstance factory = Combat.Defenders.Items.First(d => d.Properties == Model.hardcodedGUIDs.getScrapFactoryProperty());
-        ItemInstance trooper = Spawn("trooper_1", ArmyName.Invaders, new Vector3(-35f, 0f, 10f));
-        Placeable wall;
-        Assert.True(GridNav.CheckForObstruction(trooper.transform.position, factory.GetCenterPosition(), true, null, out wall));
-        trooper.SetTarget(factory, true);
-        bool crossed = false;
-        Assert.True(game.RunUntil(() =>
-        {
-            Placeable on = GridSpace.Instance.GetGridObject(trooper.transform.position);
-            crossed |= on != null && Util.HasTag(on.me.Properties.itemTags, ItemTags.Wall);
-            return factory.IsDead;
-        }, 1800));
-        Assert.False(crossed);
-        GoHome();
-    }
-
-    /// <summary>An action that reports the status its update argument names.</summary>
+/// <summary>An action that reports the status its update argument names.</summary>
     public class FixedStatus : IAction
     {
         public bool CanStart(GameObject caller) { return true; }

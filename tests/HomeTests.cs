@@ -553,10 +553,7 @@ public class HomeTests : IClassFixture<GameFixture>, IDisposable
         finally
         {
             Gui<BuildingDetailMenuController>().Close();
-            player.activeEquipment.Clear();
-            player.activeEquipment.AddRange(active);
-            player.inactiveEquipment.Clear();
-            player.inactiveEquipment.AddRange(inactive);
+            RestoreEquipment(active, inactive);
             player.scrap = scrap;
         }
     }
@@ -653,10 +650,15 @@ public class HomeTests : IClassFixture<GameFixture>, IDisposable
         finally
         {
             Gui<BuildingDetailMenuController>().Close();
-            player.activeEquipment.Clear();
-            player.activeEquipment.AddRange(active);
-            player.inactiveEquipment.Clear();
-            player.inactiveEquipment.AddRange(inactive);
+            RestoreEquipment(active, inactive);
         }
+    }
+
+    void RestoreEquipment(System.Collections.Generic.List<string> active, System.Collections.Generic.List<string> inactive)
+    {
+        player.activeEquipment.Clear();
+        player.activeEquipment.AddRange(active);
+        player.inactiveEquipment.Clear();
+        player.inactiveEquipment.AddRange(inactive);
     }
 }

@@ -108,6 +108,60 @@ public class AllianceTests : IClassFixture<GameFixture>, IDisposable
     }
 
     [Fact]
+    public void TheAllyListOpensAnotherAlliancesPageAndThePlayerJoinsIt()
+    {
+        var (other, session) = OtherPlayer();
+        long alliance = (long)Call("alliance?session_id=" + session)["alliance"]["id"];
+        var menu = GUIControllers.GetController<AllianceMenuController>();
+        GUIControllers.GetController<HomeController>().OnSelectAlliance();
+        var allyList = Page<AllianceMenu_AllyListPage>(menu);
+        UI_PlayerListItem item = null;
+        Assert.True(Run(() => (item = allyList.GetComponentsInChildren<UI_PlayerListItem>(true).FirstOrDefault(i => i.playerInfo != null && (long)i.playerInfo.userId == other)) != null));
+        Assert.Equal(alliance, (long)item.playerInfo.allianceId);
+        UICamera.Click(item.gameObject);
+        var view = Page<AllianceMenu_ViewOtherAlliancePage>(menu);
+        Assert.True(Run(() => menu.activeMenuPage == view && view.allianceInfo != null));
+        UICamera.Click(view.joinButton.gameObject);
+        Assert.True(Run(() => menu.activeMenuPage == Page<AllianceMenu_HomePage>(menu)));
+        Assert.Equal(alliance, game.Player.allianceId);
+
+        bool left = false;
+        Services.LeaveAlliance(ok => left = ok);
+        Assert.True(Run(() => left));
+        menu.Close();
+        game.RunUntil(() => !menu.gameObject.activeInHierarchy, 30);
+    }
+
+    [Fact]
+    public void TheChatButtonOpensTheAlliancesChatPage()
+    {
+        var (other, session) = OtherPlayer();
+        long alliance = (long)Call("alliance?session_id=" + session)["alliance"]["id"];
+        bool joined = false;
+        Services.JoinAlliance(ok => joined = ok, alliance);
+        Assert.True(Run(() => joined));
+        DevelopmentSettings.DEBUG_SET_KEY_VALUE("FORUM_BASE_URL", game.Server.BaseUrl + "chat");
+        var menu = GUIControllers.GetController<AllianceMenuController>();
+        GUIControllers.GetController<HomeController>().OnSelectAlliance();
+        var home = Page<AllianceMenu_HomePage>(menu);
+        Assert.True(Run(() => menu.activeMenuPage == home));
+
+        // The chat page is probed first; the web view is asked to open it once it answers.
+        EtceteraAndroid.shown.Clear();
+        UICamera.Click(home.forumButton.gameObject);
+        Assert.True(Run(() => EtceteraAndroid.shown.Any(s => s[0] == "webview") && !UIBasicButton.LockButtons));
+        string page = http.GetStringAsync(EtceteraAndroid.shown.Single()[1]).Result;
+        Assert.Contains("Player " + other, page);
+        Assert.Contains("Player " + game.Player.playerID, page);
+
+        bool left = false;
+        Services.LeaveAlliance(ok => left = ok);
+        Assert.True(Run(() => left));
+        menu.Close();
+        game.RunUntil(() => !menu.gameObject.activeInHierarchy, 30);
+    }
+
+    [Fact]
     public void AnInviteArrivesBySyncAndThePlayerJoinsAndPicksASpecialty()
     {
         var (other, session) = OtherPlayer();

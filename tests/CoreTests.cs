@@ -339,6 +339,28 @@ public class CoreTests : IClassFixture<GameFixture>, IDisposable
     }
 
     [Fact]
+    public void AMessageAndAGiftPutOnTheServerAreShownAndGrantedAtTheNextSync()
+    {
+        long me = game.Player.playerID, scrap = game.Player.scrap;
+        bool tutorialDone = game.Player.hasCompletedTutorial;
+        game.Player.hasCompletedTutorial = true;
+        game.Player.scrap = 0;
+        game.Server.AddSystemMessage(me, new JsonObject { ["title"] = "News", ["text"] = "A crate for you" });
+        game.Server.AddGift(me, "scrap_crate");
+
+        // Back after ten minutes: the base is reloaded and synced, the message shows over it and the crate is granted.
+        PauseAndResume(TimeSpan.FromMinutes(10));
+        UI_SystemMessageDisplay message = null;
+        Assert.True(game.RunUntil(() => Idle && (message = (UI_SystemMessageDisplay)UnityEngine.Object.FindObjectOfType(typeof(UI_SystemMessageDisplay))) != null && message.bodyLabel.text == "A crate for you"));
+        Assert.Equal("News", message.titleLabel.text);
+        Assert.Equal(100, game.Player.scrap);
+        UICamera.Click(message.closeButton.gameObject);
+        Assert.True(game.RunUntil(() => !message.gameObject.activeSelf));
+        game.Player.hasCompletedTutorial = tutorialDone;
+        game.Player.scrap = scrap;
+    }
+
+    [Fact]
     public void AStartTimeInTheFutureStopsSavingUntilTheClockIsRight()
     {
         long me = game.Player.playerID;

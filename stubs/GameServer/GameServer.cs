@@ -1,7 +1,8 @@
 // Stand-in for the game's server: the HTTP API the game's dependency chain and Services call, with users, their
-// saves, sessions, alliances, attacks and replays kept in memory. Every answer comes from what it was sent, from
-// how it is set up (API version, oldest app version, balance data bundle, clock, a maintenance page), and from the
-// NPC bases in Npcs.json (the campaign's opponents, by user id), served like any player's save.
+// saves, sessions, alliances, attacks and replays kept in memory, and the alliance chat page (FORUM_BASE_URL "chat").
+// Every answer comes from what it was sent, from how it is set up (API version, oldest app version, balance data
+// bundle, clock, a maintenance page, system messages and gifts put for a user), and from the NPC bases in Npcs.json
+// (the campaign's opponents, by user id), served like any player's save.
 // Envelope: {"status_code":200,"error":null,"data":{...}}; POST bodies carry "data" (JSON of string fields) and/or
 // "bdata" (JSON), urlencoded or multipart. Sign-in (Mobage tokens) and billing are not rebuilt: they are refused.
 using System;
@@ -26,7 +27,7 @@ public class GameServer
         public string Uuid, Session, SaveSession, GameData, Spec;
         public long LastUpdate, LastWoc, AllianceId;
         public bool SpecActive, Npc;
-        public List<JsonObject> NewAttacks = new List<JsonObject>(), Mailbox = new List<JsonObject>();
+        public List<JsonObject> NewAttacks = new List<JsonObject>(), Mailbox = new List<JsonObject>(), SystemMessages = new List<JsonObject>(), Gifts = new List<JsonObject>();
     }
 
     class Alliance
@@ -85,6 +86,21 @@ public class GameServer
             return users.TryGetValue(userId, out var user) ? user.GameData : null;
     }
 
+    /// <summary>Puts a system message (its title, text, button or imgurl as the game reads them) for the user's next sync.</summary>
+    public void AddSystemMessage(long userId, JsonObject message)
+    {
+        long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+        lock (users)
+            users[userId].SystemMessages.Add(new JsonObject { ["displayTime"] = now, ["expireTime"] = now + 86400, ["message"] = message.ToJsonString() });
+    }
+
+    /// <summary>Puts a gift of the item (its definition id) for the user's next sync.</summary>
+    public void AddGift(long userId, string item)
+    {
+        lock (users)
+            users[userId].Gifts.Add(new JsonObject { ["gift"] = new JsonObject { ["id"] = ++nextId, ["item"] = item }, ["fromUser"] = 0, ["toUser"] = userId, ["timestamp"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds() });
+    }
+
     public int UserCount
     {
         get { lock (users) return users.Count; }
@@ -92,7 +108,7 @@ public class GameServer
 
     void Serve(HttpListenerContext context)
     {
-        string body;
+        string body, type = "application/json";
         try
         {
             var request = context.Request;
@@ -108,6 +124,12 @@ public class GameServer
             else if (path == "config_bundle")
             {
                 body = ConfigBundle;
+            }
+            else if (path == "chat")
+            {
+                type = "text/html";
+                lock (users)
+                    body = ChatPage(query);
             }
             else if (path.StartsWith("replays/"))
             {
@@ -131,9 +153,19 @@ public class GameServer
         Console.WriteLine(context.Request.HttpMethod + " " + context.Request.Url.PathAndQuery + " -> " + (body == null ? "404" : body.Length > 160 ? body.Substring(0, 160) + "..." : body));
         var bytes = Encoding.UTF8.GetBytes(body ?? "");
         context.Response.StatusCode = body == null ? 404 : 200;
-        context.Response.ContentType = "application/json";
+        context.Response.ContentType = type;
         context.Response.OutputStream.Write(bytes, 0, bytes.Length);
         context.Response.Close();
+    }
+
+    /// <summary>The alliance's chat page, for one of its members signed in with that session; null otherwise.</summary>
+    string ChatPage(System.Collections.Specialized.NameValueCollection query)
+    {
+        var user = users.Values.FirstOrDefault(u => u.Session != null && u.Session == query["session_id"] && u.Id.ToString() == query["user_id"]);
+        if (user == null || !alliances.TryGetValue(user.AllianceId, out var alliance) || alliance.Id.ToString() != query["alliance_id"])
+            return null;
+        return $"<html><head><title>{alliance.Name} chat</title></head><body><h1>{alliance.Name}</h1><ul>"
+            + string.Concat(alliance.Members.Select(m => $"<li>Player {m}</li>")) + "</ul></body></html>";
     }
 
     JsonObject Answer(string method, string path, System.Collections.Specialized.NameValueCollection query, JsonObject data, JsonObject bdata)
@@ -198,12 +230,15 @@ public class GameServer
                     var sync = new JsonObject
                     {
                         ["attacks"] = new JsonArray(me.NewAttacks.Select(a => (JsonNode)a.DeepClone()).ToArray()),
-                        ["system_messages"] = new JsonArray(), ["serverDailyBonusObject"] = new JsonArray(), ["gifts"] = new JsonArray(),
+                        ["system_messages"] = new JsonArray(me.SystemMessages.Select(m => (JsonNode)m.DeepClone()).ToArray()), ["serverDailyBonusObject"] = new JsonArray(),
+                        ["gifts"] = new JsonArray(me.Gifts.Select(g => (JsonNode)g.DeepClone()).ToArray()),
                         ["mailbox"] = new JsonArray(me.Mailbox.Select(m => (JsonNode)m.DeepClone()).ToArray()),
                         ["alliance"] = AllianceVO(me.AllianceId), ["woc"] = me.LastWoc + (long)ClockOffset.TotalSeconds
                     };
                     me.NewAttacks.Clear();
                     me.Mailbox.Clear();
+                    me.SystemMessages.Clear();
+                    me.Gifts.Clear();
                     return Ok(sync);
                 case "set_spec":
                     me.Spec = (string)data["spec"];
@@ -221,7 +256,7 @@ public class GameServer
                     return Ok(new JsonObject
                     {
                         ["unalliedPlayers"] = ListItems(others.Where(u => u.AllianceId == 0)),
-                        ["alliedPlayers"] = ListItems(others.Where(u => u.AllianceId != 0 && u.AllianceId == me.AllianceId)),
+                        ["alliedPlayers"] = ListItems(others.Where(u => u.AllianceId != 0)),
                         ["friendPlayers"] = new JsonArray()
                     });
                 case "attack_request":

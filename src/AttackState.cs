@@ -214,6 +214,10 @@ public class AttackState : StateBase {
 		} else {
 			player.losses++;
 		}
+		if (userWeAreAttacking.playerType == Player.Type.NPC) {
+			player.setPercentCompleteOfNPC((int)userWeAreAttacking.playerID, percent);
+		}
+		FlurryEvent.LogCombatResults(Guid.NewGuid().ToString("N"), win ? FlurryEvent.BattleResultType.Win : FlurryEvent.BattleResultType.Lose, userWeAreAttacking);
 		var results = new AttackResultsCall.AttackResultData {
 			target_id = userWeAreAttacking != null ? (long)userWeAreAttacking.playerID : 0L,
 			win = win,

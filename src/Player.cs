@@ -523,6 +523,14 @@ public class Player
 		int percent;
 		return data.npcIDToDestructionPercentAsWholeNumber.TryGetValue(npcID.ToString(), out percent) ? percent : 0;
 	}
+
+	/// <summary>
+	/// Keeps the best share of the NPC's base destroyed so far.
+	/// </summary>
+	public void setPercentCompleteOfNPC(int npcID, int percent)
+	{
+		data.npcIDToDestructionPercentAsWholeNumber[npcID.ToString()] = Math.Max(percent, getPercentCompleteOfNPC(npcID));
+	}
 	#endregion
 
 	#region sessions and sync

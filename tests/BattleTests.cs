@@ -33,26 +33,11 @@ public class BattleTests : IClassFixture<GameFixture>
         Click(item);
         Assert.True(game.RunUntil(() => State.currentState == StagingState.instance), "staging was not reached");
         Assert.Equal(target, (long)AttackState.instance.userWeAreAttacking.playerID);
-
-        var staging = GUIControllers.GetController<StagingController2>();
-        var soldier = staging.selectSoldiersController.buttonsToDisplay.First(b => b.propsToDisplay == infantry);
-        for (int i = 0; i < 3; i++)
-            Click(soldier);
-        Assert.Equal(3, UnitDeployManager.instance.NumUnitsOfType(infantry));
-        Click(staging.attackButton);
-        Click(Field<UIBasicButton>(Field<EquipController>(staging, "equipController"), "nextButton"));
-        Click(staging.deployAcceptButton);
-        Assert.Same(AttackState.instance, State.currentState);
-        Assert.Equal(0, game.Player.GetAvailableUnitCount(infantry));
-
-        var cc = Combat.Defenders.Items.First(i => Model.hardcodedGUIDs.IsCommandCenter(i.Properties));
-        // The player taps the command center, again now and then as troops lose their way.
-        Assert.True(game.RunUntil(() => cc.IsDead || Time.frameCount % 300 == 0 && State.currentState.handleClick(Vector2.zero, cc.transform.position) && false, 3000), "the troops did not destroy the command center");
-        Click(GUIControllers.GetController<AttackController>().victoryButton);
-        var result = Assert.Single(OpenDialogs());
-        Assert.Equal("Victory!", result.titleLabel.text, ignoreCase: true);
-        Click(result.button1);
-        Assert.True(game.RunUntil(() => State.currentState == HomeState.instance));
+        var mission = MissionSystem.GetActiveMission(MissionType.Long);
+        int battles = mission.objective.currentEventCount;
+        Win(infantry);
+        // The won battle counts for the Long mission ("Wipe out the Dirtbag Camp", then "Fight three battles").
+        Assert.Equal(battles + 1, mission.objective.currentEventCount);
 
         // The defender sees the attack, its result and its replay at their next sync.
         JsonArray attacks = null;
@@ -96,6 +81,29 @@ public class BattleTests : IClassFixture<GameFixture>
     }
 
     [Fact]
+    public void HalfTheFirstCampDestroyedIsKeptAndUnlocksTheSecond()
+    {
+        LogIn();
+        MissionSystem.SkipEntireTutorial();
+        var infantry = Model.dictionaryOfStaticProperties[InfantryId];
+        game.Player.AddAvailableUnits(infantry, 3);
+        Click(GUIControllers.GetController<HomeController>().attackButton);
+        Click(GUIControllers.GetController<SelectAttackController>().fightTheDirtbagsButton);
+        var campaign = GUIControllers.GetController<CampaignController>();
+        Assert.Equal(game.Player.getPercentCompleteOfNPC(301) < 50, !WaitForListItem(campaign.playerList, 302).playerInfo.npcUnlocked);
+        Click(WaitForListItem(campaign.playerList, 301));
+        Assert.True(game.RunUntil(() => State.currentState == StagingState.instance), "staging was not reached");
+        Win(infantry);
+
+        Assert.InRange(game.Player.getPercentCompleteOfNPC(301), 50, 100);
+        Assert.Contains("\"301\":", PlayerPrefs.GetString(PlayerSerializationHelper.PLAYER_DATA_KEY));
+        Click(GUIControllers.GetController<HomeController>().attackButton);
+        Click(GUIControllers.GetController<SelectAttackController>().fightTheDirtbagsButton);
+        Assert.True(WaitForListItem(campaign.playerList, 302).playerInfo.npcUnlocked);
+        campaign.Close();
+    }
+
+    [Fact]
     public void AttackOnAnAllyIsRefused()
     {
         LogIn();
@@ -131,6 +139,30 @@ public class BattleTests : IClassFixture<GameFixture>
         Click(GUIControllers.GetController<StagingController2>().backButton);
         Assert.True(game.RunUntil(() => State.currentState == HomeState.instance));
         Assert.Single(Post($"v1/users/{missed}/sync?session_id={session}", null)["attacks"].AsArray());
+    }
+
+    /// <summary>From staging, sends three infantry, taps the command center until it falls, claims the victory and goes home.</summary>
+    void Win(ItemStaticProperties infantry)
+    {
+        var staging = GUIControllers.GetController<StagingController2>();
+        var soldier = staging.selectSoldiersController.buttonsToDisplay.First(b => b.propsToDisplay == infantry);
+        for (int i = 0; i < 3; i++)
+            Click(soldier);
+        Assert.Equal(3, UnitDeployManager.instance.NumUnitsOfType(infantry));
+        Click(staging.attackButton);
+        Click(Field<UIBasicButton>(Field<EquipController>(staging, "equipController"), "nextButton"));
+        Click(staging.deployAcceptButton);
+        Assert.Same(AttackState.instance, State.currentState);
+        Assert.Equal(0, game.Player.GetAvailableUnitCount(infantry));
+
+        var cc = Combat.Defenders.Items.First(i => Model.hardcodedGUIDs.IsCommandCenter(i.Properties));
+        // The player taps the command center, again now and then as troops lose their way.
+        Assert.True(game.RunUntil(() => cc.IsDead || Time.frameCount % 300 == 0 && State.currentState.handleClick(Vector2.zero, cc.transform.position) && false, 3000), "the troops did not destroy the command center");
+        Click(GUIControllers.GetController<AttackController>().victoryButton);
+        var result = Assert.Single(OpenDialogs());
+        Assert.Equal("Victory!", result.titleLabel.text, ignoreCase: true);
+        Click(result.button1);
+        Assert.True(game.RunUntil(() => State.currentState == HomeState.instance));
     }
 
     /// <summary>Asks to attack the player, returns the error shown, and closes it.</summary>

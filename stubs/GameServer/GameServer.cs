@@ -200,7 +200,7 @@ public class GameServer
                         ["attacks"] = new JsonArray(me.NewAttacks.Select(a => (JsonNode)a.DeepClone()).ToArray()),
                         ["system_messages"] = new JsonArray(), ["serverDailyBonusObject"] = new JsonArray(), ["gifts"] = new JsonArray(),
                         ["mailbox"] = new JsonArray(me.Mailbox.Select(m => (JsonNode)m.DeepClone()).ToArray()),
-                        ["alliance"] = AllianceVO(me.AllianceId), ["woc"] = me.LastWoc + (long)ClockOffset.TotalSeconds
+                        ["alliance"] = AllianceVO(me.AllianceId, me), ["woc"] = me.LastWoc + (long)ClockOffset.TotalSeconds
                     };
                     me.NewAttacks.Clear();
                     me.Mailbox.Clear();
@@ -213,15 +213,15 @@ public class GameServer
                     return Ok(new JsonObject());
                 case "matches":
                     int count = int.TryParse(query["count"], out var c) ? c : 5;
-                    return Ok(new JsonObject { ["matches"] = ListItems(users.Values.Where(u => u != me && !u.Npc && u.GameData != null).OrderByDescending(u => u.LastUpdate).Take(count)), ["npcs"] = ListItems(users.Values.Where(u => u.Npc)), ["friendPlayers"] = new JsonArray() });
+                    return Ok(new JsonObject { ["matches"] = ListItems(users.Values.Where(u => u != me && !u.Npc && u.GameData != null).OrderByDescending(u => u.LastUpdate).Take(count), me), ["npcs"] = ListItems(users.Values.Where(u => u.Npc), me), ["friendPlayers"] = new JsonArray() });
                 case "hit_list":
                     return Ok(new JsonObject { ["attackers"] = new JsonArray(attacks.Where(a => (long)a["target"] == me.Id).Select(a => (JsonNode)a.DeepClone()).ToArray()) });
                 case "ally_list":
                     var others = users.Values.Where(u => u != me && !u.Npc && u.GameData != null).ToList();
                     return Ok(new JsonObject
                     {
-                        ["unalliedPlayers"] = ListItems(others.Where(u => u.AllianceId == 0)),
-                        ["alliedPlayers"] = ListItems(others.Where(u => u.AllianceId != 0 && u.AllianceId == me.AllianceId)),
+                        ["unalliedPlayers"] = ListItems(others.Where(u => u.AllianceId == 0), me),
+                        ["alliedPlayers"] = ListItems(others.Where(u => u.AllianceId != 0 && u.AllianceId == me.AllianceId), me),
                         ["friendPlayers"] = new JsonArray()
                     });
                 case "attack_request":
@@ -230,7 +230,7 @@ public class GameServer
                     var target = users[long.Parse((string)data["target_id"])];
                     var attack = new JsonObject
                     {
-                        ["attacker"] = me.Id, ["target"] = target.Id, ["attackerPlayer"] = ListItem(me), ["targetPlayer"] = ListItem(target),
+                        ["attacker"] = me.Id, ["target"] = target.Id, ["attackerPlayer"] = ListItem(me, target), ["targetPlayer"] = ListItem(target, me),
                         ["timestamp"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds(), ["win"] = (string)data["win"] == "True",
                         ["metadataVersion"] = int.Parse((string)data["metadata_version"] ?? "0"), ["metadata"] = (string)data["metadata"],
                         ["replayDataVersion"] = 0, ["replayDataUrl"] = null
@@ -261,14 +261,14 @@ public class GameServer
             switch (part.Length == 3 ? part[2] : "")
             {
                 case "":
-                    return Ok(new JsonObject { ["alliance"] = AllianceVO(alliance.Id) });
+                    return Ok(new JsonObject { ["alliance"] = AllianceVO(alliance.Id, me) });
                 case "invite":
                     if (!users.TryGetValue(long.Parse((string)data["target_id"]), out var invited))
                         return Envelope(NotFound, "no such user", null);
                     invited.Mailbox.Add(new JsonObject
                     {
                         ["id"] = ++nextId, ["fromUser"] = me.Id, ["toUser"] = invited.Id, ["type"] = "invite", ["subject"] = alliance.Name, ["message"] = "",
-                        ["metadata"] = new JsonObject { ["player"] = ListItem(me) }.ToJsonString(), ["read"] = false, ["deleted"] = false
+                        ["metadata"] = new JsonObject { ["player"] = ListItem(me, invited) }.ToJsonString(), ["read"] = false, ["deleted"] = false
                     });
                     return Ok(null);
                 case "join":
@@ -291,14 +291,14 @@ public class GameServer
         user.AllianceId = alliance.Id;
     }
 
-    JsonObject AllianceVO(long id)
+    JsonObject AllianceVO(long id, User me)
     {
         if (!alliances.TryGetValue(id, out var alliance))
             return null;
         return new JsonObject
         {
             ["id"] = alliance.Id, ["name"] = alliance.Name, ["active"] = true, ["memberCount"] = alliance.Members.Count,
-            ["memberData"] = ListItems(alliance.Members.Select(m => users[m]))
+            ["memberData"] = ListItems(alliance.Members.Select(m => users[m]), me)
         };
     }
 
@@ -315,14 +315,14 @@ public class GameServer
         ["lastUpdate"] = user.LastUpdate, ["pictureUrl"] = ""
     };
 
-    JsonObject ListItem(User user) => new JsonObject
+    JsonObject ListItem(User user, User me) => new JsonObject
     {
         ["userId"] = user.Id, ["name"] = "Player " + user.Id, ["allianceId"] = user.AllianceId,
         ["allianceName"] = alliances.TryGetValue(user.AllianceId, out var a) ? a.Name : null, ["level"] = Saved(user, "level") ?? 1,
-        ["spec"] = user.Spec != null ? JsonValue.Create(user.Spec) : Saved(user, "allianceSpecialty"), ["specActive"] = user.SpecActive, ["pictureUrl"] = "", ["isAlly"] = false
+        ["spec"] = user.Spec != null ? JsonValue.Create(user.Spec) : Saved(user, "allianceSpecialty"), ["specActive"] = user.SpecActive, ["pictureUrl"] = "", ["isAlly"] = user.AllianceId != 0 && user.AllianceId == me.AllianceId
     };
 
-    JsonArray ListItems(IEnumerable<User> list) => new JsonArray(list.Select(u => (JsonNode)ListItem(u)).ToArray());
+    JsonArray ListItems(IEnumerable<User> list, User me) => new JsonArray(list.Select(u => (JsonNode)ListItem(u, me)).ToArray());
 
     static JsonObject Ok(JsonObject data) => Envelope(200, null, data);
 

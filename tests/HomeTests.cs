@@ -202,16 +202,16 @@ public class HomeTests : IClassFixture<GameFixture>, IDisposable
 
     // J11
     [Fact]
-    public void BuyingFromTheShopPlacesTheBuildingAndChargesIt()
+    public void BuyingAGunTurretFromTheDefenseShopPlacesItAndChargesIt()
     {
-        var props = Props("ScrapFactory");
+        var props = Props("GunTurret");
         long scrap = player.scrap;
         player.scrap = Math.Max(scrap, props.Cost.scrap);
         long before = player.scrap;
         int count = player.GetCountOfItemPlayerOwns(props);
         var home = Gui<HomeController>();
         Unfold(home.buildOptions, home.buildOptionsButton);
-        Click(home.buildOptions.GetButtonWithIndex(0));
+        Click(home.buildOptions.GetButtonWithIndex(1));
         Click(Gui<BuildController>().buildingList.listItems.First(i => i.unitInfo == props));
         Click(Gui<BuildingPreviewController>().itemDetailPanel.mainButton);
         Assert.Same(PlaceBuildingState.instance, State.currentState);

@@ -36,6 +36,7 @@ public static class BootstrapScene
         foreach (var group in guiControllers.controllerPrefabList.SelectMany(p => p.GetComponentsInChildren<MenuOptionsGroup>(true)))
         {
             group.menuOptionPrefab = Prefab(typeof(UIBasicButton));
+            group.menuOptionPrefab.AddComponent<BoxCollider>();
             group.menuButton.transform.parent = group.transform.parent;
         }
         var matchmaking = Controller<MatchmakingMenuController>(guiControllers);
@@ -45,7 +46,9 @@ public static class BootstrapScene
         foreach (var tab in new[] { matchmaking.matchesTab, matchmaking.hitlistTab, matchmaking.historyTab })
         {
             tab.gameObject.AddComponent<UIImageButton>().target = tab.gameObject.AddComponent<UISprite>();
+            tab.transform.parent = matchmaking.tabParent.transform;
         }
+        matchmaking.stuffToTurnOnWhenOpen.AddRange(new[] { matchmaking.tabParent, matchmaking.background });
         var staging = Controller<StagingController2>(guiControllers);
         staging.selectSoldiersController.gameObject.AddComponent<BoxCollider>();
         staging.spyButtons = new[] { "Rover", "Drone", "Satellite" }.Select(spy => new StagingController2.SpyButtonData

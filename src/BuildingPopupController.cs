@@ -126,8 +126,10 @@ public class BuildingPopupController : GUIController
 			
 			grid.Reposition();
 			
-			// The back button closes the popup until the hide branch pops this action.
-			InputManager.Instance.PushBackButtonAction(OnClose);
+			// The back button closes the popup until the hide branch pops this action; a re-show of the
+			// open popup keeps its one action.
+			if(!InputManager.Instance.OnBackButton.Contains(OnClose))
+				InputManager.Instance.PushBackButtonAction(OnClose);
 			
 			detailsButton.Clicked = HandleDetailsButtonClicked;
 			scrapButton.Clicked = HandleScrapButtonClicked;

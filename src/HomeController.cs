@@ -89,6 +89,7 @@ public class HomeController : GUIController {
 	}
 	
 	public void OnEnable() {
+		TurnOnBackButton();
 	}
 	
 	/// <summary>

@@ -35,7 +35,8 @@ public class HomeState : StateBase {
 		}
 		FlurryEvent.LogPageViewBegin(FlurryEvent.PageType.Home);
 		HomeController home = homeController;
-		home.Init();
+		// The SessionM stand-in has no points portal to open, so the MPOINTS button is not offered.
+		home.Init(false);
 		home.OnSelectAlliance = delegate { GUIControllers.GetController<AllianceMenuController>().Show(true); };
 		home.OnSelectMissions = delegate { ShowMenuWithHUD(GUIControllers.GetController<MissionMenuController>()); };
 		home.OnSelectSettings = delegate { GUIControllers.GetController<SettingsMenuController>().Show(true); };
@@ -50,7 +51,10 @@ public class HomeState : StateBase {
 			select.Show(true);
 		};
 		MissionSystem.InitTutorial();
-		buildingPopup.EnteringBuildingMenu = delegate(MenuController menu) { menu.Show(true); };
+		buildingPopup.EnteringBuildingMenu = delegate(MenuController menu) {
+			DeselectBuilding(false);
+			ShowMenuWithHUD(menu);
+		};
 		buildingPopup.OnCloseButton = delegate {
 			DeselectBuilding(false);
 			home.OnClosePopupController();
@@ -124,7 +128,6 @@ public class HomeState : StateBase {
 		HomeController home = homeController;
 		if (show) {
 			home.Show(true);
-			home.TurnOnBackButton(true);
 		} else if (home.gameObject.activeSelf) {
 			home.Show(false);
 		}

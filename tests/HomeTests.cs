@@ -154,7 +154,7 @@ public class HomeTests : IClassFixture<GameFixture>, IDisposable
         State.setState(HomeState.instance);
         Run();
         Unfold(home.menuOptions, home.menuOptionsButton);
-        Click(home.menuOptions.GetButtonWithIndex(2));
+        Click(home.menuOptions.GetButtonWithIndex(1));
         Assert.True(Gui<SettingsMenuController>().gameObject.activeSelf);
         Gui<SettingsMenuController>().Close();
 
@@ -297,6 +297,53 @@ public class HomeTests : IClassFixture<GameFixture>, IDisposable
         Assert.Same(factory, GridSpace.Instance.GetGridObject(to));
         var saved = LocalSave().itemInstances.First(i => i.itemTypeIDString == factory.me.Properties.itemId.DefinitionID && (int)i.gridIndex.col == (int)to.col);
         Assert.Equal((int)to.row, (int)saved.gridIndex.row);
+    }
+
+    // J9, J12
+    [Fact]
+    public void ClosedMenusGiveBackTheHudTheBuildingTapsAndTheQuitPrompt()
+    {
+        var preview = (UI_LootPreviewPopup)UnityEngine.Object.FindObjectOfType(typeof(UI_LootPreviewPopup));
+        if (preview != null && preview.gameObject.activeSelf) Click(preview.closeButton);
+        var commandCenter = OnBase(Model.hardcodedGUIDs.getCommandCenterProperty());
+        var popup = Gui<BuildingPopupController>();
+        Tap(ScreenPosOf(commandCenter));
+        Click(popup.detailsButton);
+        Click(Gui<BuildingDetailMenuController>().closeButton);
+        Assert.True(Gui<ResourceHUDController>().gameObject.activeSelf);
+        Tap(ScreenPosOf(commandCenter));
+        Assert.Same(commandCenter.me, popup.selectedBuilding);
+        // Another building selected while the popup is open: one back press still closes it.
+        HomeState.instance.SelectBuilding(OnBase(Props("ScrapFactory")), false);
+        Run();
+        Back();
+        Assert.False(popup.gameObject.activeSelf);
+        BackAsksToQuit();
+
+        var home = Gui<HomeController>();
+        Click(home.missionsButton);
+        Click(Gui<MissionMenuController>().closeButton);
+        BackAsksToQuit();
+
+        Click(home.attackButton);
+        Click(Gui<SelectAttackController>().findAMatchButton);
+        var matchmaking = Gui<MatchmakingMenuController>();
+        Click(matchmaking.historyTab);
+        Assert.True(matchmaking.historyPage.gameObject.activeSelf);
+        Click(matchmaking.closeButton);
+    }
+
+    void Back()
+    {
+        Input.keysDown.Add(KeyCode.Escape);
+        Run();
+    }
+
+    void BackAsksToQuit()
+    {
+        Back();
+        Assert.Equal("QUIT?", OpenDialog().titleLabel.text);
+        Click(OpenDialog().button2);
     }
 
     [Fact]

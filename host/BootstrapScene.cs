@@ -23,6 +23,7 @@ public static class BootstrapScene
         Engine.Placeholder(typeof(ServiceCallScriptAttacher));
         Engine.Placeholder(typeof(SimpleContractInstanceHandler));
         Engine.Placeholder(typeof(MissionUIHandler));
+        Engine.Placeholder(typeof(TestMenu));
 
         var guiControllers = Engine.Placeholder(typeof(GUIControllers)).GetComponent<GUIControllers>();
         guiControllers.controllerPrefabList = typeof(GUIController).Assembly.GetTypes()

@@ -340,8 +340,9 @@ public class ApocGUI : MonoBehaviour
         {
             errorQueue = new DialogQueue(errorDialog);
         }
-        // The close and feedback handlers are only attached in SetUpErrorPopupHandler, which
-        // nothing here calls.
+        // The box drops its click handlers whenever it closes, so FEEDBACK goes on each error as the queue shows
+        // it; OKAY is the queue's own close.
+        config.onReadyCallback = box => box.Button2Clicked += OnErrorPopupFeedbackButton;
         errorQueue.Add( config );
     }
 

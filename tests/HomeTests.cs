@@ -654,6 +654,50 @@ public class HomeTests : IClassFixture<GameFixture>, IDisposable
         }
     }
 
+    // J36
+    [Fact]
+    public void InADebugBuildTheTestMenuOpensFromTheHomeMenuAndItsButtonsAct()
+    {
+        long cash = player.cashMoney, oil = player.oil, scrap = player.scrap;
+        var scene = (TestMenu)UnityEngine.Object.FindObjectOfType(typeof(TestMenu));
+        GameObject debug = null;
+        try
+        {
+            // A debug build from here on: the scene's test menu wakes and the home screen is built as in its start.
+            Debug.isDebugBuild = true;
+            debug = (GameObject)UnityEngine.Object.Instantiate(scene.gameObject);
+            RebuildHome();
+            var home = Gui<HomeController>();
+            Unfold(home.menuOptions, home.menuOptionsButton);
+            Assert.Equal("TEST", home.menuOptions.GetButtonWithIndex(3).label.text);
+            Click(home.menuOptions.GetButtonWithIndex(3));
+            Assert.True(TestMenu.Show);
+            GUI.Press("Clear Resources");
+            Assert.Equal(new long[] { 0, 0, 0 }, new[] { player.cashMoney, player.oil, player.scrap });
+            GUI.Press("CLOSE");
+            Assert.False(TestMenu.Show);
+        }
+        finally
+        {
+            player.cashMoney = cash;
+            player.oil = oil;
+            player.scrap = scrap;
+            Debug.isDebugBuild = false;
+            UnityEngine.Object.Destroy(debug);
+            RebuildHome();
+        }
+        Assert.False(ItemStaticProperties.overrideRequirements);
+        Assert.Null(Gui<HomeController>().menuOptions.GetButtonWithIndex(3));
+    }
+
+    void RebuildHome()
+    {
+        GUIControllers.ClearController<HomeController>();
+        State.setState(HomeState.instance, null, true);
+        game.RunUntil(() => State.currentState == HomeState.instance && Gui<HomeController>().gameObject.activeSelf);
+        Run();
+    }
+
     void RestoreEquipment(System.Collections.Generic.List<string> active, System.Collections.Generic.List<string> inactive)
     {
         player.activeEquipment.Clear();

@@ -202,11 +202,18 @@ public class StoreTests : IClassFixture<GameFixture>
     }
 
     [Fact]
-    public void ErrorsPopUpInThisDevelopmentBuildAndTheTestMenuStaysOff()
+    public void ErrorsPopUpInThisDevelopmentBuildWithFeedbackAndTheTestMenuStaysOff()
     {
         Debug.LogError("something broke");
         Engine.RunFrames(1);
-        Assert.StartsWith("something broke", CloseDialog("Error"));
+        var error = Dialog("Error");
+        Assert.StartsWith("something broke", error.textLabel.text);
+        // Both of the game's log callbacks raise it: FEEDBACK on the first brings up the second.
+        int sent = TestFlightUnity.sent.Count;
+        Click(error.button2);
+        Click(error.button2);
+        Assert.Equal(2, TestFlightUnity.sent.Skip(sent).Count(m => m == "feedback"));
+        Assert.False(error.gameObject.activeSelf);
 
         GUIControllers.GetController<HomeController>().OnSelectDebug();
         Assert.False(TestMenu.Show);

@@ -1,5 +1,5 @@
 // Stands in for Unity's engine: its player loop. The stand-in's own entry for the host and tests:
-// scenes, the frame loop with a fixed time step, messages sent by reflection, coroutines,
+// scenes, the frame loop with a fixed time step, messages sent by reflection (OnGUI included), coroutines,
 // Destroy/Instantiate, and blank placeholder objects for art and prefabs that no file holds.
 using System;
 using System.Collections;
@@ -67,12 +67,16 @@ namespace UnityEngine
             RunCoroutines(false);
             foreach (var b in Running()) if (b.started && b.isOn) Send(b, "LateUpdate");
             FlushDestroyed();
+            SendOnGUI();
             RunCoroutines(true);
             FlushDestroyed();
             Input.EndFrame();
             if (pendingLevel != null) { var n = pendingLevel; pendingLevel = null; LoadScene(n); }
             if (quitRequested) SendApplicationQuit();
         }
+
+        /// <summary>The frame's immediate-mode GUI pass: OnGUI to the running scripts that have it.</summary>
+        internal static void SendOnGUI() { foreach (var b in Running()) if (b.started && b.isOn) Send(b, "OnGUI"); }
 
         public static void RunFrames(int frames) { for (int i = 0; i < frames && !HasQuit; i++) Step(); }
 

@@ -716,8 +716,8 @@ public class HomeTests : IClassFixture<GameFixture>, IDisposable
             RebuildHome();
             var home = Gui<HomeController>();
             Unfold(home.menuOptions, home.menuOptionsButton);
-            Assert.Equal("TEST", home.menuOptions.GetButtonWithIndex(3).label.text);
-            Click(home.menuOptions.GetButtonWithIndex(3));
+            Assert.Equal("TEST", home.menuOptions.GetButtonWithIndex(2).label.text);
+            Click(home.menuOptions.GetButtonWithIndex(2));
             Assert.True(TestMenu.Show);
             GUI.Press("Clear Resources");
             Assert.Equal(new long[] { 0, 0, 0 }, new[] { player.cashMoney, player.oil, player.scrap });
@@ -734,7 +734,7 @@ public class HomeTests : IClassFixture<GameFixture>, IDisposable
             RebuildHome();
         }
         Assert.False(ItemStaticProperties.overrideRequirements);
-        Assert.Null(Gui<HomeController>().menuOptions.GetButtonWithIndex(3));
+        Assert.Null(Gui<HomeController>().menuOptions.GetButtonWithIndex(2));
     }
 
     void RebuildHome()

@@ -19,17 +19,11 @@ public class StoreTests : IClassFixture<GameFixture>
     {
         var store = GUIControllers.GetController<StoreMenuController>();
         UICamera.Click(GUIControllers.GetController<HomeController>().storeButton.gameObject);
-        game.RunUntil(() => store.shopList.listItems != null && store.shopList.listItems.Count == 3);
+        game.RunUntil(() => store.shopList.listItems != null && store.shopList.listItems.Count == 6);
         var pack = store.shopList.listItems.First(i => i.unitInfo.Prerequisites.IAP == "cash_pack_small");
         long cash = game.Player.cashMoney;
 
-        // No product list from the Bank: the purchase stops before any payment.
-        UICamera.Click(pack.gameObject);
-        Engine.RunFrames(5);
-        Assert.Equal("Unable to retrieve product data.", CloseDialog("Purchase failed"));
-
-        // Even when the Bank has the product and a test makes the debit complete, the server refuses to verify it.
-        pack.unitInfo.Prerequisites.IAPdata = new ItemData { itemId = "cash_pack_small", price = 1 };
+        // Even when a test makes the debit complete, the server refuses to verify it.
         BankDebit.TestPaymentsSucceed = true;
         try
         {
@@ -39,7 +33,6 @@ public class StoreTests : IClassFixture<GameFixture>
         finally
         {
             BankDebit.TestPaymentsSucceed = false;
-            pack.unitInfo.Prerequisites.IAPdata = null;
         }
         // The server's refusal is an error code the client does not know: this development build shows it too.
         Assert.StartsWith("unsupported server error type: 401", CloseDialog("Error"));
@@ -68,15 +61,17 @@ public class StoreTests : IClassFixture<GameFixture>
             UICamera.Click(hud.scrapButton.gameObject);
             Engine.RunFrames(2);
             Assert.Contains("100 blood money", Dialog("restock").textLabel.text);
+            long scrap = game.Player.scrap;
             Click(Dialog("restock").button1);
             Engine.RunFrames(10);
-            // The product list already failed and is not asked for again: the flow waits behind the loading screen.
+            // Billing answers unpaid: the flow ends with nothing granted and no loading screen left up.
             Assert.Equal(5, game.Player.cashMoney);
-            Assert.True(LoadingScreenController.ms_instance.gameObject.activeSelf);
+            Assert.Equal(scrap, game.Player.scrap);
+            Assert.False(LoadingScreenController.ms_instance.gameObject.activeSelf);
+            Assert.False(Application.isEditor || ItemStaticProperties.overrideRequirements);
         }
         finally
         {
-            ApocGUI.StopLoading();
             game.Player.cashMoney = cash;
             CloseAll();
         }
@@ -87,7 +82,7 @@ public class StoreTests : IClassFixture<GameFixture>
     {
         var store = GUIControllers.GetController<StoreMenuController>();
         UICamera.Click(GUIControllers.GetController<HomeController>().storeButton.gameObject);
-        game.RunUntil(() => store.shopList.listItems != null && store.shopList.listItems.Count == 3);
+        game.RunUntil(() => store.shopList.listItems != null && store.shopList.listItems.Count == 6);
         var refill = store.shopList.listItems.First(i => i.unitInfo.itemId.DefinitionID == "scrap_refill");
         long cash = game.Player.cashMoney, scrap = game.Player.scrap;
         try
@@ -124,7 +119,7 @@ public class StoreTests : IClassFixture<GameFixture>
             Assert.Equal("cash_pack_small", UpsellHelpers.FindCheapestCashPack(150).itemId.DefinitionID);
             Assert.Equal("cash_pack_large", UpsellHelpers.FindCheapestCashPack(201).itemId.DefinitionID);
             Assert.Equal("cash_pack_large", UpsellHelpers.FindCheapestCashPack(5000).itemId.DefinitionID);
-            Assert.Null(UpsellHelpers.FindCheapestOilRefill(10));
+            Assert.Equal("oil_refill", UpsellHelpers.FindCheapestOilRefill(10).itemId.DefinitionID);
             Assert.True(UpsellHelpers.CanBeUpsold(PurchaseStatus.NotEnoughCashMoney | PurchaseStatus.NotEnoughScrap));
             Assert.False(UpsellHelpers.CanBeUpsold(PurchaseStatus.NotEnoughCashMoney | PurchaseStatus.NotEnoughLevel));
         }
@@ -219,15 +214,8 @@ public class StoreTests : IClassFixture<GameFixture>
         var factory = Resources.Load<ItemStaticProperties>("Definitions/BuildingStaticProperties/ScrapFactory");
         long scrap = game.Player.scrap;
         game.Player.scrap = game.Player.maxScrap;
-        PlaceBuildingState.PlaceNewBuilding(factory);
-        Assert.True(game.RunUntil(() => State.currentState == PlaceBuildingState.instance));
-        var grid = GridSpace.Instance;
-        var placing = ((Placeable[])Object.FindObjectsOfType(typeof(Placeable))).Last(p => !grid.GridObjects.Contains(p));
-        int spot = Enumerable.Range(0, grid.NumCols * grid.NumRows).First(i => grid.CanPlaceOnGrid(placing, i % grid.NumCols, i / grid.NumCols, false));
-        PlaceBuildingState.instance.handleClick(Vector2.zero, grid.GetGridPos(spot % grid.NumCols, spot / grid.NumCols, true));
-        UICamera.Click(GUIControllers.GetController<PlacementController>().acceptButton.gameObject);
+        var building = Place(factory);
         game.RunUntil(() => State.currentState == HomeState.instance);
-        var building = grid.GridObjects.Last(p => p.me.Properties == factory);
         int scheduled = EtceteraAndroid.notifications.Count;
         try
         {
@@ -239,13 +227,58 @@ public class StoreTests : IClassFixture<GameFixture>
         finally
         {
             Engine.SendApplicationPause(false);
-            grid.RemoveFromGrid(building);
-            game.Player.itemInstances.Remove(building.me.getSerializedVersion());
-            Object.Destroy(building.gameObject);
-            Engine.RunFrames(1);
-            game.Player.UpdateResourceCaps();
+            Remove(building);
             game.Player.scrap = scrap;
         }
+    }
+
+    [Fact]
+    public void ShortOfScrapForABuildingTheRefillOfferedCoversItsPrice()
+    {
+        var yard = Resources.Load<ItemStaticProperties>("Definitions/BuildingStaticProperties/StorageYard");
+        long cash = game.Player.cashMoney, scrap = game.Player.scrap;
+        game.Player.cashMoney = 100;
+        game.Player.scrap = 100;
+        var building = Place(yard);
+        try
+        {
+            Engine.RunFrames(2);
+            Click(Dialog("refill").button1);
+            Engine.RunFrames(2);
+            Assert.Same(HomeState.instance, State.currentState);
+            Assert.Same(building, GridSpace.Instance.GetGridObject(building.gridIndex));
+            // The medium refill (50 blood money for 220 scrap) covers the 50 missing; the yard takes its 150.
+            Assert.Equal(50, game.Player.cashMoney);
+            Assert.Equal(100 + 220 - 150, game.Player.scrap);
+        }
+        finally
+        {
+            Remove(building);
+            game.Player.cashMoney = cash;
+            game.Player.scrap = scrap;
+        }
+    }
+
+    /// <summary>Puts a new building on the first free spot and accepts it in the placement screen.</summary>
+    Placeable Place(ItemStaticProperties props)
+    {
+        PlaceBuildingState.PlaceNewBuilding(props);
+        Assert.True(game.RunUntil(() => State.currentState == PlaceBuildingState.instance));
+        var grid = GridSpace.Instance;
+        var placing = ((Placeable[])Object.FindObjectsOfType(typeof(Placeable))).Last(p => !grid.GridObjects.Contains(p));
+        int spot = Enumerable.Range(0, grid.NumCols * grid.NumRows).First(i => grid.CanPlaceOnGrid(placing, i % grid.NumCols, i / grid.NumCols, false));
+        PlaceBuildingState.instance.handleClick(Vector2.zero, grid.GetGridPos(spot % grid.NumCols, spot / grid.NumCols, true));
+        UICamera.Click(GUIControllers.GetController<PlacementController>().acceptButton.gameObject);
+        return placing;
+    }
+
+    void Remove(Placeable building)
+    {
+        GridSpace.Instance.RemoveFromGrid(building);
+        game.Player.itemInstances.Remove(building.me.getSerializedVersion());
+        Object.Destroy(building.gameObject);
+        Engine.RunFrames(1);
+        game.Player.UpdateResourceCaps();
     }
 
     [Fact]

@@ -1,6 +1,7 @@
 // Stands in for the Mobage SDK (sign-in, social, remote notifications, Bank billing). No network and no account:
-// calls answer as an offline device would (Failure with an Error; logging out succeeds locally). Billing answers
-// unpaid; only a test may make a debit complete, by setting BankDebit.TestPaymentsSucceed.
+// calls answer as an offline device would (Failure with an Error; logging out succeeds locally). The Bank's catalog
+// has every product asked for; billing answers unpaid: only a test may make a debit complete, by setting
+// BankDebit.TestPaymentsSucceed.
 using System;
 
 namespace Mobage
@@ -97,9 +98,10 @@ namespace Mobage
 
 	public static class BankInventory
 	{
+		/// <summary>The catalog holds the item for each product id asked for.</summary>
 		public static void getItemForId(string itemId, Action<SimpleAPIStatus, Error, ItemData> onComplete)
 		{
-			onComplete?.Invoke(SimpleAPIStatus.Failure, Error.Offline(), null);
+			onComplete?.Invoke(SimpleAPIStatus.Success, null, new ItemData { itemId = itemId, name = itemId });
 		}
 	}
 

@@ -32,6 +32,12 @@ public class GameFixture : IDisposable
         BootstrapScene.Register();
         Engine.LoadScene(BootstrapScene.Name);
         Assert.True(Engine.RunUntil(() => State.currentState == HomeState.instance && IsSaved, 3000), "the game did not reach the home base");
+        // A new player starts in the tutorial; the tests play past it, opted out in the settings as a player can.
+        Assert.False(MissionSystem.isTutorialComplete);
+        var settings = GUIControllers.GetController<SettingsMenuController>();
+        GUIControllers.GetController<HomeController>().OnSelectSettings();
+        UICamera.Click(settings.tutorialSkipButton.gameObject);
+        UICamera.Click(settings.closeButton.gameObject);
         Settle();
     }
 

@@ -86,6 +86,32 @@ public class MissionTests : IClassFixture<GameFixture>
         Engine.RunFrames(2);
     }
 
+    /// <summary>Puts the player back at the start of the tutorial, as on their first launch.</summary>
+    void StartTutorial()
+    {
+        Player.RemoveMissionKey("MISSION_TUTORIAL");
+        Player.hasCompletedTutorial = false;
+        typeof(MissionSystem).GetField("tutorialInitialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        State.setState(HomeState.instance, null, true);
+        Assert.True(game.RunUntil(() => MissionSystem.GetActiveMission(MissionType.Tutorial) != null));
+    }
+
+    [Fact]
+    public void TheBackButtonSkipsTheTutorialAndReloadsTheBase()
+    {
+        StartTutorial();
+        Input.keysDown.Add(KeyCode.Escape);
+        Engine.RunFrames(2);
+        var box = ((DialogBox[])UnityEngine.Object.FindObjectsOfType(typeof(DialogBox))).First(d => d.gameObject.activeInHierarchy);
+        Assert.Equal("SKIP TUTORIAL?", box.titleLabel.text);
+
+        var model = Model.model;
+        UICamera.Click(box.button1.gameObject);
+        // The base is saved and loaded again, at home with the tutorial complete.
+        Assert.True(game.RunUntil(() => Model.model != model && State.currentState == HomeState.instance, 900), "stuck in " + State.currentState);
+        Assert.True(MissionSystem.isTutorialComplete && Player.hasCompletedTutorial);
+    }
+
     [Fact]
     public void NextDaysLoginShowsTheBonusAndClaimingItGrantsTheReward()
     {

@@ -347,6 +347,9 @@ namespace UnityEngine
             }
             c.wait = c.routine.Current;
             c.waitFrame = Time.frameCount;
+            // as Unity does, waiting coroutines resume in the order they yielded, not the order they started
+            coroutines.Remove(c);
+            coroutines.Add(c);
             if (c.wait is WaitForSeconds s) c.waitUntil = Time.time + s.seconds;
         }
 

@@ -61,6 +61,37 @@ public class MissionTests : IClassFixture<GameFixture>
     }
 
     [Fact]
+    public void AfterItsLastMissionTheQuickCurveGoesOnWithItsRecycledMission()
+    {
+        string saved = Player.GetMissionValue("MISSION_QUICK");
+        Player.SetMissionValue("MISSION_QUICK", "quick_visit_store,0");
+        MissionSystem.Load();
+        try
+        {
+            var home = GUIControllers.GetController<HomeController>();
+            UICamera.Click(home.storeButton.gameObject);
+            GUIControllers.GetController<StoreMenuController>().Close();
+            home.OnSelectMissions();
+            var missions = GUIControllers.GetController<MissionMenuController>();
+            var quick = missions.quickMissionGroup;
+            UICamera.Click(quick.missionParent);
+            UI_LargeShoutOut details = null;
+            Assert.True(game.RunUntil(() => (details = (UI_LargeShoutOut)UnityEngine.Object.FindObjectOfType(typeof(UI_LargeShoutOut))) != null && details.gameObject.activeSelf));
+            Assert.True(game.RunUntil(() => details.bodyLabel.text == "Collect scrap at a Scrap Factory."));
+            Assert.StartsWith("Collect scrap", quick.summaryLabel.text);
+            Assert.DoesNotContain((DialogBox[])UnityEngine.Object.FindObjectsOfType(typeof(DialogBox)), d => d.gameObject.activeInHierarchy);
+            UICamera.Click(details.closeButton.gameObject);
+            UICamera.Click(missions.closeButton.gameObject);
+            Engine.RunFrames(2);
+        }
+        finally
+        {
+            Player.SetMissionValue("MISSION_QUICK", saved);
+            MissionSystem.Load();
+        }
+    }
+
+    [Fact]
     public void AnalyticsSessionRunsFromBootUntilThePlayerLeaves()
     {
         Assert.StartsWith("start", FlurryAndroid.events[0].Key);
@@ -94,6 +125,61 @@ public class MissionTests : IClassFixture<GameFixture>
         typeof(MissionSystem).GetField("tutorialInitialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
         State.setState(HomeState.instance, null, true);
         Assert.True(game.RunUntil(() => MissionSystem.GetActiveMission(MissionType.Tutorial) != null));
+    }
+
+    static UI_HintPopup Hint => ((UI_HintPopup[])UnityEngine.Object.FindObjectsOfType(typeof(UI_HintPopup))).FirstOrDefault(h => h.gameObject.activeSelf);
+
+    /// <summary>Taps the first place on screen whose ground fits.</summary>
+    static void Tap(Func<Vector3, bool> fits)
+    {
+        for (int y = 0; y < Screen.height; y += Screen.height / 48)
+            for (int x = 0; x < Screen.width; x += Screen.width / 48)
+                if (fits(GridSpace.Instance.ScreenToGridWorldPos(new Vector2(x, y))))
+                {
+                    FingerGestures.Raise(new TapGesture { Position = new Vector2(x, y) });
+                    Engine.RunFrames(5);
+                    return;
+                }
+        Assert.Fail("no such place on screen");
+    }
+
+    [Fact]
+    public void ANewPlayersTutorialAsksForScrapAndAStorageYardThenEndsAndSavesTheBase()
+    {
+        StartTutorial();
+        long scrap = Player.scrap;
+        var xp = Player.xp;
+        Assert.True(game.RunUntil(() => Hint?.bodyLabel.text == "Tap the Scrap Factory to collect its scrap."));
+        Tap(w => GridSpace.Instance.GetGridObject(w)?.me.generator?.generationContract.stored > 0);
+        Assert.True(Player.scrap > scrap);
+
+        Assert.True(game.RunUntil(() => Hint?.bodyLabel.text == "Build a Storage Yard to keep more scrap."));
+        var props = Resources.Load<ItemStaticProperties>("Definitions/BuildingStaticProperties/StorageYard");
+        PlaceBuildingState.PlaceNewBuilding(props);
+        Engine.RunFrames(3);
+        var yard = ((Placeable[])UnityEngine.Object.FindObjectsOfType(typeof(Placeable))).Last(p => p.me.Properties == props && !GridSpace.Instance.ObjectIsOnGrid(p));
+        Tap(w => GridSpace.Instance.CanPlaceOnGrid(yard, w));
+        UICamera.Click(GUIControllers.GetController<PlacementController>().acceptButton.gameObject);
+        int logged = FlurryAndroid.events.Count, buildings = Player.itemInstances.Count;
+        SimpleContractInstanceHandler.timeScale = 1000f;
+        try
+        {
+            // Once built, the tutorial ends: logged, and the base with its new yard saved to the server.
+            Assert.True(game.RunUntil(() => MissionSystem.isTutorialComplete, 3000));
+            Assert.True(Player.hasCompletedTutorial);
+            Assert.Contains(FlurryAndroid.events.Skip(logged), e => e.Key == "Tutorial End");
+            Assert.True(game.RunUntil(() => JsonReader.Deserialize<PlayerVO>(game.Server.GameDataOf(Player.playerID)).itemInstances.Count == buildings));
+        }
+        finally
+        {
+            SimpleContractInstanceHandler.timeScale = 1f;
+            GridSpace.Instance.RemoveFromGrid(yard);
+            Player.itemInstances.Remove(yard.me.getSerializedVersion());
+            UnityEngine.Object.Destroy(yard.gameObject);
+            Player.UpdateResourceCaps();
+            (Player.scrap, Player.xp) = (scrap, xp);
+            Model.model.save();
+        }
     }
 
     [Fact]

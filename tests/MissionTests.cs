@@ -166,7 +166,6 @@ public class MissionTests : IClassFixture<GameFixture>
         {
             // Once built, the tutorial ends: logged, and the base with its new yard saved to the server.
             Assert.True(game.RunUntil(() => MissionSystem.isTutorialComplete, 3000));
-            Assert.True(Player.hasCompletedTutorial);
             Assert.Contains(FlurryAndroid.events.Skip(logged), e => e.Key == "Tutorial End");
             Assert.True(game.RunUntil(() => JsonReader.Deserialize<PlayerVO>(game.Server.GameDataOf(Player.playerID)).itemInstances.Count == buildings));
         }
@@ -195,7 +194,7 @@ public class MissionTests : IClassFixture<GameFixture>
         UICamera.Click(box.button1.gameObject);
         // The base is saved and loaded again, at home with the tutorial complete.
         Assert.True(game.RunUntil(() => Model.model != model && State.currentState == HomeState.instance, 900), "stuck in " + State.currentState);
-        Assert.True(MissionSystem.isTutorialComplete && Player.hasCompletedTutorial);
+        Assert.True(Player.hasCompletedTutorial && MissionSystem.isTutorialComplete);
     }
 
     [Fact]

@@ -178,13 +178,16 @@ public class Action_PathToTarget : IAction
                 tryCount++;
                 tryAgainAtDestination = mobile.TryAgainAtDestination;
                 obstructionTarget = null;
-                // An invader blocked by a barricade retargets it so the blockage gets attacked;
-                // the destination is left unchanged.
+                // An invader blocked by a barricade retargets it and paths to it, so the blockage
+                // gets attacked.
                 if (attacker != null && mobile.ItemInOurWay != null && mobile.me.Army.Name == ArmyName.Invaders &&
                     Util.HasTag(mobile.ItemInOurWay.me.Properties.itemTags, ItemTags.Barricade))
                 {
                     obstructionTarget = mobile.ItemInOurWay;
                     attacker.me.SetTarget(obstructionTarget.me, false);
+                    targetDestination = obstructionTarget.me.GetCenterPosition();
+                    SetPathToDestination(targetDestination);
+                    return Status.Running;
                 }
             }
         }

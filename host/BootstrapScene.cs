@@ -47,6 +47,7 @@ public static class BootstrapScene
             tab.gameObject.AddComponent<UIImageButton>().target = tab.gameObject.AddComponent<UISprite>();
         }
         var staging = Controller<StagingController2>(guiControllers);
+        staging.spyOptions.menuButton = staging.spyButton;
         staging.selectSoldiersController.gameObject.AddComponent<BoxCollider>();
         staging.spyButtons = new[] { "Rover", "Drone", "Satellite" }.Select(spy => new StagingController2.SpyButtonData
         {

@@ -140,7 +140,10 @@ public class StagingState : StateBase {
 	}
 
 	public void KillSpy() {
-		isSpying = false;
+		if (isSpying) {
+			isSpying = false;
+			stagingController.GotoScreenState(StagingController2.ScreenState.SelectSoldiers);
+		}
 		if (spy == null) {
 			return;
 		}

@@ -76,23 +76,44 @@ public class BattleTests : IClassFixture<GameFixture>
         Assert.True(game.RunUntil(() => State.currentState == StagingState.instance), "staging was not reached");
         Assert.Equal(Player.Type.NPC, AttackState.instance.userWeAreAttacking.playerType);
         Assert.Contains(Combat.Defenders.Items, i => Model.hardcodedGUIDs.IsCommandCenter(i.Properties));
-
-        // A spy rover, bought for blood money, scouts the camp; calling it back ends the spying.
-        var staging = GUIControllers.GetController<StagingController2>();
-        long cash = game.Player.cashMoney;
-        Click(staging.spyButtons[0].button.GetComponent<UIBasicButton>());
-        Click(Assert.Single(OpenDialogs()).button1);
-        Assert.Equal(cash - 1, (long)game.Player.cashMoney);
-        Click(staging.deployAcceptButton);
-        Assert.True(StagingState.instance.isSpying);
-        Assert.Contains(Combat.Invaders.Items, i => i.Properties.itemId.type == ItemType.Spy);
-        Click(staging.backButton);
-        Assert.False(StagingState.instance.isSpying);
-        Assert.DoesNotContain(Combat.Invaders.Items, i => i.Properties.itemId.type == ItemType.Spy);
-
-        staging.closeSelectSoldiersAction();
+        GUIControllers.GetController<StagingController2>().closeSelectSoldiersAction();
         Assert.True(game.RunUntil(() => State.currentState == HomeState.instance));
         Assert.Empty(OpenDialogs());
+    }
+
+    [Fact]
+    public void AfterEachSpyIsCalledBackTheSpyButtonOffersThemAgainAndTroopsArePicked()
+    {
+        LogIn();
+        MissionSystem.SkipEntireTutorial();
+        var infantry = Model.dictionaryOfStaticProperties[InfantryId];
+        game.Player.AddAvailableUnits(infantry, 1);
+        GUIControllers.GetController<MatchmakingMenuController>().RequestAttack(NewOpponent().Item1, true);
+        Assert.True(game.RunUntil(() => State.currentState == StagingState.instance), "staging was not reached");
+        var staging = GUIControllers.GetController<StagingController2>();
+        long cash = game.Player.cashMoney;
+        // Each spy, bought for blood money, scouts the base; calling it back ends the spying. The menus slide a moment.
+        foreach (var spy in staging.spyButtons)
+        {
+            Click(staging.spyButton);
+            Assert.True(staging.spyOptions.isUnfolded);
+            game.RunUntil(() => false, 15);
+            Click(spy.button.GetComponent<UIBasicButton>());
+            Click(Assert.Single(OpenDialogs()).button1);
+            Click(staging.deployAcceptButton);
+            Assert.True(StagingState.instance.isSpying);
+            Assert.Contains(Combat.Invaders.Items, i => i.Properties.itemId.type == ItemType.Spy);
+            Click(staging.backButton);
+            Assert.False(StagingState.instance.isSpying);
+            Assert.DoesNotContain(Combat.Invaders.Items, i => i.Properties.itemId.type == ItemType.Spy);
+            game.RunUntil(() => false, 15);
+        }
+        Assert.Equal(cash - 1 - 5 - 10, (long)game.Player.cashMoney);
+        Click(staging.selectSoldiersController.buttonsToDisplay.First(b => b.propsToDisplay == infantry));
+        Assert.Equal(1, UnitDeployManager.instance.NumUnitsOfType(infantry));
+        Click(staging.backButton);
+        Assert.True(game.RunUntil(() => State.currentState == HomeState.instance));
+        game.Player.AddAvailableUnits(infantry, -1);
     }
 
     [Fact]

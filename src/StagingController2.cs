@@ -416,7 +416,7 @@ internal class StagingController2 : GUIController
     public void OnClose()
     {
         // Back behaviour depends on state: for example AcceptDeploy returns to SelectEquipment,
-        // and Spying only removes the spy without changing state.
+        // and Spying removes the spy, which returns the screen to SelectSoldiers.
         switch(this.currentScreenState)
         {
         case ScreenState.SelectSoldiers:

@@ -51,6 +51,7 @@ public static class BootstrapScene
         }
         matchmaking.stuffToTurnOnWhenOpen.AddRange(new[] { matchmaking.tabParent, matchmaking.background });
         var staging = Controller<StagingController2>(guiControllers);
+        staging.spyOptions.menuButton = staging.spyButton;
         staging.selectSoldiersController.gameObject.AddComponent<BoxCollider>();
         staging.spyButtons = new[] { "Rover", "Drone", "Satellite" }.Select(spy => new StagingController2.SpyButtonData
         {

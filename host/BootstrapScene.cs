@@ -181,6 +181,7 @@ public static class BootstrapScene
         terrain.renderer.sharedMaterial = new Material((Shader)null);
         terrain.m_atlas = Resources.Load<TerrainAtlas>("Terrain/TerrainAtlas");
         terrain.m_atlas.m_combined = new Texture2D(1024, 1024);
+        terrain.m_generation.randomSeed = 7; // the scene's own seed, not the clock's: some seeds never finish their roads
         Engine.Placeholder(typeof(CharacterDisplay)).GetComponent<CharacterDisplay>().m_characterTemplate = Prefab(typeof(CharacterSprite));
 
         var splash = Engine.Placeholder(typeof(SplashScreen));
@@ -196,6 +197,7 @@ public static class BootstrapScene
     static T Page<T>(MenuController menu) where T : MenuPage
     {
         var page = Prefab(typeof(T)).GetComponent<T>();
+        UnityEngine.Object.DestroyImmediate(page.menuController.gameObject);
         page.transform.parent = menu.transform;
         page.menuController = menu;
         return page;

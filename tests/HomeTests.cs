@@ -330,7 +330,8 @@ public class HomeTests : IClassFixture<GameFixture>, IDisposable
         var matchmaking = Gui<MatchmakingMenuController>();
         Click(matchmaking.historyTab);
         Assert.True(matchmaking.historyPage.gameObject.activeSelf);
-        Click(matchmaking.closeButton);
+        Back();
+        Assert.False(matchmaking.gameObject.activeSelf);
     }
 
     void Back()

@@ -23,7 +23,6 @@ public class BattleTests : IClassFixture<GameFixture>
     {
         var (target, session) = NewOpponent();
         LogIn();
-        MissionSystem.SkipEntireTutorial();
         var infantry = Model.dictionaryOfStaticProperties[InfantryId];
         game.Player.AddAvailableUnits(infantry, 3);
 
@@ -52,7 +51,6 @@ public class BattleTests : IClassFixture<GameFixture>
     public void CampaignOpponentFromTheMissionsIsLoadedForAnAttack()
     {
         LogIn();
-        MissionSystem.SkipEntireTutorial();
         Click(GUIControllers.GetController<HomeController>().attackButton);
         Click(GUIControllers.GetController<SelectAttackController>().fightTheDirtbagsButton);
         var npc = WaitForListItem(GUIControllers.GetController<CampaignController>().playerList, 301);
@@ -70,7 +68,6 @@ public class BattleTests : IClassFixture<GameFixture>
     public void HalfTheFirstCampDestroyedIsKeptAndUnlocksTheSecond()
     {
         LogIn();
-        MissionSystem.SkipEntireTutorial();
         var infantry = Model.dictionaryOfStaticProperties[InfantryId];
         game.Player.AddAvailableUnits(infantry, 3);
         Click(GUIControllers.GetController<HomeController>().attackButton);
@@ -93,7 +90,6 @@ public class BattleTests : IClassFixture<GameFixture>
     public void AfterEachSpyIsCalledBackTheSpyButtonOffersThemAgainAndTroopsArePicked()
     {
         LogIn();
-        MissionSystem.SkipEntireTutorial();
         var infantry = Model.dictionaryOfStaticProperties[InfantryId];
         game.Player.AddAvailableUnits(infantry, 1);
         GUIControllers.GetController<MatchmakingMenuController>().RequestAttack(NewOpponent().Item1, true);
@@ -149,7 +145,6 @@ public class BattleTests : IClassFixture<GameFixture>
     public void ResultsTheServerMissedAreSentBeforeTheNextAttack()
     {
         LogIn();
-        MissionSystem.SkipEntireTutorial();
         var (missed, session) = NewOpponent();
         var (next, _) = NewOpponent();
         game.Player.pendingAttackResultsData = new AttackResultsCall.AttackResultData { target_id = missed, win = true };

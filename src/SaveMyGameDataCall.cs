@@ -35,7 +35,8 @@ public class SaveMyGameDataCall : ExternalDependency
 		};
 
 		ServerProtocolHandler<ServerSaveGameDataResponseVO, ServerSaveGameDataObject> handler = new ServerProtocolHandler<ServerSaveGameDataResponseVO, ServerSaveGameDataObject>(parameters);
-		handler.send(onDependencyRetrieved, onFailure);
+		// Sent at the next frame, so the save holds what the caller's frame still changes after asking for it.
+		SimpleWaitAFrameThenCallback.instance.waitAFrameThenCallback(() => handler.send(onDependencyRetrieved, onFailure));
 	}
 
 	public void onDependencyRetrieved(object response)

@@ -168,6 +168,7 @@ public class MissionTests : IClassFixture<GameFixture>
             Assert.True(game.RunUntil(() => MissionSystem.isTutorialComplete, 3000));
             Assert.Contains(FlurryAndroid.events.Skip(logged), e => e.Key == "Tutorial End");
             Assert.True(game.RunUntil(() => JsonReader.Deserialize<PlayerVO>(game.Server.GameDataOf(Player.playerID)).itemInstances.Count == buildings));
+            Assert.True(JsonReader.Deserialize<PlayerVO>(game.Server.GameDataOf(Player.playerID)).hasCompletedTutorial);
         }
         finally
         {

@@ -40,6 +40,7 @@ public class ItemInstance : MonoBehaviour
 	private SerializedItemInstance serializedItem;
 	private SerializedItemInstance loadedFrom;
 	private Army army;
+	private ItemInstance orderedTarget;
 	private int replayID = -1;
 	private bool isDead;
 	private bool needsRepair;
@@ -93,11 +94,16 @@ public class ItemInstance : MonoBehaviour
 
 	/// <summary>
 	/// An override target is one given from outside the unit's own search (the player's pick, self
-	/// defence); the behaviour tree is told so that it starts over on it.
+	/// defence); the behaviour tree is told so that it starts over on it. It is kept: a unit whose
+	/// target is cleared (a wall met on the way, broken) goes back to it while it stands.
 	/// </summary>
 	public void SetTarget(ItemInstance target, bool overrideTarget = false)
 	{
-		CurrentTarget = target;
+		if (overrideTarget)
+		{
+			orderedTarget = target;
+		}
+		CurrentTarget = target == null && orderedTarget != null && !orderedTarget.IsDead ? orderedTarget : target;
 		if (overrideTarget && OnOverrideTarget != null)
 		{
 			OnOverrideTarget(target);

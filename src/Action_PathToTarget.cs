@@ -200,10 +200,10 @@ public class Action_PathToTarget : IAction
         {
             mobile.StopMoving();
 
-            if (tryAgainAtDestination)
+            if (tryAgainAtDestination || attacker != null && mortalTarget != null && !attacker.IsInAttackRange(mortalTarget.me))
             {
-                // Reaching the end of a partial path repaths toward the same point until the try
-                // limit is used up.
+                // Reaching the end of a partial path, or stopping out of the target's reach, repaths
+                // toward the same point until the try limit is used up.
                 if (tryCount <= MAX_TRIES && SetPathToDestination(targetDestination))
                 {
                     return Status.Running;

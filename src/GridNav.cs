@@ -716,12 +716,13 @@ public class GridNav
         int index = GridSpace.Instance.GetLinearIndex(col, row);
         AStarNode node;
         // Nodes are created on first use and kept across searches; their state is reset by the
-        // path id, not removed.
+        // path id, not removed. Their tile is looked up each time: each map makes the grid's tiles anew.
         if (!nodeGrid.TryGetValue(index, out node))
         {
             node = new AStarNode(col, row);
             nodeGrid[index] = node;
         }
+        GridSpace.Instance.TryGetGridTile(col, row, out node.tile);
         return node;
     }
 }

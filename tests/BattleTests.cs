@@ -157,8 +157,46 @@ public class BattleTests : IClassFixture<GameFixture>
         Assert.Single(Post($"v1/users/{missed}/sync?session_id={session}", null)["attacks"].AsArray());
     }
 
+    [Fact]
+    public void TroopsSentOnceBreakThroughTheWallAndTheBattleEnds()
+    {
+        LogIn();
+        var infantry = Model.dictionaryOfStaticProperties[InfantryId];
+        game.Player.AddAvailableUnits(infantry, 3);
+        // A player's walled base with a Gun Turret west of its command center (the first item placed).
+        var (target, _) = NewOpponent(vo => vo.itemInstances.Add(new SerializedItemInstance { itemTypeIDString = "gun_turret_1", gridIndex = new GridIndex(vo.itemInstances[0].gridIndex.col - 5, vo.itemInstances[0].gridIndex.row + 2), hasBeenBuilt = true }));
+        GUIControllers.GetController<MatchmakingMenuController>().RequestAttack(target, true);
+        Assert.True(game.RunUntil(() => State.currentState == StagingState.instance), "staging was not reached");
+        // The troops land west of the base, where the wall has no gap on the way in.
+        State.currentState.handleClick(Vector2.zero, new Vector3(-50f, 0f, 3f));
+        Deploy(infantry);
+        var walls = Combat.Defenders.Items.Where(d => Util.HasTag(d.Properties.itemTags, ItemTags.Wall)).ToList();
+        var cc = Combat.Defenders.Items.First(i => Model.hardcodedGUIDs.IsCommandCenter(i.Properties));
+        // One tap on the command center: the troops break through the wall on the way, and the battle ends with
+        // the base or the troops (downed by the turret) gone.
+        State.currentState.handleClick(Vector2.zero, cc.transform.position);
+        Assert.True(game.RunUntil(() => OpenDialogs().Any(), 1800), "the battle did not end");
+        Assert.Contains(walls, w => w.IsDead);
+        Click(OpenDialogs().Single().button1);
+        Assert.True(game.RunUntil(() => State.currentState == HomeState.instance));
+    }
+
     /// <summary>From staging, sends three infantry, taps the command center until it falls, claims the victory and goes home.</summary>
     void Win(ItemStaticProperties infantry)
+    {
+        Deploy(infantry);
+        var cc = Combat.Defenders.Items.First(i => Model.hardcodedGUIDs.IsCommandCenter(i.Properties));
+        // The player taps the command center, again now and then as troops lose their way.
+        Assert.True(game.RunUntil(() => cc.IsDead || Time.frameCount % 300 == 0 && State.currentState.handleClick(Vector2.zero, cc.transform.position) && false, 3000), "the troops did not destroy the command center");
+        Click(GUIControllers.GetController<AttackController>().victoryButton);
+        var result = Assert.Single(OpenDialogs());
+        Assert.Equal("Victory!", result.titleLabel.text, ignoreCase: true);
+        Click(result.button1);
+        Assert.True(game.RunUntil(() => State.currentState == HomeState.instance));
+    }
+
+    /// <summary>From staging, picks three infantry and sends them: Attack, Next, Deploy.</summary>
+    void Deploy(ItemStaticProperties infantry)
     {
         var staging = GUIControllers.GetController<StagingController2>();
         var soldier = staging.selectSoldiersController.buttonsToDisplay.First(b => b.propsToDisplay == infantry);
@@ -170,15 +208,6 @@ public class BattleTests : IClassFixture<GameFixture>
         Click(staging.deployAcceptButton);
         Assert.Same(AttackState.instance, State.currentState);
         Assert.Equal(0, game.Player.GetAvailableUnitCount(infantry));
-
-        var cc = Combat.Defenders.Items.First(i => Model.hardcodedGUIDs.IsCommandCenter(i.Properties));
-        // The player taps the command center, again now and then as troops lose their way.
-        Assert.True(game.RunUntil(() => cc.IsDead || Time.frameCount % 300 == 0 && State.currentState.handleClick(Vector2.zero, cc.transform.position) && false, 3000), "the troops did not destroy the command center");
-        Click(GUIControllers.GetController<AttackController>().victoryButton);
-        var result = Assert.Single(OpenDialogs());
-        Assert.Equal("Victory!", result.titleLabel.text, ignoreCase: true);
-        Click(result.button1);
-        Assert.True(game.RunUntil(() => State.currentState == HomeState.instance));
     }
 
     /// <summary>Asks to attack the player, returns the error shown, and closes it.</summary>
@@ -193,14 +222,15 @@ public class BattleTests : IClassFixture<GameFixture>
         return error.textLabel.text;
     }
 
-    /// <summary>A second player, made as the game makes one: a new id, a login, and the default base saved.</summary>
-    (long, string) NewOpponent()
+    /// <summary>A second player, made as the game makes one: a new id, a login, and the default base (with what build adds) saved.</summary>
+    (long, string) NewOpponent(Action<PlayerVO> build = null)
     {
         string uuid = Guid.NewGuid().ToString("N");
         long id = (long)Post("v1/new?uuid=" + uuid, null)["user"]["id"];
         string session = (string)Post($"v1/users/{id}/login?uuid={uuid}", null)["session_id"];
         PlayerVO vo = DefaultPlayerHelper.getDefaultPlayer();
         vo.userID = id;
+        build?.Invoke(vo);
         Post($"v1/users/{id}/game_data?session_id={session}", new JsonObject { ["game_data"] = PlayerSerializationHelper.getJsonBlob(vo) }.ToJsonString());
         return (id, session);
     }

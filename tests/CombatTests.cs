@@ -137,20 +137,6 @@ public class CombatTests : IClassFixture<GameFixture>
         GoHome();
     }
 
-    [Fact]
-    public void InvadersBreakThroughTheWallsTheyMeetAndFinishTheWalledBase()
-    {
-        LoadEnemyBase(PlayersBase());
-        List<ItemInstance> walls = Combat.Defenders.Items.Where(d => Util.HasTag(d.Properties.itemTags, ItemTags.Wall)).ToList();
-        List<ItemInstance> buildings = Combat.Defenders.Items.Except(walls).ToList();
-        // West of the base, where the wall has no gap on the way in.
-        var troopers = Enumerable.Range(0, 3).Select(i => Spawn("trooper_1", ArmyName.Invaders, new Vector3(-40f, 0f, 10f + i))).ToList();
-        // The player sends each idle trooper at the next building standing.
-        Assert.True(game.RunUntil(() => buildings.All(b => b.IsDead) || troopers.Where(u => u.CurrentTarget == null).Any(u => { u.SetTarget(buildings.First(b => !b.IsDead), true); return false; }), 3000), "the walled base was not destroyed");
-        Assert.Contains(walls, w => w.IsDead);
-        GoHome();
-    }
-
 /// <summary>An action that reports the status its update argument names.</summary>
     public class FixedStatus : IAction
     {

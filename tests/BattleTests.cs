@@ -162,23 +162,26 @@ public class BattleTests : IClassFixture<GameFixture>
     {
         LogIn();
         var infantry = Model.dictionaryOfStaticProperties[InfantryId];
-        game.Player.AddAvailableUnits(infantry, 3);
-        // A player's walled base with a Gun Turret west of its command center (the first item placed).
-        var (target, _) = NewOpponent(vo => vo.itemInstances.Add(new SerializedItemInstance { itemTypeIDString = "gun_turret_1", gridIndex = new GridIndex(vo.itemInstances[0].gridIndex.col - 5, vo.itemInstances[0].gridIndex.row + 2), hasBeenBuilt = true }));
-        GUIControllers.GetController<MatchmakingMenuController>().RequestAttack(target, true);
-        Assert.True(game.RunUntil(() => State.currentState == StagingState.instance), "staging was not reached");
-        // The troops land west of the base, where the wall has no gap on the way in.
-        State.currentState.handleClick(Vector2.zero, new Vector3(-50f, 0f, 3f));
-        Deploy(infantry);
-        var walls = Combat.Defenders.Items.Where(d => Util.HasTag(d.Properties.itemTags, ItemTags.Wall)).ToList();
-        var cc = Combat.Defenders.Items.First(i => Model.hardcodedGUIDs.IsCommandCenter(i.Properties));
-        // One tap on the command center: the troops break through the wall on the way, and the battle ends with
-        // the base or the troops (downed by the turret) gone.
-        State.currentState.handleClick(Vector2.zero, cc.transform.position);
-        Assert.True(game.RunUntil(() => OpenDialogs().Any(), 1800), "the battle did not end");
-        Assert.Contains(walls, w => w.IsDead);
-        Click(OpenDialogs().Single().button1);
-        Assert.True(game.RunUntil(() => State.currentState == HomeState.instance));
+        // Two attacks in a row, each on a player's walled base with a Gun Turret west of its command center (the first item placed).
+        for (int attack = 0; attack < 2; attack++)
+        {
+            game.Player.AddAvailableUnits(infantry, 3);
+            var (target, _) = NewOpponent(vo => vo.itemInstances.Add(new SerializedItemInstance { itemTypeIDString = "gun_turret_1", gridIndex = new GridIndex(vo.itemInstances[0].gridIndex.col - 5, vo.itemInstances[0].gridIndex.row + 2), hasBeenBuilt = true }));
+            GUIControllers.GetController<MatchmakingMenuController>().RequestAttack(target, true);
+            Assert.True(game.RunUntil(() => State.currentState == StagingState.instance), "staging was not reached");
+            // The troops land west of the base, where the wall has no gap on the way in.
+            State.currentState.handleClick(Vector2.zero, new Vector3(-50f, 0f, 3f));
+            Deploy(infantry);
+            var walls = Combat.Defenders.Items.Where(d => Util.HasTag(d.Properties.itemTags, ItemTags.Wall)).ToList();
+            var cc = Combat.Defenders.Items.First(i => Model.hardcodedGUIDs.IsCommandCenter(i.Properties));
+            // One tap on the command center: the troops break through the wall on the way, and the battle ends with
+            // the base or the troops (downed by the turret) gone.
+            State.currentState.handleClick(Vector2.zero, cc.transform.position);
+            Assert.True(game.RunUntil(() => OpenDialogs().Any(), 1800), "the battle did not end");
+            Assert.Contains(walls, w => w.IsDead);
+            Click(OpenDialogs().Single().button1);
+            Assert.True(game.RunUntil(() => State.currentState == HomeState.instance));
+        }
     }
 
     /// <summary>From staging, sends three infantry, taps the command center until it falls, claims the victory and goes home.</summary>

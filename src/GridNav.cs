@@ -716,7 +716,7 @@ public class GridNav
         int index = GridSpace.Instance.GetLinearIndex(col, row);
         AStarNode node;
         // Nodes are created on first use and kept across searches; their state is reset by the
-        // path id, not removed. Their tile is looked up each time: each map makes the grid's tiles anew.
+        // path id, not removed. Their tile is looked up each time, as each map makes new tiles.
         if (!nodeGrid.TryGetValue(index, out node))
         {
             node = new AStarNode(col, row);

@@ -66,6 +66,16 @@ public class AllianceTests : IClassFixture<GameFixture>, IDisposable
 
     static T Page<T>(AllianceMenuController menu) where T : MenuPage => menu.GetComponentsInChildren<T>(true).Single();
 
+    /// <summary>Leaves the alliance joined and closes the menu, for the tests after.</summary>
+    void LeaveAndClose(AllianceMenuController menu)
+    {
+        bool left = false;
+        Services.LeaveAlliance(ok => left = ok);
+        Assert.True(Run(() => left));
+        menu.Close();
+        game.RunUntil(() => !menu.gameObject.activeInHierarchy, 30);
+    }
+
     [Fact]
     public void PlayersFoundAnAllianceJoinItAndLeaveIt()
     {
@@ -125,11 +135,7 @@ public class AllianceTests : IClassFixture<GameFixture>, IDisposable
         Assert.True(Run(() => menu.activeMenuPage == Page<AllianceMenu_HomePage>(menu)));
         Assert.Equal(alliance, game.Player.allianceId);
 
-        bool left = false;
-        Services.LeaveAlliance(ok => left = ok);
-        Assert.True(Run(() => left));
-        menu.Close();
-        game.RunUntil(() => !menu.gameObject.activeInHierarchy, 30);
+        LeaveAndClose(menu);
     }
 
     [Fact]
@@ -154,11 +160,7 @@ public class AllianceTests : IClassFixture<GameFixture>, IDisposable
         Assert.Contains("Player " + other, page);
         Assert.Contains("Player " + game.Player.playerID, page);
 
-        bool left = false;
-        Services.LeaveAlliance(ok => left = ok);
-        Assert.True(Run(() => left));
-        menu.Close();
-        game.RunUntil(() => !menu.gameObject.activeInHierarchy, 30);
+        LeaveAndClose(menu);
     }
 
     [Fact]
@@ -208,10 +210,6 @@ public class AllianceTests : IClassFixture<GameFixture>, IDisposable
         var bonus = Assert.Single(game.Player.AllianceSpecCalculated);
         Assert.Equal(Model.hardcodedGUIDs.getAllianceSpecDefense().Equipment.applicableItems, bonus.applicableItems);
 
-        bool left = false;
-        Services.LeaveAlliance(ok => left = ok);
-        Assert.True(Run(() => left));
-        menu.Close();
-        game.RunUntil(() => !menu.gameObject.activeInHierarchy, 30);
+        LeaveAndClose(menu);
     }
 }

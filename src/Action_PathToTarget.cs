@@ -161,6 +161,12 @@ public class Action_PathToTarget : IAction
         if (mortalTarget != null && mortalTarget.IsDead)
         {
             mobile.StopMoving();
+            // A target that falls on the way (a wall another unit broke) is let go, so the unit goes
+            // back to the player's pick.
+            if (attacker != null)
+            {
+                attacker.me.SetTarget(null, false);
+            }
             return Status.Failure;
         }
 
@@ -178,13 +184,14 @@ public class Action_PathToTarget : IAction
                 tryCount++;
                 tryAgainAtDestination = mobile.TryAgainAtDestination;
                 obstructionTarget = null;
-                // An invader blocked by a barricade retargets it and paths to it, so the blockage
-                // gets attacked.
+                // An invader blocked by a barricade retargets it (its reach is then measured to the
+                // barricade) and paths to it, so the blockage gets attacked.
                 if (attacker != null && mobile.ItemInOurWay != null && mobile.me.Army.Name == ArmyName.Invaders &&
                     Util.HasTag(mobile.ItemInOurWay.me.Properties.itemTags, ItemTags.Barricade))
                 {
                     obstructionTarget = mobile.ItemInOurWay;
                     attacker.me.SetTarget(obstructionTarget.me, false);
+                    CanStart(caller);
                     targetDestination = obstructionTarget.me.GetCenterPosition();
                     SetPathToDestination(targetDestination);
                     return Status.Running;

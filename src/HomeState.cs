@@ -46,11 +46,13 @@ public class HomeState : StateBase {
 		home.OnSelectStore = ShowStoreMenu;
 		home.OnSelectAttack = delegate {
 			SelectAttackController select = GUIControllers.GetController<SelectAttackController>();
-			select.OnFindAMatch = delegate { GUIControllers.GetController<MatchmakingMenuController>().Show(true); };
+			select.OnFindAMatch = delegate { ShowMenuWithHUD(GUIControllers.GetController<MatchmakingMenuController>()); };
 			select.OnFightTheDirtbags = delegate { GUIControllers.GetController<CampaignController>().Show(true); };
 			select.Show(true);
 		};
-		MissionSystem.InitTutorial();
+		// A new base's generators come up a moment after it is loaded (Generator.Bootstrap waits 0.1 s); the tutorial
+		// starts after them, so its first step's refill fills the Scrap Factory.
+		SimpleWaitAFrameThenCallback.instance.waitSomeTimeThenCallback(MissionSystem.InitTutorial, 0.1f);
 		buildingPopup.EnteringBuildingMenu = delegate(MenuController menu) {
 			DeselectBuilding(false);
 			ShowMenuWithHUD(menu);

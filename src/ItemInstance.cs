@@ -95,7 +95,8 @@ public class ItemInstance : MonoBehaviour
 	/// <summary>
 	/// An override target is one given from outside the unit's own search (the player's pick, self
 	/// defence); the behaviour tree is told so that it starts over on it. It is kept: a unit whose
-	/// target is cleared (a wall met on the way, broken) goes back to it while it stands.
+	/// target is cleared (a wall met on the way, broken) goes back to it while it stands, and the
+	/// tree is told again.
 	/// </summary>
 	public void SetTarget(ItemInstance target, bool overrideTarget = false)
 	{
@@ -103,10 +104,11 @@ public class ItemInstance : MonoBehaviour
 		{
 			orderedTarget = target;
 		}
+		bool backToOrdered = target == null && orderedTarget != null && !orderedTarget.IsDead && CurrentTarget != orderedTarget;
 		CurrentTarget = target == null && orderedTarget != null && !orderedTarget.IsDead ? orderedTarget : target;
-		if (overrideTarget && OnOverrideTarget != null)
+		if ((overrideTarget || backToOrdered) && OnOverrideTarget != null)
 		{
-			OnOverrideTarget(target);
+			OnOverrideTarget(CurrentTarget);
 		}
 	}
 

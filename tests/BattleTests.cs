@@ -33,10 +33,11 @@ public class BattleTests : IClassFixture<GameFixture>
         Assert.True(game.RunUntil(() => State.currentState == StagingState.instance), "staging was not reached");
         Assert.Equal(target, (long)AttackState.instance.userWeAreAttacking.playerID);
         var mission = MissionSystem.GetActiveMission(MissionType.Long);
+        Assert.StartsWith("MISSION_LONG_DIRTBAG_", mission.missionID);
         int battles = mission.objective.currentEventCount;
         Win(infantry);
-        // The won battle counts for the Long mission ("Wipe out the Dirtbag Camp", then "Fight three battles").
-        Assert.Equal(battles + 1, mission.objective.currentEventCount);
+        // A battle won against another player does not count for the camp mission.
+        Assert.Equal(battles, mission.objective.currentEventCount);
 
         // The defender sees the attack, its result and its replay at their next sync.
         JsonArray attacks = null;
@@ -76,7 +77,11 @@ public class BattleTests : IClassFixture<GameFixture>
         Assert.Equal(game.Player.getPercentCompleteOfNPC(301) < 50, !WaitForListItem(campaign.playerList, 302).playerInfo.npcUnlocked);
         Click(WaitForListItem(campaign.playerList, 301));
         Assert.True(game.RunUntil(() => State.currentState == StagingState.instance), "staging was not reached");
+        var mission = MissionSystem.GetActiveMission(MissionType.Long);
         Win(infantry);
+        // The won battle against the camp counts for "Wipe out the Dirtbag Camp".
+        Assert.Equal("MISSION_LONG_DIRTBAG_CAMP", mission.missionID);
+        Assert.Equal(1, mission.objective.currentEventCount);
 
         Assert.InRange(game.Player.getPercentCompleteOfNPC(301), 50, 100);
         Assert.Contains("\"301\":", PlayerPrefs.GetString(PlayerSerializationHelper.PLAYER_DATA_KEY));
@@ -162,23 +167,29 @@ public class BattleTests : IClassFixture<GameFixture>
     {
         LogIn();
         var infantry = Model.dictionaryOfStaticProperties[InfantryId];
+        var trooper = Model.dictionaryOfStaticProperties["trooper_1"];
         // Two attacks in a row, each on a player's walled base with a Gun Turret west of its command center (the first item placed).
         for (int attack = 0; attack < 2; attack++)
         {
             game.Player.AddAvailableUnits(infantry, 3);
+            game.Player.AddAvailableUnits(trooper, 2);
             var (target, _) = NewOpponent(vo => vo.itemInstances.Add(new SerializedItemInstance { itemTypeIDString = "gun_turret_1", gridIndex = new GridIndex(vo.itemInstances[0].gridIndex.col - 5, vo.itemInstances[0].gridIndex.row + 2), hasBeenBuilt = true }));
             GUIControllers.GetController<MatchmakingMenuController>().RequestAttack(target, true);
             Assert.True(game.RunUntil(() => State.currentState == StagingState.instance), "staging was not reached");
             // The troops land west of the base, where the wall has no gap on the way in.
             State.currentState.handleClick(Vector2.zero, new Vector3(-50f, 0f, 3f));
-            Deploy(infantry);
+            Deploy(infantry, trooper);
+            var troopers = Combat.Invaders.Items.Where(i => i.Properties == trooper).ToList();
             var walls = Combat.Defenders.Items.Where(d => Util.HasTag(d.Properties.itemTags, ItemTags.Wall)).ToList();
             var cc = Combat.Defenders.Items.First(i => Model.hardcodedGUIDs.IsCommandCenter(i.Properties));
-            // One tap on the command center: the troops break through the wall on the way, and the battle ends with
-            // the base or the troops (downed by the turret) gone.
+            // One tap on the command center: the troops, troopers too, break through the wall on the way. The battle
+            // ends with the base or the troops (downed by the turret) gone, or the player claims the victory once the
+            // command center is down and no trooper is left before a wall.
             State.currentState.handleClick(Vector2.zero, cc.transform.position);
-            Assert.True(game.RunUntil(() => OpenDialogs().Any(), 1800), "the battle did not end");
-            Assert.Contains(walls, w => w.IsDead);
+            Assert.True(game.RunUntil(() => OpenDialogs().Any() || cc.IsDead && troopers.All(t => t.IsDead || t.CurrentTarget == null), 1800), "the troops stalled");
+            Assert.Contains(troopers, t => t.attacker.howManyOfTypesKilled.GetValueOrDefault(walls[0].Properties.itemId.DefinitionID) > 0);
+            if (!OpenDialogs().Any())
+                Click(GUIControllers.GetController<AttackController>().victoryButton);
             Click(OpenDialogs().Single().button1);
             Assert.True(game.RunUntil(() => State.currentState == HomeState.instance));
         }
@@ -198,14 +209,16 @@ public class BattleTests : IClassFixture<GameFixture>
         Assert.True(game.RunUntil(() => State.currentState == HomeState.instance));
     }
 
-    /// <summary>From staging, picks three infantry and sends them: Attack, Next, Deploy.</summary>
-    void Deploy(ItemStaticProperties infantry)
+    /// <summary>From staging, picks three infantry (and two troopers) and sends them: Attack, Next, Deploy.</summary>
+    void Deploy(ItemStaticProperties infantry, ItemStaticProperties trooper = null)
     {
         var staging = GUIControllers.GetController<StagingController2>();
         var soldier = staging.selectSoldiersController.buttonsToDisplay.First(b => b.propsToDisplay == infantry);
         for (int i = 0; i < 3; i++)
             Click(soldier);
         Assert.Equal(3, UnitDeployManager.instance.NumUnitsOfType(infantry));
+        for (int i = 0; trooper != null && i < 2; i++)
+            Click(staging.selectSoldiersController.buttonsToDisplay.First(b => b.propsToDisplay == trooper));
         Click(staging.attackButton);
         Click(Field<UIBasicButton>(Field<EquipController>(staging, "equipController"), "nextButton"));
         Click(staging.deployAcceptButton);

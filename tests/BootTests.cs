@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.Loader;
 using JsonFx.Json;
@@ -24,6 +25,9 @@ public class BootTests : IClassFixture<GameFixture>
         Assert.Contains(saved.itemInstances, i => i.itemTypeIDString == Model.hardcodedGUIDs.getCommandCenterProperty().itemId.DefinitionID);
         Assert.Contains(saved.itemInstances, i => i.itemTypeIDString == Model.hardcodedGUIDs.getScrapFactoryProperty().itemId.DefinitionID);
         Assert.NotNull(GridSpace.Instance.GetGridObject(saved.itemInstances[0].gridIndex));
+        // The tutorial's first step, collecting the Scrap Factory's scrap, found the new player's factory full.
+        var factory = GridSpace.Instance.GridObjects.First(p => p.me.Properties == Model.hardcodedGUIDs.getScrapFactoryProperty()).me;
+        Assert.Equal(factory.Properties.Generator.scrapCapacity, factory.generator.generationContract.stored);
 
         // Quitting saves; the next launch, a fresh process, loads the same player and logs in as them.
         Engine.SendApplicationPause(true);

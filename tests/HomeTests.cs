@@ -212,6 +212,8 @@ public class HomeTests : IClassFixture<GameFixture>, IDisposable
         var home = Gui<HomeController>();
         Unfold(home.buildOptions, home.buildOptionsButton);
         Click(home.buildOptions.GetButtonWithIndex(1));
+        // Walls come from equipment; a placed one would be gone at the next launch, so the shop offers none.
+        Assert.DoesNotContain(Gui<BuildController>().buildingList.listItems, i => Util.HasTag(i.unitInfo.itemTags, ItemTags.Wall));
         Click(Gui<BuildController>().buildingList.listItems.First(i => i.unitInfo == props));
         Click(Gui<BuildingPreviewController>().itemDetailPanel.mainButton);
         Assert.Same(PlaceBuildingState.instance, State.currentState);
@@ -332,6 +334,7 @@ public class HomeTests : IClassFixture<GameFixture>, IDisposable
         Assert.True(matchmaking.historyPage.gameObject.activeSelf);
         Back();
         Assert.False(matchmaking.gameObject.activeSelf);
+        Assert.True(Gui<ResourceHUDController>().gameObject.activeSelf);
     }
 
     void Back()

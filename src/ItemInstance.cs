@@ -104,8 +104,9 @@ public class ItemInstance : MonoBehaviour
 		{
 			orderedTarget = target;
 		}
-		bool backToOrdered = target == null && orderedTarget != null && !orderedTarget.IsDead && CurrentTarget != orderedTarget;
-		CurrentTarget = target == null && orderedTarget != null && !orderedTarget.IsDead ? orderedTarget : target;
+		bool toOrdered = target == null && orderedTarget != null && !orderedTarget.IsDead;
+		bool backToOrdered = toOrdered && CurrentTarget != orderedTarget;
+		CurrentTarget = toOrdered ? orderedTarget : target;
 		if ((overrideTarget || backToOrdered) && OnOverrideTarget != null)
 		{
 			OnOverrideTarget(CurrentTarget);

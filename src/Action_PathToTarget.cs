@@ -24,6 +24,7 @@ public class Action_PathToTarget : IAction
     private int tryCount;
     private bool isInRange;
 
+    private ItemInstance walkTarget;
     private Mortal mortalTarget;
     private Placeable placeableTarget;
     private Placeable obstructionTarget;
@@ -49,6 +50,7 @@ public class Action_PathToTarget : IAction
         {
             // Stop distance and target components are recomputed on every call, so they follow
             // whatever the current target is now.
+            walkTarget = mobile.me.CurrentTarget;
             stoppingDist = Util.GetStopDistance(mobile, mobile.me.CurrentTarget);
             mortalTarget = mobile.me.CurrentTarget.GetComponent<Mortal>();
             placeableTarget = mobile.me.CurrentTarget.GetComponent<Placeable>();
@@ -168,6 +170,13 @@ public class Action_PathToTarget : IAction
                 attacker.me.SetTarget(null, false);
             }
             return Status.Failure;
+        }
+
+        // A target changed while the unit walks (the player's pick given again) is walked to from
+        // here, whatever the tree.
+        if (mobile.me.CurrentTarget != null && mobile.me.CurrentTarget != walkTarget)
+        {
+            return Start(caller, args) ? Status.Running : Status.Failure;
         }
 
         // Path requests resolve later; until the mobile reports a path the node just keeps

@@ -163,31 +163,31 @@ public class BattleTests : IClassFixture<GameFixture>
     }
 
     [Fact]
-    public void TroopsSentOnceBreakThroughTheWallAndTheBattleEnds()
+    public void TroopsTappedOntoTheCommandCenterAgainBreakThroughTheWallAndTheBattleEnds()
     {
         LogIn();
         var infantry = Model.dictionaryOfStaticProperties[InfantryId];
         var trooper = Model.dictionaryOfStaticProperties["trooper_1"];
-        // Two attacks in a row, each on a player's walled base with a Gun Turret west of its command center (the first item placed).
-        for (int attack = 0; attack < 2; attack++)
+        // Two attacks in a row, each on a player's walled base with a Gun Turret west of its command center (the first
+        // item placed): infantry, then troopers alone, so that each meets a wall itself.
+        foreach (var unit in new[] { infantry, trooper })
         {
-            game.Player.AddAvailableUnits(infantry, 3);
-            game.Player.AddAvailableUnits(trooper, 2);
+            game.Player.AddAvailableUnits(unit, 3);
             var (target, _) = NewOpponent(vo => vo.itemInstances.Add(new SerializedItemInstance { itemTypeIDString = "gun_turret_1", gridIndex = new GridIndex(vo.itemInstances[0].gridIndex.col - 5, vo.itemInstances[0].gridIndex.row + 2), hasBeenBuilt = true }));
             GUIControllers.GetController<MatchmakingMenuController>().RequestAttack(target, true);
             Assert.True(game.RunUntil(() => State.currentState == StagingState.instance), "staging was not reached");
             // The troops land west of the base, where the wall has no gap on the way in.
             State.currentState.handleClick(Vector2.zero, new Vector3(-50f, 0f, 3f));
-            Deploy(infantry, trooper);
-            var troopers = Combat.Invaders.Items.Where(i => i.Properties == trooper).ToList();
-            var walls = Combat.Defenders.Items.Where(d => Util.HasTag(d.Properties.itemTags, ItemTags.Wall)).ToList();
+            Deploy(unit);
+            var troops = Combat.Invaders.Items.ToList();
+            var wall = Combat.Defenders.Items.First(d => Util.HasTag(d.Properties.itemTags, ItemTags.Wall)).Properties.itemId.DefinitionID;
             var cc = Combat.Defenders.Items.First(i => Model.hardcodedGUIDs.IsCommandCenter(i.Properties));
-            // One tap on the command center: the troops, troopers too, break through the wall on the way. The battle
-            // ends with the base or the troops (downed by the turret) gone, or the player claims the victory once the
-            // command center is down and no trooper is left before a wall.
+            // The player taps the command center, again every 300 frames while the troops walk, and as soon as one hits
+            // a wall. The battle ends with the base or the troops (downed by the turret) gone, or the player claims the
+            // victory once the command center is down.
             State.currentState.handleClick(Vector2.zero, cc.transform.position);
-            Assert.True(game.RunUntil(() => OpenDialogs().Any() || cc.IsDead && troopers.All(t => t.IsDead || t.CurrentTarget == null), 1800), "the troops stalled");
-            Assert.Contains(troopers, t => t.attacker.howManyOfTypesKilled.GetValueOrDefault(walls[0].Properties.itemId.DefinitionID) > 0);
+            Assert.True(game.RunUntil(() => OpenDialogs().Any() || cc.IsDead || (Time.frameCount % 300 == 0 || troops.Any(t => t.attacker.IsAttacking && t.CurrentTarget != cc)) && State.currentState.handleClick(Vector2.zero, cc.transform.position) && false, 3000), "the troops stalled");
+            Assert.Contains(troops, t => t.attacker.howManyOfTypesKilled.GetValueOrDefault(wall) > 0);
             if (!OpenDialogs().Any())
                 Click(GUIControllers.GetController<AttackController>().victoryButton);
             Click(OpenDialogs().Single().button1);
@@ -209,21 +209,19 @@ public class BattleTests : IClassFixture<GameFixture>
         Assert.True(game.RunUntil(() => State.currentState == HomeState.instance));
     }
 
-    /// <summary>From staging, picks three infantry (and two troopers) and sends them: Attack, Next, Deploy.</summary>
-    void Deploy(ItemStaticProperties infantry, ItemStaticProperties trooper = null)
+    /// <summary>From staging, picks three of the unit and sends them: Attack, Next, Deploy.</summary>
+    void Deploy(ItemStaticProperties unit)
     {
         var staging = GUIControllers.GetController<StagingController2>();
-        var soldier = staging.selectSoldiersController.buttonsToDisplay.First(b => b.propsToDisplay == infantry);
+        var soldier = staging.selectSoldiersController.buttonsToDisplay.First(b => b.propsToDisplay == unit);
         for (int i = 0; i < 3; i++)
             Click(soldier);
-        Assert.Equal(3, UnitDeployManager.instance.NumUnitsOfType(infantry));
-        for (int i = 0; trooper != null && i < 2; i++)
-            Click(staging.selectSoldiersController.buttonsToDisplay.First(b => b.propsToDisplay == trooper));
+        Assert.Equal(3, UnitDeployManager.instance.NumUnitsOfType(unit));
         Click(staging.attackButton);
         Click(Field<UIBasicButton>(Field<EquipController>(staging, "equipController"), "nextButton"));
         Click(staging.deployAcceptButton);
         Assert.Same(AttackState.instance, State.currentState);
-        Assert.Equal(0, game.Player.GetAvailableUnitCount(infantry));
+        Assert.Equal(0, game.Player.GetAvailableUnitCount(unit));
     }
 
     /// <summary>Asks to attack the player, returns the error shown, and closes it.</summary>

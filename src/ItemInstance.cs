@@ -96,7 +96,8 @@ public class ItemInstance : MonoBehaviour
 	/// An override target is one given from outside the unit's own search (the player's pick, self
 	/// defence); the behaviour tree is told so that it starts over on it. It is kept: a unit whose
 	/// target is cleared (a wall met on the way, broken) goes back to it while it stands, and the
-	/// tree is told again.
+	/// tree is told again. A spot tapped on the ground is never alive: it is kept until the unit
+	/// stands within its reach of it, as the walk to it measures.
 	/// </summary>
 	public void SetTarget(ItemInstance target, bool overrideTarget = false)
 	{
@@ -104,7 +105,9 @@ public class ItemInstance : MonoBehaviour
 		{
 			orderedTarget = target;
 		}
-		bool toOrdered = target == null && orderedTarget != null && !orderedTarget.IsDead;
+		bool toOrdered = target == null && orderedTarget != null && (!orderedTarget.IsDead ||
+			orderedTarget == GridSpace.Instance.ClickTarget && (transform.position - orderedTarget.GetCenterPosition()).sqrMagnitude >
+			Mathf.Pow(Util.GetStopDistance(GetComponent<Mobile>(), orderedTarget), 2) * 0.9f);
 		bool backToOrdered = toOrdered && CurrentTarget != orderedTarget;
 		CurrentTarget = toOrdered ? orderedTarget : target;
 		if ((overrideTarget || backToOrdered) && OnOverrideTarget != null)

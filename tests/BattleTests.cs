@@ -195,6 +195,43 @@ public class BattleTests : IClassFixture<GameFixture>
         }
     }
 
+    [Fact]
+    public void TroopsTappedOntoTheGroundGoToTheLastSpotTappedWhetherHittingAWallOrWalking()
+    {
+        LogIn();
+        var infantry = Model.dictionaryOfStaticProperties[InfantryId];
+        var trooper = Model.dictionaryOfStaticProperties["trooper_1"];
+        game.Player.AddAvailableUnits(infantry, 3);
+        game.Player.AddAvailableUnits(trooper, 3);
+        var (target, _) = NewOpponent();
+        GUIControllers.GetController<MatchmakingMenuController>().RequestAttack(target, true);
+        Assert.True(game.RunUntil(() => State.currentState == StagingState.instance), "staging was not reached");
+        State.currentState.handleClick(Vector2.zero, new Vector3(-50f, 0f, 3f));
+        Deploy(infantry, trooper);
+        var troops = Combat.Invaders.Items.ToList();
+        Func<ItemInstance, Vector3, bool> at = (t, spot) => Vector3.Distance(new Vector3(t.transform.position.x, 0f, t.transform.position.z), spot) < 3.5f;
+        Func<Vector3, bool> allAt = spot => troops.All(t => at(t, spot));
+        // Sent at the command center, the troops meet the wall; as soon as one hits it, the player taps the ground.
+        var cc = Combat.Defenders.Items.First(i => Model.hardcodedGUIDs.IsCommandCenter(i.Properties));
+        State.currentState.handleClick(Vector2.zero, cc.transform.position);
+        Assert.True(game.RunUntil(() => troops.Any(t => t.attacker.IsAttacking), 3000), "no wall was hit");
+        var spot = new Vector3(-80f, 0f, 3f);
+        State.currentState.handleClick(Vector2.zero, spot);
+        Assert.True(game.RunUntil(() => allAt(spot), 1500), "a unit hitting the wall stayed");
+        // Two taps on the ground, the second while the troops walk to the first: they turn at once, none gets there.
+        var first = new Vector3(-80f, 0f, -30f);
+        State.currentState.handleClick(Vector2.zero, first);
+        game.RunUntil(() => false, 60);
+        spot = new Vector3(-60f, 0f, -45f);
+        State.currentState.handleClick(Vector2.zero, spot);
+        Assert.True(game.RunUntil(() => allAt(spot) || troops.Any(t => at(t, first)), 1500) && allAt(spot), "a unit did not follow the second tap");
+        Click(GUIControllers.GetController<AttackController>().retreatButton);
+        Click(OpenDialogs().Single().button1);
+        Assert.True(game.RunUntil(() => OpenDialogs().Any()));
+        Click(OpenDialogs().Single().button1);
+        Assert.True(game.RunUntil(() => State.currentState == HomeState.instance));
+    }
+
     /// <summary>From staging, sends three infantry, taps the command center until it falls, claims the victory and goes home.</summary>
     void Win(ItemStaticProperties infantry)
     {
@@ -209,19 +246,23 @@ public class BattleTests : IClassFixture<GameFixture>
         Assert.True(game.RunUntil(() => State.currentState == HomeState.instance));
     }
 
-    /// <summary>From staging, picks three of the unit and sends them: Attack, Next, Deploy.</summary>
-    void Deploy(ItemStaticProperties unit)
+    /// <summary>From staging, picks three of each unit and sends them: Attack, Next, Deploy.</summary>
+    void Deploy(params ItemStaticProperties[] units)
     {
         var staging = GUIControllers.GetController<StagingController2>();
-        var soldier = staging.selectSoldiersController.buttonsToDisplay.First(b => b.propsToDisplay == unit);
-        for (int i = 0; i < 3; i++)
-            Click(soldier);
-        Assert.Equal(3, UnitDeployManager.instance.NumUnitsOfType(unit));
+        foreach (var unit in units)
+        {
+            var soldier = staging.selectSoldiersController.buttonsToDisplay.First(b => b.propsToDisplay == unit);
+            for (int i = 0; i < 3; i++)
+                Click(soldier);
+            Assert.Equal(3, UnitDeployManager.instance.NumUnitsOfType(unit));
+        }
         Click(staging.attackButton);
+        Assert.Equal(StagingController2.ScreenState.SelectEquipment, Field<StagingController2.ScreenState>(staging, "currentScreenState"));
         Click(Field<UIBasicButton>(Field<EquipController>(staging, "equipController"), "nextButton"));
         Click(staging.deployAcceptButton);
         Assert.Same(AttackState.instance, State.currentState);
-        Assert.Equal(0, game.Player.GetAvailableUnitCount(unit));
+        Assert.All(units, unit => Assert.Equal(0, game.Player.GetAvailableUnitCount(unit)));
     }
 
     /// <summary>Asks to attack the player, returns the error shown, and closes it.</summary>

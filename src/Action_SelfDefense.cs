@@ -9,7 +9,7 @@ public class Action_SelfDefense : IAction
 {
 	/// <summary>
 	/// Succeeds when a unit damages the caller, after retargeting onto it, or once floatArg seconds
-	/// pass with no damage.
+	/// pass with no damage from a unit.
 	/// </summary>
 	private Attacker attacker;
 	private Mortal mortal;
@@ -63,8 +63,7 @@ public class Action_SelfDefense : IAction
 	{
 		if (mortal.CurrentHealth < startHealth)
 		{
-			// Damage from a non-unit source keeps the node running, and the timeout check is
-			// skipped while health is below the baseline.
+			// Damage from a non-unit source keeps the node running until the timeout expires.
 			if (mortal.LastAttackedBy != null &&
 				Util.HasTag(mortal.LastAttackedBy.me.Properties.itemTags, ItemTags.Unit))
 			{
@@ -72,7 +71,7 @@ public class Action_SelfDefense : IAction
 				return Status.Success;
 			}
 		}
-		else if ((Time.time - startTime) >= args.floatArg)
+		if ((Time.time - startTime) >= args.floatArg)
 		{
 			return Status.Success;
 		}

@@ -35,10 +35,11 @@ public class ActivateRecursively : MonoBehaviour {
 	}
 	
 	/// <summary>
-	/// Sets the object itself and then each descendant, depth first.
+	/// Sets each descendant, depth first. The object holding this script is left active so that
+	/// Update keeps running.
 	/// </summary>
 	private void SetActiveRecursively(GameObject obj, bool active) {
-		obj.SetActive(active);
+		if (obj != gameObject) obj.SetActive(active);
 		int numChildren = obj.transform.GetChildCount();
 		for (int i=0; i<numChildren; ++i) {
 			SetActiveRecursively(obj.transform.GetChild(i).gameObject, active);

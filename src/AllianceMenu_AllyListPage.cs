@@ -54,6 +54,7 @@ public class AllianceMenu_AllyListPage : MenuPage {
 		}
 		
 		playerList.gameObject.SetActive(false);
+		statusLabel.gameObject.SetActive(true);
 		statusLabel.text = "Getting ally list...";
         
         // Fetched a frame later so the status label and hidden list are drawn before the request

@@ -136,6 +136,12 @@ public class AllianceTests : IClassFixture<GameFixture>, IDisposable
         Assert.Equal(alliance, game.Player.allianceId);
 
         LeaveAndClose(menu);
+        // Shown again, the list says it is being fetched.
+        GUIControllers.GetController<HomeController>().OnSelectAlliance();
+        Assert.True(allyList.statusLabel.gameObject.activeInHierarchy);
+        Assert.Equal("Getting ally list...", allyList.statusLabel.text);
+        menu.Close();
+        game.RunUntil(() => !menu.gameObject.activeInHierarchy, 30);
     }
 
     [Fact]

@@ -108,9 +108,12 @@ namespace Assets.Scripts.States
             if (playerFromServer.offlineStartTimes != null) { playerFromServer.offlineStartTimes.Clear(); }
             Debug.Log("adding session ids");
 
-            // sessionInfo is used without a null check even though the public parameter defaults
+            // sessionInfo may be null because the public parameter defaults
             // to null.
-            playerFromServer.addPreviousAndPastSessionIDs(sessionInfo.sessionId, sessionInfo.sessionIdUsedToSaveLastGameData);
+            if (sessionInfo != null)
+            {
+                playerFromServer.addPreviousAndPastSessionIDs(sessionInfo.sessionId, sessionInfo.sessionIdUsedToSaveLastGameData);
+            }
             PlayerPrefs.SetString("PLAYER_KEY", playerFromServer.getJsonBlob());
             ApiVersionClass.setHackyUserId(playerFromServer.playerID.ToString());
             Debug.Log("overwrote");

@@ -146,7 +146,7 @@ public class AttackController : GUIController
         {
             OnCancelEndCombat.Invoke();
         }
-        effectsController.ShowFinder(true);
+        ShowFinder(true);
 
     }
 

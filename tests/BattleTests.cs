@@ -225,6 +225,10 @@ public class BattleTests : IClassFixture<GameFixture>
         spot = new Vector3(-60f, 0f, -45f);
         State.currentState.handleClick(Vector2.zero, spot);
         Assert.True(game.RunUntil(() => allAt(spot) || troops.Any(t => at(t, first)), 1500) && allAt(spot), "a unit did not follow the second tap");
+        // Not retreating after all brings back no tutorial finder.
+        Click(GUIControllers.GetController<AttackController>().retreatButton);
+        Click(OpenDialogs().Single().button2);
+        Assert.False(EffectsUIController.Instance.finder.activeSelf);
         Click(GUIControllers.GetController<AttackController>().retreatButton);
         Click(OpenDialogs().Single().button1);
         Assert.True(game.RunUntil(() => OpenDialogs().Any()));

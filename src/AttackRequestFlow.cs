@@ -18,6 +18,7 @@ public class AttackRequestFlow
 	public void RequestAttack(long userID, Player.Type playerType)
 	{
 		otherPlayerType = playerType;
+		doneWaiting = false;
 
 		Warning.Log("user id we are trying to get: " + userID);
 		// The same wait value goes to the service and to the local timeout coroutine, so both give

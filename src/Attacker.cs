@@ -101,8 +101,8 @@ public class Attacker : ItemInstanceComponent
     /// <summary>
     /// Invaders splash the defender mask (buildings and units); defenders splash units only.
     /// </summary>
-    private int invaderMask = 1 << LayerMask.NameToLayer("Units");
-    private int defenderMask = (1 << LayerMask.NameToLayer("Buildings")) | (1<< LayerMask.NameToLayer("Units"));
+    private int invaderMask;
+    private int defenderMask;
 
     private bool isQuitting = false;
 
@@ -174,6 +174,8 @@ public class Attacker : ItemInstanceComponent
     public override void Awake()
     {
         base.Awake();
+        invaderMask = 1 << LayerMask.NameToLayer("Units");
+        defenderMask = (1 << LayerMask.NameToLayer("Buildings")) | (1<< LayerMask.NameToLayer("Units"));
     }
     void Start ()
     {
@@ -488,8 +490,8 @@ public class Attacker : ItemInstanceComponent
             if ((sqrSplashRadius > 0) )
             {		
                 // In splash mode the main target takes direct damage only if it is immobile;
-                // mobile targets are hit only through the overlap query, which excludes them as
-                // the main target.
+                // mobile targets are hit only through the overlap query, which excludes only an
+                // immobile main target.
                 if (!target.Properties.isMobile)
                 {
                     //hit the actual target
@@ -501,7 +503,7 @@ public class Attacker : ItemInstanceComponent
                 foreach (Collider hit in hits)
                 {
                     Mortal hitItem = Util.GetComponentInParent<Mortal>(hit.gameObject, true);
-                    if (hitItem != null && hitItem != target && hitItem.me.Army == me.EnemyArmy)
+                    if (hitItem != null && (target.Properties.isMobile || hitItem.me != target) && hitItem.me.Army == me.EnemyArmy)
                     {
                         //calculate splash damage based on distance from impact target
                         Vector3 hitCenter = hitItem.me.GetHitboxCenter();

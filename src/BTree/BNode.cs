@@ -226,9 +226,9 @@ namespace BTree {
                 }
             }
 
-            // A child is stopped only when the last result was Running and the index is valid. For
-            // a sequence that index can be one past the end.
-            if (m_curChildStatus == Status.Running && m_curChildIndex >= 0 && m_curChildIndex <= m_children.Count - 1)
+            // A child is stopped only when the last result was Running, the index is valid and the
+            // child is still started. For a sequence that index can be one past the end.
+            if (m_curChildStatus == Status.Running && m_curChildIndex >= 0 && m_curChildIndex <= m_children.Count - 1 && m_children[m_curChildIndex].m_didStart)
             {
                 m_children[m_curChildIndex].Stop(caller);
             }
@@ -342,10 +342,9 @@ namespace BTree {
 
                     // Restart the child unless it's running
                     if (returnStatus != Status.Running) {
-                        // Restart never reports completion. After finishing, the child is stopped
-                        // and started again, and Running is returned.
-                        m_children[0].Stop(caller);
-                        m_children[0].Start(caller);
+                        // Restart never reports completion. After finishing, the child, which has
+                        // already stopped itself, is started again, and Running is returned.
+                        m_children[0].m_didStart = m_children[0].Start(caller);
                         returnStatus = Status.Running;
                     }
 
@@ -376,7 +375,7 @@ namespace BTree {
                 {
                     // Call start on our child - don't update
                     bool didItStart = m_children[0].Type == NodeType.Action ? 
-                        m_children[0].CanStartAction(caller) : m_children[0].Start(caller);
+                        m_children[0].CanStartAction(caller) : (m_children[0].m_didStart = m_children[0].Start(caller));
 
                     if (didItStart)
                     {

@@ -90,7 +90,11 @@ public class BTreeController : MonoBehaviour
         // with other objects.
         m_treeInstance = ScriptableObject.CreateInstance <BTreeObject>();
         m_treeInstance.Load (m_behaviourTree);
-        ValidateNodes (m_treeInstance.Tree.Root);
+        if (!ValidateNodes (m_treeInstance.Tree.Root)) {
+            m_hz = 0;
+            Destroy (this);
+            return;
+        }
         // For example, 4 updates per second gives an interval of 0.25 s. Negative means every
         // frame, and zero means never.
         if (m_updateFrequency > 0)

@@ -83,7 +83,7 @@ public class BaseAttackedResultsHandler
 			// At most three non-command-center buildings are shown, each taking one second.
 			if (buildingsBlownUp > 2)
 			{
-				break;
+				continue;
 			}
 			buildingsBlownUp++;
 
@@ -104,9 +104,9 @@ public class BaseAttackedResultsHandler
 		{
 			CameraControl.Instance.LookAtPosition(commandCenter.GetHitboxCenter(), MIN_CINEMATIC_TIME);
 
-			// Unlike the opening message, this reads the attacker's name without a null check on
-			// attackerPlayer.
-			if (!string.IsNullOrEmpty(lastAttackObjectForReplays.attackerPlayer.name) && !string.IsNullOrEmpty(smackTalk))
+			// Like the opening message, this checks attackerPlayer before reading the attacker's
+			// name.
+			if (lastAttackObjectForReplays.attackerPlayer != null && !string.IsNullOrEmpty(lastAttackObjectForReplays.attackerPlayer.name) && !string.IsNullOrEmpty(smackTalk))
 			{
 				ApocGUI.Notification(smackTalk, Color.white, 4f);
 			}
@@ -219,7 +219,7 @@ public class BaseAttackedResultsHandler
 		attackResultsController.OnSummaryPopupClosed = OnCloseClicked;
 		attackResultsController.OnSelectRevengeButton = OnRevengeClicked;
 		attackResultsController.Show(true);
-		attackResultsController.UpdateDefenseSummary(lastAttackObjectForReplays.win, unitsKilled, buildingsLost, lastAttackObjectForReplays.attackerPlayer.name, lastAttackObjectForReplays.attackerPlayer.allianceName, smackTalk);
+		attackResultsController.UpdateDefenseSummary(lastAttackObjectForReplays.win, unitsKilled, buildingsLost, lastAttackObjectForReplays.attackerPlayer != null ? lastAttackObjectForReplays.attackerPlayer.name : "", lastAttackObjectForReplays.attackerPlayer != null ? lastAttackObjectForReplays.attackerPlayer.allianceName : "", smackTalk);
 
         //We viewed the results screen. Clearing out the last attacks GG; DE2317
         Model.model.attacksSinceLastSession.Clear();

@@ -12,14 +12,15 @@ public class Buildable : ItemInstanceComponent // just a behavior. Used for call
 
     /// <summary>
     /// Subscribers added after the build is finished are called at once with the contract's
-    /// modified time and never stored, so a late subscriber still gets exactly one call.
+    /// modified time (now, for an item built without a contract) and never stored, so a late
+    /// subscriber still gets exactly one call.
     /// </summary>
     public event System.Action<System.DateTime?> OnBuildContractFinished
 	{
 		add
 		{
 			if (hasBeenBuilt)
-				value(buildContract.modifiedAtGMT);
+				value(buildContract != null ? buildContract.modifiedAtGMT : System.DateTime.UtcNow);
 			else
 				_OnBuildContractFinished += value;
 		}
@@ -183,7 +184,7 @@ public class Buildable : ItemInstanceComponent // just a behavior. Used for call
     		
 			//call the callback method, cuz otherwise it's not called
 			if (_OnBuildContractFinished != null)
-				_OnBuildContractFinished(this.buildContract.modifiedAtGMT);
+				_OnBuildContractFinished(this.buildContract != null ? this.buildContract.modifiedAtGMT : System.DateTime.UtcNow);
 			
     		return;
     	}
@@ -212,7 +213,7 @@ public class Buildable : ItemInstanceComponent // just a behavior. Used for call
 			me.updateSerializedVersion(); //done just so the building state is saved over server (can happen at the client now too)
 			
 			if (_OnBuildContractFinished != null)
-				_OnBuildContractFinished(this.buildContract.modifiedAtGMT);
+				_OnBuildContractFinished(this.buildContract != null ? this.buildContract.modifiedAtGMT : System.DateTime.UtcNow);
 			
 			return;
 		}

@@ -167,8 +167,7 @@ public class BuildingDetailMenu_Equipment : MenuPage
 		
     private void OnSellButtonClicked(UIBasicButton obj)
     {
-        // The inactive list is indexed in reverse (see SelectUnitButton), yet this read uses the
-        // stored index directly, while the sale below converts it.
+        // The stored index is the selected item's own list index, for this read and the sale below.
         ItemStaticProperties thisGear = activeEquipmentSelected
                 ? _equippedBaseEquipment[currentlySelectedEquipmentIndex]
                 : _unequippedBaseEqupment[currentlySelectedEquipmentIndex];
@@ -200,11 +199,8 @@ public class BuildingDetailMenu_Equipment : MenuPage
                     }
                     else
                     {
-                        // Converts the reversed list index back: with 5 items and index 0, item 4
-                        // is sold.
-                        int index = _unequippedBaseEqupment.Count - currentlySelectedEquipmentIndex - 1;
-                        equipmentToSell = _unequippedBaseEqupment[index];
-                        _unequippedBaseEqupment.RemoveAt(index);
+                        equipmentToSell = _unequippedBaseEqupment[currentlySelectedEquipmentIndex];
+                        _unequippedBaseEqupment.RemoveAt(currentlySelectedEquipmentIndex);
                     }
 
                     // Rewards from the sale contract are granted before the id is taken off the
@@ -364,8 +360,8 @@ public class BuildingDetailMenu_Equipment : MenuPage
             i.Highlight(false);
         }
         button.Highlight(true);
-        // The list shows items in reverse: with 3 items, list index 0 maps to item 2.
-        currentlySelectedEquipmentIndex = _unequippedBaseEqupment.Count - button.listIndex - 1;
+        // List index i shows _unequippedBaseEqupment[i] (UI_UnitList.Init), so the index is used as is.
+        currentlySelectedEquipmentIndex = button.listIndex;
         activeEquipmentSelected = false;
         if (!itemDetailPanel.gameObject.activeInHierarchy)
 		{

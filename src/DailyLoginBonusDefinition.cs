@@ -76,12 +76,14 @@ public class DailyLoginBonusDefinition : ScriptableObject
 					reset = true;
 				}
 			}
+			newDay = reset;
 		}
 
 		// A streak that reaches the last entry wraps back to the most recent milestone.
 		if ( savedDayStreak >= Model.dailyLoginBonus.rewards.Length - 1 )
 		{
 			reset = true;
+			newDay |= new DateTime( savedClientTicks ).Date < DateTime.Now.Date;
 			savedDayStreak = GetLastMilestone( Model.dailyLoginBonus.rewards.Length - 1 );
 		}
 
@@ -91,9 +93,8 @@ public class DailyLoginBonusDefinition : ScriptableObject
 			DateTime savedDateTime = new DateTime( savedClientTicks );
 			DateTime currentDateTime = new DateTime( DateTime.Now.Ticks );
 
-			// A new day is detected by weekday change, so a login exactly a week later looks like
-			// the same day.
-			if ( currentDateTime.DayOfWeek != savedDateTime.DayOfWeek )
+			// A new day is detected by calendar date change.
+			if ( currentDateTime.Date != savedDateTime.Date )
 			{
 				//Login entry sequence starting here
 				if (savedClientTicks > currentDateTime.Ticks)

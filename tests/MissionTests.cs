@@ -229,19 +229,26 @@ public class MissionTests : IClassFixture<GameFixture>
             // The next day carries the streak on and previews the days to come.
             Assert.True(Check(DateTime.Now.AddDays(-1), 0, 0));
             Assert.Equal((1, 1), (Player.dlbCurrentDay, Player.dlbStreak));
-            Assert.Equal(new long[] { 1, 2 }, Model.model.cachedDailyBonus.Select(b => (long)b.day));
+            Assert.Equal(new long[] { 1, 2, 3 }, Model.model.cachedDailyBonus.Select(b => (long)b.day));
             // More than 50 hours away, behind or ahead, the streak restarts from the last milestone.
             Assert.True(Check(DateTime.Now.AddHours(-51), 1, 1));
             Assert.Equal((0, 0), (Player.dlbCurrentDay, Player.dlbStreak));
             Assert.True(Check(DateTime.Now.AddHours(51), 1, 1));
             Assert.Equal((0, 0), (Player.dlbCurrentDay, Player.dlbStreak));
+            // A week away, on the same weekday, is as far.
+            Assert.True(Check(DateTime.Now.AddDays(-7), 1, 1));
+            Assert.Equal((0, 0), (Player.dlbCurrentDay, Player.dlbStreak));
+            // Past the last day the streak goes on from the day after the last milestone, with its reward.
+            Assert.True(Check(DateTime.Now.AddDays(-1), 3, 3));
+            Assert.Equal(new long[] { 3 }, Model.model.cachedDailyBonus.Select(b => (long)b.day));
             // A clock a little ahead keeps the streak and gives nothing.
             Assert.False(Check(DateTime.Now.AddHours(25), 1, 1));
             Assert.Equal((1, 1), (Player.dlbCurrentDay, Player.dlbStreak));
-            // A damaged record starts over.
+            // A damaged record starts over, with the first day's reward.
             Player.dailyLoginBonus = "1,x,1";
             DailyLoginBonusDefinition.CheckDailyLoginBonus(1);
             Assert.Equal((0, 0), (Player.dlbCurrentDay, Player.dlbStreak));
+            Assert.True(Player.gotNewDailyBonusThisSync);
         }
         finally
         {

@@ -64,14 +64,16 @@ public class DialogBox : MonoBehaviour {
       config.onReadyCallback(this);
     }
 
-    // The listener and effects are added to button1 only once per box. With no button1 the call
-    // below throws.
+    // The listener and effects are added to button1 only once per box. With no button1 there is
+    // no listener to call.
     if (missionListener == null && button1 != null) {
       missionListener = ((Component)button1).gameObject.AddComponent<MissionListenerWidget>();
       missionListener.enableOnListen = new GameObject[] { ((Component)button1).gameObject };
       ((Component)button1).gameObject.AddComponent<EffectsWidget>();
     }
-    missionListener.ListenForEvent(config.button1Event);
+    if (missionListener != null) {
+      missionListener.ListenForEvent(config.button1Event);
+    }
 
     SetImage(config.display);
 

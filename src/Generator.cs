@@ -320,8 +320,15 @@ public class Generator : ItemInstanceComponent {
     /// </summary>
     private void OnNeedsRepair(ItemInstance itemInstance) {
         // Discard the stored resources when it goes defunct.
-        if (generationContract != null)
+        if (generationContract != null) {
+            // Generation pauses while broken and restarts once repaired.
+            if (SimpleContractInstanceHandler.instance != null) {
+                SimpleContractInstanceHandler.instance.stopContractFromMonobehaviour(this);
+            }
             generationContract.stored = 0;
+            me.OnRepaired -= OnRepaired;
+            me.OnRepaired += OnRepaired;
+        }
         if (collectIcon != null) {
             collectIcon.gameObject.SetActive(false);
         }

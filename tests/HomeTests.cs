@@ -454,9 +454,19 @@ public class HomeTests : IClassFixture<GameFixture>, IDisposable
             generator.CollectResources();
             Assert.Equal(player.maxScrap, player.scrap);
             Assert.Equal(0, generator.generationContract.stored);
+
+            // A broken factory makes nothing until it is repaired.
+            factory.NeedsRepair = true;
+            SimpleContractInstanceHandler.timeScale = 1000f;
+            game.RunUntil(() => false, 100);
+            Assert.Equal(0, generator.generationContract.stored);
+            factory.NeedsRepair = false;
+            Assert.True(game.RunUntil(() => generator.generationContract.stored > 0, 300));
         }
         finally
         {
+            SimpleContractInstanceHandler.timeScale = 1f;
+            factory.NeedsRepair = false;
             player.scrap = scrap;
         }
     }

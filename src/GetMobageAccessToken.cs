@@ -9,7 +9,7 @@ public class GetMobageAccessToken : ExternalDependency
 {		
 	public string mobageAccessToken;
 	
-	public ShouldLogOutOfMobageTester logoutTeseter;
+	public ShouldLogOutOfMobageTester logoutTeseter = new ShouldLogOutOfMobageTester();
 	
 	public static GetMobageAccessToken instance = new GetMobageAccessToken();
 	public static StringReplacementStrategy2 mobageAccessTokenReplacement = new StringReplacementStrategy2(()=>instance.mobageAccessToken, RegularDependencyName.MOBAGE_ACCESS_TOKEN);
@@ -74,8 +74,8 @@ public class GetMobageAccessToken : ExternalDependency
 	{
 		FlurryEvent.LogHardError("mobage_access_token_failure",errorMessage);
 		ApocGUI.ErrorPopup("Error", "Error getting access token from mobage");
-		// Errors not recognised as a logout case only log and show a popup; the dependency is
-		// never marked failed.
+		// Errors not recognised as a logout case log, show a popup and mark the dependency
+		// failed.
 		if (logoutTeseter.ErrorStringMeansLogOutOfMobage(errorMessage))
 		{
 			if (logoutTeseter.shouldTryToLogout())
@@ -114,6 +114,10 @@ public class GetMobageAccessToken : ExternalDependency
 				DependencyChains.ResetDependency(RegularDependencyName.MOBAGE_REQUEST_TOKEN);
 				DependencyChains.DependencyFailed(this);
 			}
+		}
+		else
+		{
+			DependencyChains.DependencyFailed(this);
 		}
 		
 	}

@@ -125,10 +125,11 @@ public class GetMobageVerifierToken : ExternalDependency
 					DependencyChains.ResetDependency(RegularDependencyName.MOBAGE_REQUEST_TOKEN);
 					DependencyChains.DependencyFailed(this);
 				}
+				return;
 			}
 			
-			// After a logout-case error has already failed the dependency, this block can fail it
-			// again or start a logout.
+			// Only a failure with a null error reaches this block; it can fail the step or start
+			// a logout.
 			if (!hasFailedToRetrieveBeforeWhileOnline)
 			{
 				// The first failure while reachable only fails the step; the next failure forces a
@@ -148,6 +149,7 @@ public class GetMobageVerifierToken : ExternalDependency
 					DependencyChains.DependencyFailed(this);
 					return;
 				}
+				DependencyChains.DependencyFailed(this);
 				
 				
 			}

@@ -616,12 +616,9 @@ public class GridSpace : MonoBehaviour
 	
 	public Vector3 GetGridPos(int linearIndex, bool centered = false)
 	{
-		int col = linearIndex % this.NumCols;
-		int row = (linearIndex - col) / this.NumCols;
-		
-		// Decomposes with row-major math but passes (row, col) into the (col, row) overload, so
-		// the resulting position has its axes swapped relative to the decomposition.
-		return GetGridPos(row, col, centered);
+		int row = linearIndex % this.NumRows;
+		int col = linearIndex / this.NumRows;
+		return GetGridPos(col, row, centered);
 	}
 	
 	public Vector3 GetGridPos(int col, int row, bool centered = false)
@@ -878,9 +875,9 @@ public class GridSpace : MonoBehaviour
 	
 	public int GetLinearIndex(int col, int row)
 	{
-		// Column-major key: col * NumCols + row. Distinct tiles get distinct keys only while row
-		// stays below NumCols; with 100 columns, (2, 5) maps to 205.
-		return col * this.NumCols + row;
+		// Column-major key: col * NumRows + row. Every valid tile gets a distinct key; with 100
+		// rows, (2, 5) maps to 205.
+		return col * this.NumRows + row;
 	}
 	
 	public bool ObjectIsOnGrid( Placeable gridObject )

@@ -194,7 +194,7 @@ public class ItemCostPanel : MonoBehaviour
 			if(scrapping) {
 				c = addingColor;
 			}
-			if(isUpgrade) {   
+			if(isUpgrade && upgradingFrom != null) {   
 				// Energy for an upgrade is the difference between levels. For example, 30 minus 20
 				// shows 10.
 				energyCost.Set(props.Cost.energy - upgradingFrom.Cost.energy, c);

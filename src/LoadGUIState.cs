@@ -63,9 +63,9 @@ public class LoadGUIState : IState {
 		}
         GUIControllers.GetController<StoreMenuController>();
 			
-		// The same handler is registered for both the main-thread and the threaded log callbacks.
+		// The handler is registered for the main-thread log callback only; the threaded one is cleared.
 		Application.RegisterLogCallback(Callback);
-        Application.RegisterLogCallbackThreaded(Callback);
+        Application.RegisterLogCallbackThreaded(null);
 		if(Debug.isDebugBuild) {
 	        GUIControllers.GetController<DebugUIController>().Show(true);
 		}

@@ -203,11 +203,10 @@ public class StoreTests : IClassFixture<GameFixture>
         Engine.RunFrames(1);
         var error = Dialog("Error");
         Assert.StartsWith("something broke", error.textLabel.text);
-        // Both of the game's log callbacks raise it: FEEDBACK on the first brings up the second.
+        // Only the main-thread log callback raises it: one FEEDBACK closes it.
         int sent = TestFlightUnity.sent.Count;
         Click(error.button2);
-        Click(error.button2);
-        Assert.Equal(2, TestFlightUnity.sent.Skip(sent).Count(m => m == "feedback"));
+        Assert.Equal(1, TestFlightUnity.sent.Skip(sent).Count(m => m == "feedback"));
         Assert.False(error.gameObject.activeSelf);
 
         GUIControllers.GetController<HomeController>().OnSelectDebug();

@@ -184,9 +184,9 @@ public class ManuallyMockedSyncCall {
 				}
 			}
 			
-			// Keyed by server ticks; Dictionary.Add throws if two syncs report the same server
-			// time.
-			player.serverSyncLocalTime.Add(serverTicksString, utcNowString);
+			// Keyed by server ticks; if two syncs report the same server time, the later local
+			// time replaces the earlier one.
+			player.serverSyncLocalTime[serverTicksString] = utcNowString;
 		}
 
 		// Handle Mailbox messages

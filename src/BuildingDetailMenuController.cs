@@ -40,7 +40,7 @@ public class BuildingDetailMenuController : MenuController
 	{
 		// Logs the close only when the close button is visible and usable, so a back press with no
 		// close button is not counted.
-		if (closeButton.gameObject.activeSelf && closeButton.InteractionEnabled())
+		if (closeButton != null && closeButton.gameObject.activeSelf && closeButton.InteractionEnabled())
 		{
 			FlurryEvent.LogButtonPress(FlurryEvent.ButtonEvent.BUILDING_CloseDetailMenu, (ItemStaticProperties)null);
 		}

@@ -114,7 +114,7 @@ public class MenuController : GUIController
 	{
 		// Back acts like the close button only while that button is visible and interactive, so
 		// menus that hide it cannot be closed by back.
-		if (closeButton.gameObject.activeSelf && closeButton.InteractionEnabled())
+		if (closeButton != null && closeButton.gameObject.activeSelf && closeButton.InteractionEnabled())
 		{
 			Close ();
 		}

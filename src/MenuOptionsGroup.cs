@@ -146,8 +146,10 @@ public class MenuOptionsGroup : MonoBehaviour
 		Vector3 customFrom = customRootPos;
 		
 		if(instant) {
-			isUnfolding = false;
+			OnUnfolded(gameObject);
 			foreach(UIBasicButton button in menuOptionButtons) {
+				EffectsUIController.ResetObject(button.gameObject);
+				button.gameObject.SetActive(true);
 				button.EnableInteraction(true);
 			}
 		}

@@ -16,6 +16,8 @@ public class MissionDisplayController : GUIController
 	
 	bool animatingText;
 	bool waitingToAnimateText;
+	bool backActionPushed;
+	int animationId;
 	
 	public virtual void Init(string bodyText, string titleText="", string spriteName="", ContractStaticProperties rewardContract = null, bool showCloseButton = true, float autoCloseSeconds = -1.0f, bool allowUserDismiss = false) {
 		
@@ -59,7 +61,10 @@ public class MissionDisplayController : GUIController
 			closeButton.Clicked = OnCloseButton;
 			// Back button force-closes. The pop happens in Close, and only when closeButton is
 			// set.
-			InputManager.Instance.PushBackButtonAction(ForceClose);
+			if(!backActionPushed) {
+				InputManager.Instance.PushBackButtonAction(ForceClose);
+				backActionPushed = true;
+			}
 		}
 		
 		Show (true);
@@ -107,6 +112,7 @@ public class MissionDisplayController : GUIController
 		else {
 			Show(false);
 			InputManager.Instance.PopBackButtonAction(ForceClose);
+			backActionPushed = false;
 			if(Closed != null) Closed();
 		}
 	}
@@ -121,12 +127,14 @@ public class MissionDisplayController : GUIController
 	
 	IEnumerator AnimateTextCoroutine(string text, bool allowUserDismiss) {
 		
+		int id = ++animationId;
 		waitingToAnimateText = true;
 		animatingText = true;
 		bodyLabel.text = string.Empty;
 		
 		yield return new WaitForSeconds(0.4f);
 		
+		if(id != animationId) yield break;
 		waitingToAnimateText = false;
 		
 		string appendText = string.Empty;
@@ -136,6 +144,7 @@ public class MissionDisplayController : GUIController
 		// frame rates it rounds to 0.
 		for(int i=0; i<text.Length; i+=Mathf.RoundToInt(60.0f * Time.deltaTime)) {	
 			
+			if(id != animationId) yield break;
 			if(!animatingText) break;
 			
 			// Frame rate is held at 60 while the text types, then set to 30 at the end.
@@ -173,7 +182,7 @@ public class MissionDisplayController : GUIController
 			
 			for(int i=0; i<dismissText.Length; i+=Mathf.RoundToInt(60.0f * Time.deltaTime)) {
 				
-				if(animatingText) break;
+				if(animatingText || id != animationId) break;
 				
 				if(Application.targetFrameRate != 60) Application.targetFrameRate = 60;
 

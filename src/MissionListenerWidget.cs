@@ -94,19 +94,15 @@ public class MissionListenerWidget : MonoBehaviour {
 				
 		bool found = false;
 		
-		// With no specific mission, every active mission is scanned. Only button-press objectives
-		// count.
-		if(mission == null) {
-			foreach(KeyValuePair<string, MissionObject> kvp in MissionSystem.activeMissions) {
-				if(kvp.Value.objective.eventKey == FlurryEventKey.ButtonPress && IsListeningForMission(kvp.Value)) {
-					found = true;
-					break;
-				}
+		// Every active mission is scanned, as well as the one just started. Only button-press
+		// objectives count among the active ones.
+		foreach(KeyValuePair<string, MissionObject> kvp in MissionSystem.activeMissions) {
+			if(kvp.Value.objective.eventKey == FlurryEventKey.ButtonPress && IsListeningForMission(kvp.Value)) {
+				found = true;
+				break;
 			}
 		}
-		else {
-			if(IsListeningForMission(mission)) found = true;
-		}
+		if(!found && mission != null && IsListeningForMission(mission)) found = true;
 		
 		if(found) {
 			ToggleEffects(true);
@@ -128,7 +124,7 @@ public class MissionListenerWidget : MonoBehaviour {
 									if(overrideMission != null) if(overrideMission.missionID == mission.missionID) foundOverride = true;
 								}
 							}
-							else {
+							if(!foundOverride) {
 								foreach(KeyValuePair<string, MissionObject> kvp in MissionSystem.activeMissions) {
 									foreach(MissionObject overrideMission in missionOverrides) {
 										if(kvp.Value == overrideMission) foundOverride = true;
@@ -175,14 +171,14 @@ public class MissionListenerWidget : MonoBehaviour {
 				
 				buttonMatch = true;
 				
-				// With no item filter, the button match is enough, so the scan stops early.
-				if(itemPropertiesToListenFor == null) break;			
+				// With no item filter and the mission type settled, the button match is enough, so the scan stops early.
+				if(itemPropertiesToListenFor == null && (missionMatch || missionTypeToListenFor == MissionType.Undefined)) break;			
 			}
 			else if(!itemMatch && itemPropertiesToListenFor != null && param.val == itemPropertiesToListenFor.name) { 
 				
 				itemMatch = true;
 			}
-			else if(!missionMatch && missionTypeToListenFor != MissionType.Undefined && mission.missionCurve.curveType == missionTypeToListenFor) {
+			if(!missionMatch && missionTypeToListenFor != MissionType.Undefined && mission.missionCurve.curveType == missionTypeToListenFor) {
 				
 				missionMatch = true;
 			}			

@@ -389,7 +389,7 @@ public class MissionSystem
 				if (activeMission != null)
 				{
 					int eventCount = 0;
-					if (missionType != MissionType.Persistent && !int.TryParse(missionParams[1], out eventCount))
+					if (missionType != MissionType.Persistent && activeMission.missionID == missionParams[0] && !int.TryParse(missionParams[1], out eventCount))
 					{
 						Error.Log(missionPrefsKey + " mission count is corrupted, resetting to 0");
 						eventCount = 0;

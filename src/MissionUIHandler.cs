@@ -70,7 +70,10 @@ public class MissionUIHandler : MonoBehaviour {
 			// sequence.
 			if(force) currentMissionDisplayController.Closed -= OnMissionDisplayClosed;
 			currentMissionDisplayController.Close(force);
-			if(force) currentMissionDisplayController = null;
+			if(force) {
+				currentMissionDisplayController = null;
+				_interceptUserInput = false;
+			}
 		}
 	}
 	
@@ -111,6 +114,7 @@ public class MissionUIHandler : MonoBehaviour {
 	void OnMissionDisplayClosed() {
 		currentMissionDisplayController.Closed -= OnMissionDisplayClosed;
 		currentMissionDisplayController = null;
+		_interceptUserInput = false;
 		AdvanceMissionDialog();
 	}
 	

@@ -73,6 +73,12 @@ public class Placeable : ItemInstanceComponent {
 					if (mapDisplay != null)
 							mapDisplay.Mirror(_mirrored);
 				}
+				else
+				{
+					_mirrored = value;
+					if (mapDisplay != null)
+						mapDisplay.Mirror(_mirrored);
+				}
 			}
 			
 			if (me.effects != null)
@@ -128,6 +134,7 @@ public class Placeable : ItemInstanceComponent {
 	public void Highlight(bool enable)
 	{
 		isHighlighted = enable;
+		gridDirty = true;
 	}
 	
 	public void Refresh()
@@ -274,6 +281,8 @@ public class Placeable : ItemInstanceComponent {
 		}
 
 		renderer.sharedMaterial = me.Properties.Placeable.placementOverlay;
+		if (m_mesh != null)
+			Destroy(m_mesh);
 		m_mesh = new Mesh();
 		m_mesh.hideFlags = HideFlags.DontSave;
 		

@@ -142,7 +142,6 @@ public class ReplayRecorder : MonoBehaviour
         var pausedDuration = Time.time - pausedTime;
 
         startTime += pausedDuration;
-        currentFrameTime += pausedDuration;
         pausedTime = 0;
     }
 

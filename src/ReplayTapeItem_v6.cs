@@ -225,7 +225,7 @@ public class ReplayTapeItem_v6 : ReplayTapeItem
 			//If the last event happened during this frame or the last frame
 			//and the features of the new event don't add any new information to the old event
 			//just ignore the new event.
-			if( !EventCanStillBeRepeated( previousEvent, lastFrameTime, currentFrameTime ) &&
+			if( ( previousEvent.eventTime == lastFrameTime || previousEvent.eventTime == currentFrameTime ) &&
 			    previousEvent.replayEventCallback.IsIdentical( replayEvent.replayEventCallback ) )
 			{
 				return;

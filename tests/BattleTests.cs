@@ -179,6 +179,7 @@ public class BattleTests : IClassFixture<GameFixture>
             // The troops land west of the base, where the wall has no gap on the way in.
             State.currentState.handleClick(Vector2.zero, new Vector3(-50f, 0f, 3f));
             Deploy(unit);
+            var tape = Field<ReplayTape_v6>(ReplayRecorder.instance, "currentTape");
             var troops = Combat.Invaders.Items.ToList();
             var wall = Combat.Defenders.Items.First(d => Util.HasTag(d.Properties.itemTags, ItemTags.Wall)).Properties.itemId.DefinitionID;
             var cc = Combat.Defenders.Items.First(i => Model.hardcodedGUIDs.IsCommandCenter(i.Properties));
@@ -188,6 +189,8 @@ public class BattleTests : IClassFixture<GameFixture>
             State.currentState.handleClick(Vector2.zero, cc.transform.position);
             Assert.True(game.RunUntil(() => OpenDialogs().Any() || cc.IsDead || (Time.frameCount % 300 == 0 || troops.Any(t => t.attacker.IsAttacking && t.CurrentTarget != cc)) && State.currentState.handleClick(Vector2.zero, cc.transform.position) && false, 3000), "the troops stalled");
             Assert.Contains(troops, t => t.attacker.howManyOfTypesKilled.GetValueOrDefault(wall) > 0);
+            // The replay keeps the end of each attack: the wall's, then the next one's.
+            Assert.Contains(tape.replayTapeItems.Values, i => i.replayEvents.Count(e => e.replayEventCallback is Attacker_EndAttack_Callback) > 1);
             if (!OpenDialogs().Any())
                 Click(GUIControllers.GetController<AttackController>().victoryButton);
             Click(OpenDialogs().Single().button1);

@@ -70,11 +70,12 @@ public class SelectSoldiersController : GUIController
             }
             else //doesnt have the unit
             {
-                // A new button is parented with its world transform kept and its scale and
-                // position are left as they are, before the grid repositions.
+                // A new button is parented and given the prefab's local scale; its
+                // position is left as it is, before the grid repositions.
                 UnitToDeployButtonData newSoldierButton = UnityEngine.Object.Instantiate(UnitToDeployButtonPrefab) as UnitToDeployButtonData;
                 newSoldierButton.propsToDisplay = prop;
                 newSoldierButton.gameObject.transform.parent = parentToAddUnitsTo.gameObject.transform;
+                newSoldierButton.gameObject.transform.localScale = UnitToDeployButtonPrefab.transform.localScale;
                 buttonsToDisplay.Add(newSoldierButton);
                 parentToAddUnitsTo.Reposition();
             }

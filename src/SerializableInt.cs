@@ -198,9 +198,9 @@ public class SerializableInt : TypeConverter, IJsonSerializable, IConvertible
         }
         if (destinationType == typeof(decimal))
         {
-            // This branch expects valuePassed to be a boxed int, while the string and int branches
-            // expect a SerializableInt.
-            value.Current = (int)valuePassed;
+            // This branch accepts either a SerializableInt or a boxed int, while the string and int
+            // branches expect a SerializableInt.
+            value.Current = valuePassed is SerializableInt ? ((SerializableInt)valuePassed).Current : (int)valuePassed;
             return (decimal)value.Current;
         }
         return base.ConvertTo(context, culture, valuePassed, destinationType);
@@ -230,7 +230,7 @@ public class SerializableInt : TypeConverter, IJsonSerializable, IConvertible
 
     public override int GetHashCode()
     {
-        return base.GetHashCode();
+        return Current.GetHashCode();
     }
 
     #region operator overloading on SerializableInt

@@ -337,6 +337,7 @@ public class SimpleContractInstanceHandler : MonoBehaviour {
 			TimeSpan timeSinceStartedContract = now.Subtract(contract.modifiedAtGMT.Value); 
 
 			contract.millisecondsAcitve += (long)timeSinceStartedContract.TotalMilliseconds;
+			contract.modifiedAtGMT = now;
 			//edge case: model completed as we stopped it.
 			if(tryToReupdate && contract.millisecondsAcitve >= contract.millisecondsTotalToFinishContract
 			   && !thingsWentAwayAfterSleeping()
@@ -352,8 +353,8 @@ public class SimpleContractInstanceHandler : MonoBehaviour {
 			}
 		}
 		
-		// Stopping by name only works because the loop was started through this MonoBehaviour;
-		// removing the entry also makes a running loop bail at its next check.
+		// The loop was started from an IEnumerator, so stopping it by name does nothing; removing
+		// the entry makes the running loop bail at its next check.
 		config.relatedMonobehaviour.StopCoroutine("doPercentageUpdateLoop");
 		monobehavourToContracConfig.Remove(config.relatedMonobehaviour);
 	}
@@ -419,7 +420,7 @@ public class SimpleContractInstanceHandler : MonoBehaviour {
 				long millisecondsElapsed = (long)(DateTime.UtcNow.Subtract(loopStartedAt).TotalMilliseconds * timeScale);
 				// Clamped to the remainder so the loop ends with active equal to total rather than
 				// beyond it.
-				millisecondsElapsed = (long) Mathf.Clamp(millisecondsElapsed, 0, millisecondsLeft); 
+				millisecondsElapsed = (long) Mathf.Clamp(millisecondsElapsed, 0, contract.millisecondsTotalToFinishContract - contract.millisecondsAcitve); 
 				contract.millisecondsAcitve += millisecondsElapsed;
 				contract.modifiedAtGMT = contract.modifiedAtGMT.Value.AddMilliseconds(millisecondsElapsed);
 			}

@@ -23,6 +23,7 @@ public class SoundSequence : MonoBehaviour {
 	/// </summary>
 	private List<AudioObject> playingSounds;
 	private bool retriggering = false;
+	private int retriggerRun = 0;
 
 
 	/// <summary>
@@ -81,9 +82,10 @@ public class SoundSequence : MonoBehaviour {
 
 	IEnumerator RetriggerSequence(Transform t, float retriggerDelay) {
 		retriggering = true;
-		// Ends once Stop clears the flag or the transform is destroyed, but the flag is only
-		// checked after the current wait.
-		while(retriggering && t != null) {
+		int run = ++retriggerRun;
+		// Ends once Stop clears the flag, a newer Play starts its own run, or the transform is
+		// destroyed, but the flag is only checked after the current wait.
+		while(retriggering && run == retriggerRun && t != null) {
 			_Play(t);
 			yield return new WaitForSeconds(retriggerDelay);
 		}

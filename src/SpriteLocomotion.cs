@@ -90,6 +90,8 @@ public class SpriteLocomotion : UISprite
 
     private SpriteData curSprite;            // current sprite data
 
+    private bool turnOnDeath = false;        // lets the death-frame turn reach UpdateDirection
+
     private bool spriteIsStale = true;       // is the cached sprite stale
 
     /// <summary>
@@ -185,7 +187,9 @@ public class SpriteLocomotion : UISprite
                     // Turns the unit to face away from the last hit so the matching direction
                     // sprite flies off.
                     parentTransform.LookAt(parentTransform.position + explodeVector, Vector3.up);
+                    turnOnDeath = true;
                     UpdateDirection(parentTransform.rotation.eulerAngles.y);
+                    turnOnDeath = false;
                 }else if(isFalling){
 					mobile.EnableSteering(false);
 				}
@@ -278,6 +282,11 @@ public class SpriteLocomotion : UISprite
             if (Time.time >= animTick)
             {
                 ++data.curFrame;
+                if (!loop && isExploding && data.curFrame == data.numFrames && mobile != null)
+                {
+                    // tell the mobil it was killed
+                    mobile.OnDeath(mobile.me);
+                }
                 if (loop && data.curFrame > data.numFrames)
 				{
                     // The end of the first burn loop counts as the actual death and tells the
@@ -356,7 +365,7 @@ public class SpriteLocomotion : UISprite
     private void UpdateDirection(float angle)
     {
 		// don't change direction if the sprite is dead
-		if(mortal != null && mortal.IsDead){
+		if(mortal != null && mortal.IsDead && !turnOnDeath){
 			// The facing is frozen at death so the death sprite keeps its direction.
 			return;
 		}

@@ -57,6 +57,7 @@ public class State {
 				Error.Log("Wasn't able to clean up a state: " + statesToDeactivate[i].GetType() + " .  Make sure to look at fallback behaviour, especially if we, as programmers can expect this");
 				// Stops midway on failure, leaving currentState at the last state that did clean
 				// up and the remaining ones still active.
+				statesToActivate.Clear();
 				return;
 			}
 			if (DevelopmentSettings.isTagActive("StateSpam")) {
@@ -73,13 +74,19 @@ public class State {
 	}
 
 	/// <summary>
-	/// The flag is not used here. This also runs cleanup on the states that would be left, through
-	/// getTargetAndToRemoveLists.
+	/// The flag is not used here. This only compares state stacks and runs no cleanup.
 	/// </summary>
 	public static bool canEnterState(IState targetState, bool resetupCommonAncestor = false) {
 		List<IState> statesToDeactivate = new List<IState>();
 		List<IState> statesToActivate = new List<IState>();
-		getTargetAndToRemoveLists(targetState, statesToDeactivate, statesToActivate);
+		List<IState> currentStateStack = getStateStack(currentState);
+		statesToActivate.AddRange(getStateStack(targetState));
+		statesToActivate.RemoveAll(delegate(IState toRemove) {
+			return currentStateStack.Contains(toRemove);
+		});
+		if (statesToActivate.Count == 0 && currentStateStack.Count > 1 && targetState == currentState) {
+			statesToActivate.Add(targetState);
+		}
 
 		foreach (IState state in statesToActivate) {
 			if(!state.canEnter()) {
@@ -141,6 +148,12 @@ public class State {
 
 
 	private static void internalSetState(IState targetState, List<IState> statesToActivate, bool resetupCommonAncestor, Action<IState> onReturn) {
+		if (statesToActivate.Count == 0 && currentState != targetState) {
+			if (onReturn != null) {
+				onReturn(currentState);
+			}
+			return;
+		}
 		//we might need to restore the common ancestor if something went wrong with our data loading (ex: we're not able to store any data remaining in inventory).
 		if (resetupCommonAncestor && currentState != NullState.instance) {
 			IState commonAncestor = currentState;

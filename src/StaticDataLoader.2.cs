@@ -40,13 +40,14 @@ public class StaticDataLoader : MonoBehaviour {
 		public List<ItemTranslationTable> TranslationTables { get; set; }
 
 		/// <summary>
-		/// Keyed by DefinitionID. A duplicate is logged, then Add throws on the same key.
+		/// Keyed by DefinitionID. A duplicate is logged and skipped; the first item with that key is kept.
 		/// </summary>
 		public Dictionary<string, ItemStaticProperties> getDictionaryOfStaticProperties() {
 			Dictionary<string, ItemStaticProperties> static_definitions = new Dictionary<string, ItemStaticProperties>();
 			foreach (ItemStaticProperties prop in items) {
 				if (static_definitions.ContainsKey(prop.itemId.DefinitionID)) {
 					Error.Log("duplicate id :( -- " + (string)prop.itemId + " name " + prop.itemId.Name);
+					continue;
 				}
 				static_definitions.Add(prop.itemId.DefinitionID, prop);
 			}

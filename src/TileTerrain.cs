@@ -529,6 +529,7 @@ public partial class TileTerrain : MonoBehaviour {
             // An odd size is rounded up to even, so size/2 is an exact centre that both integer
             // and float code agree on.
             m_generation.size += m_generation.size % 2;
+            tempHeights = new float[(m_generation.size+1)*(m_generation.size+1)];
             
             m_corners = new int[(m_generation.size+1)*(m_generation.size+1)];
             // There is room past the last vertex row so the R and D lookups on the edge tiles stay

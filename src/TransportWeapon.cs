@@ -141,7 +141,7 @@ public class TransportWeapon : BulletWeapon
             {
                 foreach (GameObject unitObj in troopList)
                 {
-                    if (unitObj != null)
+                    if (unitObj != null && !troopQueue.Contains(unitObj))
                     {
                         // Squared distances skip the square root: a radius of 3 compares against
                         // 9.

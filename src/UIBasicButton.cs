@@ -297,8 +297,8 @@ public class UIBasicButton : MonoBehaviour
 
     public bool InteractionEnabled()
     {
-        // Reports the collider state, not the _enabled flag set by EnableInteraction.
-        return collider.enabled;
+        // Reports the _enabled flag set by EnableInteraction together with the collider state.
+        return _enabled && collider.enabled;
     }
 
     bool initialized = false;

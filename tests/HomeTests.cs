@@ -311,7 +311,13 @@ public class HomeTests : IClassFixture<GameFixture>, IDisposable
         var popup = Gui<BuildingPopupController>();
         Tap(ScreenPosOf(commandCenter));
         Click(popup.detailsButton);
-        Click(Gui<BuildingDetailMenuController>().closeButton);
+        // While its close button is locked, as the tutorial locks it, back leaves the menu open.
+        var details = Gui<BuildingDetailMenuController>();
+        details.closeButton.EnableInteraction(false);
+        Back();
+        Assert.True(details.gameObject.activeSelf);
+        details.closeButton.EnableInteraction(true);
+        Click(details.closeButton);
         Assert.True(Gui<ResourceHUDController>().gameObject.activeSelf);
         Tap(ScreenPosOf(commandCenter));
         Assert.Same(commandCenter.me, popup.selectedBuilding);

@@ -45,11 +45,11 @@ public class UI_PlayerList : MonoBehaviour
             listItems[i].Clicked += OnListItemClicked;
         }
         
-        // Entries left over from a longer earlier list are shown as well, so after filling 3 where
-        // 5 existed, entries 4 and 5 still show with whatever ResetList left in them.
-        foreach(UI_PlayerListItem item in listItems)
+        // Entries left over from a longer earlier list are hidden, so after filling 3 where
+        // 5 existed, entries 4 and 5 are not shown.
+        for (int i = 0; i < listItems.Count; i++)
         {
-            item.Show(true);
+            listItems[i].Show(i < playerList.Count);
         }
 
         // Repositioning waits a frame so newly created entries are in the hierarchy before the
@@ -80,9 +80,9 @@ public class UI_PlayerList : MonoBehaviour
             listItems[i].Clicked += OnListItemClicked;
         }
         
-        foreach(UI_PlayerListItem item in listItems)
+        for (int i = 0; i < listItems.Count; i++)
         {
-            item.Show(true);
+            listItems[i].Show(i < attackList.Count);
         }
 
         SimpleWaitAFrameThenCallback.instance.waitAFrameThenCallback( listItemParent.Reposition );

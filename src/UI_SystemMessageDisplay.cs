@@ -109,7 +109,7 @@ public class UI_SystemMessageDisplay : MonoBehaviour
 			yield return 0;
 		} while(!www.isDone && Time.time - startTime < 10f);
 		
-		if (!string.IsNullOrEmpty(www.error)) 
+		if (!www.isDone || !string.IsNullOrEmpty(www.error)) 
 		{
 			Warning.Log("Failed to download image: " + www.error);
 			Done(false);

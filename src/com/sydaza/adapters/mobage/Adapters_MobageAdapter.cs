@@ -184,11 +184,12 @@ namespace com.sydaza.adapters.mobage
 
 		public void getVerifier(string requestToken, Action<ResponseFromAuthTokenClass> OnGotVerifierResponse)
 		{
-			// When not logged in the callback gets null but execution carries on to the platform
-			// check and the token request.
+			// When not logged in the callback gets null and the platform check and token request
+			// are skipped.
 			if (!loggedIntoMobage && OnGotVerifierResponse != null)
 			{
 				OnGotVerifierResponse(null);
+				return;
 			}
 
 			// Outside Android and iOS this throws NotImplementedException.

@@ -125,8 +125,9 @@ public class ItemDisplayButton : MonoBehaviour
     }
     
     art = itemProperties.Shoppable.LoadArt(itemDisplayParent);
-    // The handler is added on every Init, so calling Init more than once on the same tile can make
-    // one click fire several times.
+    // The handler is removed before it is added, so calling Init more than once on the same tile
+    // still leaves one click handler.
+    UIEventListener.Get(this.gameObject).onClick -= this.OnButtonClicked;
     UIEventListener.Get(this.gameObject).onClick += this.OnButtonClicked;
     if (buyButton != null) {
       buyButton.Clicked = this.OnBuyButtonClicked;

@@ -139,7 +139,6 @@ public class HomeTests : IClassFixture<GameFixture>, IDisposable
         Run(2);
     }
 
-    // J9
     [Fact]
     public void HomeScreenButtonsOpenTheirMenus()
     {
@@ -167,7 +166,6 @@ public class HomeTests : IClassFixture<GameFixture>, IDisposable
         Run();
     }
 
-    // J10
     [Fact]
     public void TapsGoToTheStateUnderTheFingerAndDragsPanTheCamera()
     {
@@ -200,7 +198,6 @@ public class HomeTests : IClassFixture<GameFixture>, IDisposable
         camera.position = start;
     }
 
-    // J11
     [Fact]
     public void BuyingAGunTurretFromTheDefenseShopPlacesItAndChargesIt()
     {
@@ -268,7 +265,6 @@ public class HomeTests : IClassFixture<GameFixture>, IDisposable
         }
     }
 
-    // J12
     [Fact]
     public void SelectingABuildingOpensItsPopupAndMoveRelocatesIt()
     {
@@ -301,7 +297,6 @@ public class HomeTests : IClassFixture<GameFixture>, IDisposable
         Assert.Equal((int)to.row, (int)saved.gridIndex.row);
     }
 
-    // J9, J12
     [Fact]
     public void ClosedMenusGiveBackTheHudTheBuildingTapsAndTheQuitPrompt()
     {
@@ -369,7 +364,6 @@ public class HomeTests : IClassFixture<GameFixture>, IDisposable
         Assert.Same(factory, GridSpace.Instance.GetGridObject(from));
     }
 
-    // J13
     [Fact]
     public void FinishNowCompletesConstructionForBloodMoney()
     {
@@ -442,7 +436,6 @@ public class HomeTests : IClassFixture<GameFixture>, IDisposable
         }
     }
 
-    // J14
 [Fact]
     public void ProductionStopsAtTheFactoryCapacityAndCollectingStopsAtTheStorageCap()
     {
@@ -487,7 +480,6 @@ public class HomeTests : IClassFixture<GameFixture>, IDisposable
         return building;
     }
 
-    // J15
     [Fact]
     public void UpgradingABuildingChargesTheNextLevelAndRebuildsItInPlace()
     {
@@ -524,7 +516,6 @@ public class HomeTests : IClassFixture<GameFixture>, IDisposable
         }
     }
 
-    // J16
     [Fact]
     public void ScrappingABuildingRefundsPartOfItsCostAndRemovesIt()
     {
@@ -553,7 +544,6 @@ public class HomeTests : IClassFixture<GameFixture>, IDisposable
         }
     }
 
-    // J17
     [Fact]
     public void TrainingAUnitChargesItAndAddsItToTheArmyWhenDone()
     {
@@ -588,7 +578,6 @@ public class HomeTests : IClassFixture<GameFixture>, IDisposable
         }
     }
 
-    // J18
     [Fact]
     public void BaseEquipmentIsEquippedAtTheCommandCenterAndSoldForItsSalePrice()
     {
@@ -721,7 +710,6 @@ public class HomeTests : IClassFixture<GameFixture>, IDisposable
         }
     }
 
-    // J36
     [Fact]
     public void InADebugBuildTheTestMenuOpensFromTheHomeMenuAndItsButtonsAct()
     {

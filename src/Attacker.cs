@@ -564,10 +564,10 @@ public class Attacker : ItemInstanceComponent
                     List<ItemInstance> items = Combat.Defenders.GetItemsOfType(Army.ItemType.Turret);
                     if (items != null && items.Count > 0 && items[0] != null)
                     {
-                        Attacker tmpTarget = items[0].attacker;
-                        if (tmpTarget != null)
+                        Attacker turretAttacker = items[0].attacker;
+                        if (turretAttacker != null)
                         {
-                            attacker = tmpTarget;
+                            attacker = turretAttacker;
                         }
                     }
                 }
@@ -703,8 +703,8 @@ public class Attacker : ItemInstanceComponent
         yawDist = Mathf.Abs(yawDist);
 
         //The turnspeed is a percentage / second
-        float returnVal2 = Mathf.LerpAngle(currentYaw, targetYaw, me.Properties.Attacker.TurnSpeed * deltaTime / yawDist);
-        pivotTransform.localRotation = Quaternion.Euler(0, returnVal2, 0);
+        float newYaw = Mathf.LerpAngle(currentYaw, targetYaw, me.Properties.Attacker.TurnSpeed * deltaTime / yawDist);
+        pivotTransform.localRotation = Quaternion.Euler(0, newYaw, 0);
 
         // Within 3 degrees counts as facing. This tests the gap before this frame's turn.
         if (yawDist < 3)

@@ -120,11 +120,11 @@ public class BuildingPurchaseUpsell
         string needStorageFor = "";
         string build = "";
         bool success = true;
-        bool missingOil = true;
+        bool enoughOilStorage = true;
         
         if (player.maxOil < props.Cost.oil)
         {
-            missingOil = false;
+            enoughOilStorage = false;
             needStorageFor = "oil";
             build = "gas stations";
         }
@@ -132,7 +132,7 @@ public class BuildingPurchaseUpsell
         if (player.maxScrap < props.Cost.scrap)
         {
             success = false;
-            if (!missingOil)
+            if (!enoughOilStorage)
             {
                 needStorageFor += " and ";
                 build += " and ";
@@ -142,7 +142,7 @@ public class BuildingPurchaseUpsell
             build += "scrap yards";
         }
 
-        if (success && missingOil)
+        if (success && enoughOilStorage)
         {
             return true;
         }

@@ -273,20 +273,20 @@ public class EquipmentColumnManager
         {
             if(x is string && y is string)
             {
-                var xRandOffset = (x as string).ToLower();
-                var yRandOffset = (y as string).ToLower();
-                var xRandomIndex = targetOrder.IndexOf(xRandOffset);
-                var yRandomIndex = targetOrder.IndexOf(yRandOffset);
+                var xCategory = (x as string).ToLower();
+                var yCategory = (y as string).ToLower();
+                var xOrderIndex = targetOrder.IndexOf(xCategory);
+                var yOrderIndex = targetOrder.IndexOf(yCategory);
                 // The unknown check on x comes first, so x wins when both are unknown and the
                 // order of two unknown categories is not stable.
-                if(xRandomIndex == -1)
+                if(xOrderIndex == -1)
                     return -1;
-                if(yRandomIndex == -1)
+                if(yOrderIndex == -1)
                     return 1;
-                if(xRandomIndex == yRandomIndex)
+                if(xOrderIndex == yOrderIndex)
                     return 0;
 
-                if(xRandomIndex > yRandomIndex)
+                if(xOrderIndex > yOrderIndex)
                     return 1;
                 else
                     return -1;

@@ -622,10 +622,10 @@ public class FlurryEvent
     /// </summary>
     public static void LogCombatStart( string battleID, List<ItemInstance> invadingUnits, List<ItemInstance> defendingUnits )
     {
-        int numWalls, numBuildings;
-        int numTurrets = GetBuildingCount( player, out numWalls, out numBuildings );
+        int numWalls, numTurrets;
+        int numBuildings = GetBuildingCount( player, out numWalls, out numTurrets );
 
-        LogEvent( FlurryEventKey.EngagementGameBattleStart, new string[] { battleID.ToString(), player.level.ToString(), GetPlayerTotalUnitCount( player ).ToString(), numTurrets.ToString(), player.maxStaging.ToString(), player.wins.ToString(), player.losses.ToString(), player.activeEquipment.Count.ToString() } );
+        LogEvent( FlurryEventKey.EngagementGameBattleStart, new string[] { battleID.ToString(), player.level.ToString(), GetPlayerTotalUnitCount( player ).ToString(), numBuildings.ToString(), player.maxStaging.ToString(), player.wins.ToString(), player.losses.ToString(), player.activeEquipment.Count.ToString() } );
 
         #region Deployed Units
         // Tallies instances per static properties. For example, three riflemen and one tank give

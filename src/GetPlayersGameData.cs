@@ -28,8 +28,8 @@ internal class GetPlayersGameData
 				                                                         neededForSetup.AuthToken)
 			};
 		
-		ServerProtocolHandler<ServerUserResponseVO, ServerUserObject> gg = new ServerProtocolHandler<ServerUserResponseVO, ServerUserObject>( serverParams );                                                                                                                                          
-		gg.send( this.onSuccess, this.onFailure );
+		ServerProtocolHandler<ServerUserResponseVO, ServerUserObject> serverProtocolHandler = new ServerProtocolHandler<ServerUserResponseVO, ServerUserObject>( serverParams );                                                                                                                                          
+		serverProtocolHandler.send( this.onSuccess, this.onFailure );
 	}
 	
 	void onSuccess( object returnedobject )

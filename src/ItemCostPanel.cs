@@ -123,8 +123,8 @@ public class ItemCostPanel : MonoBehaviour
 			if(scrapping) {
 				// Scrapping shows the refund. For example, cashAmt 200 at 0.5 returns gives 100,
 				// drawn in addingColor.
-				int sandToLerp = (int)(cashAmt * (props.Scrappable.percentageResourcesReturned));
-				cashMoneyCost.Set(sandToLerp, sandToLerp > 0 ? addingColor : availableColor);
+				int cashRefund = (int)(cashAmt * (props.Scrappable.percentageResourcesReturned));
+				cashMoneyCost.Set(cashRefund, cashRefund > 0 ? addingColor : availableColor);
 			} else {
 				cashMoneyCost.Set(cashAmt, Util.CheckPurchaseStatus(status, PurchaseStatus.NotEnoughCashMoney) ? unavailableColor : availableColor);
 			}

@@ -37,7 +37,7 @@ public class ResourceRefillUpsell
         refillCashMoneyCost = 0;
 
         string body = string.Empty;
-        int totalRefillCount = 0;
+        int totalOilRefilled = 0;
         oilRefill = null;
         if (oilAmount > 0)
         {
@@ -45,7 +45,7 @@ public class ResourceRefillUpsell
             if (oilRefill != null)
             {
                 refillCashMoneyCost += CurrencyTuningValues.GetResourceRefillCashMoneyCost(oilRefill);
-                totalRefillCount += CurrencyTuningValues.CashMoneyToOil(oilRefill.Cost.cashMoney, oilRefill.Reward.oil);
+                totalOilRefilled += CurrencyTuningValues.CashMoneyToOil(oilRefill.Cost.cashMoney, oilRefill.Reward.oil);
                 body = "oil";
             }
         }
@@ -99,9 +99,9 @@ public class ResourceRefillUpsell
         else
         {
             if ((oilRefill != null) && (scrapRefill != null))
-                config.bodyText = string.Format(TEXT_REFILL_BOTH, totalScrapRefilled, totalRefillCount, refillCashMoneyCost);
+                config.bodyText = string.Format(TEXT_REFILL_BOTH, totalScrapRefilled, totalOilRefilled, refillCashMoneyCost);
             else
-                config.bodyText = string.Format(TEXT_REFILL_ONLY, body, totalScrapRefilled + totalRefillCount, body, refillCashMoneyCost);
+                config.bodyText = string.Format(TEXT_REFILL_ONLY, body, totalScrapRefilled + totalOilRefilled, body, refillCashMoneyCost);
             config.onReadyCallback = box =>
             {
                 box.Button1Clicked += OnAcceptRefill;

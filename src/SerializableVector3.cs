@@ -19,12 +19,12 @@ public class SerializableVector3
         return new Vector3((float)toConvertToVector.x, (float)toConvertToVector.y, (float)toConvertToVector.z);
     }
 
-    public static implicit operator SerializableVector3(Vector3 toConvertToSerializableInt)
+    public static implicit operator SerializableVector3(Vector3 toConvertToSerializableVector3)
     {
         SerializableVector3 vector = new SerializableVector3();
-        vector.x = (SerializableFloat)toConvertToSerializableInt.x;
-        vector.y = (SerializableFloat)toConvertToSerializableInt.y;
-        vector.z = (SerializableFloat)toConvertToSerializableInt.z;
+        vector.x = (SerializableFloat)toConvertToSerializableVector3.x;
+        vector.y = (SerializableFloat)toConvertToSerializableVector3.y;
+        vector.z = (SerializableFloat)toConvertToSerializableVector3.z;
         return vector;
     }
 

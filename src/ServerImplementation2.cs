@@ -412,18 +412,18 @@ public class ServerParameters
          return null;
       }
 
-      Dictionary<string, string> lg = new Dictionary<string, string>();
+      Dictionary<string, string> postParamDictionary = new Dictionary<string, string>();
 
-      if (postParameters.Count == 0) return lg;
+      if (postParameters.Count == 0) return postParamDictionary;
       foreach (ServerPOSTParameter postParameter in postParameters)
       {
          // The explicit conversion asserts that the value is available, so every POST dependency
          // must be fetched before this call.
          KeyValuePair<string, string> postPair = (KeyValuePair<string, string>)postParameter;
-         lg.Add(postPair.Key, postPair.Value);
+         postParamDictionary.Add(postPair.Key, postPair.Value);
       }
 
-      return lg;
+      return postParamDictionary;
    }
 
    // see binaryPostParameters declaration

@@ -184,11 +184,11 @@ public class StagingController : GUIController
 
 	void AddSpawnSlider(ItemStaticProperties props)
 	{
-		GameObject good = Object.Instantiate(spawnSliderPrefab) as GameObject;
-		good.transform.parent = spawnSliderParent.transform;
-		good.transform.localPosition = Vector3.zero;
-		good.transform.localScale = spawnSliderPrefab.transform.localScale;
-		StagingSlider sliderController = good.GetComponent<StagingSlider>();
+		GameObject sliderObject = Object.Instantiate(spawnSliderPrefab) as GameObject;
+		sliderObject.transform.parent = spawnSliderParent.transform;
+		sliderObject.transform.localPosition = Vector3.zero;
+		sliderObject.transform.localScale = spawnSliderPrefab.transform.localScale;
+		StagingSlider sliderController = sliderObject.GetComponent<StagingSlider>();
 		sliderController.Init(this, props, UnitDeployManager.instance.CapacityUnitsOfType(props));
 		spawnSliders.Add(sliderController);
 		sliderToUnitLookup.Add(sliderController, props);

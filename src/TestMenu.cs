@@ -315,11 +315,10 @@ public class TestMenu : MonoBehaviour
 			SimpleWaitAFrameThenCallback.instance.waitSomeTimeThenCallback( () => {
 				foreach (SerializedItemInstance temp in player.itemInstances) {
 					if(Model.hardcodedGUIDs.IsCommandCenter(Model.dictionaryOfStaticProperties[temp.itemTypeIDString])){
-						// Each command center is swapped for its previous version. Despite the
-						// variable name, this is a downgrade.
-						string nextCommandCenterID = Util.GetPreviousCommandCenterVersion(Model.dictionaryOfStaticProperties[temp.itemTypeIDString]).itemId.DefinitionID;
-						Warning.Log("Downgrading command center : " + temp.itemTypeIDString + " to " + nextCommandCenterID);
-						temp.itemTypeIDString = nextCommandCenterID;
+						// Each command center is swapped for its previous version.
+						string previousCommandCenterID = Util.GetPreviousCommandCenterVersion(Model.dictionaryOfStaticProperties[temp.itemTypeIDString]).itemId.DefinitionID;
+						Warning.Log("Downgrading command center : " + temp.itemTypeIDString + " to " + previousCommandCenterID);
+						temp.itemTypeIDString = previousCommandCenterID;
 					}
 				}
                 State.setState(HomeState.instance, null, false, false);

@@ -131,12 +131,12 @@ public class UIBasicButton : MonoBehaviour
         {
             if (effectEnabledInstance == null)
             {
-                var newClick = Instantiate(enabledEffect) as GameObject;
-                effectEnabledInstance = newClick.GetComponent<ParticleSystem>();
+                var newEnabledEffect = Instantiate(enabledEffect) as GameObject;
+                effectEnabledInstance = newEnabledEffect.GetComponent<ParticleSystem>();
 
                 if (effectEnabledInstance == null)
                 {
-                    Destroy(newClick);
+                    Destroy(newEnabledEffect);
                 }
             }
 

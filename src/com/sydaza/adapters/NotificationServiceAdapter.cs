@@ -29,11 +29,11 @@ namespace com.sydaza.adapters
 		public void ScheduleLocalNotification(DateTime timeToSchedule, string messageText, string soundNameIn, string titleText = null)
 		{
 			// convert the requested time from local time to utc time then make it into seconds from now
-			var localTimeToSchedule = timeToSchedule.ToUniversalTime();
-			long timeToScheduleInTimeSpan = (long)localTimeToSchedule.Subtract(DateTime.UtcNow).TotalSeconds;
+			var utcTimeToSchedule = timeToSchedule.ToUniversalTime();
+			long secondsFromNow = (long)utcTimeToSchedule.Subtract(DateTime.UtcNow).TotalSeconds;
 
 			// The message text is passed for both of the last two arguments.
-			EtceteraAndroid.scheduleNotification(timeToScheduleInTimeSpan, titleText, messageText, messageText);
+			EtceteraAndroid.scheduleNotification(secondsFromNow, titleText, messageText, messageText);
 		}
 
 		/// <summary>

@@ -436,7 +436,7 @@ namespace com.sydaza.adapters.mobage
 		
 		public void getVerifier(string tokenToAuthorize)
 		{
-			scriptToRunCoroutineOn.StartCoroutine(waitForMobageLogout());
+			scriptToRunCoroutineOn.StartCoroutine(waitForVerifierResponse());
 			Mobage.Auth.authorizeToken(tokenToAuthorize, OnGotResponseFromGetVerifier);
 		}
 
@@ -465,7 +465,7 @@ namespace com.sydaza.adapters.mobage
 			responseFromAuthTokenMember = newResponse;
 		}
 
-		IEnumerator waitForMobageLogout()
+		IEnumerator waitForVerifierResponse()
 		{
 			while(responseFromAuthTokenMember == null)
 				yield return null;

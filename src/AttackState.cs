@@ -219,7 +219,7 @@ public class AttackState : StateBase {
 		}
 		FlurryEvent.LogCombatResults(Guid.NewGuid().ToString("N"), win ? FlurryEvent.BattleResultType.Win : FlurryEvent.BattleResultType.Lose, userWeAreAttacking);
 		var results = new AttackResultsCall.AttackResultData {
-			target_id = userWeAreAttacking != null ? (long)userWeAreAttacking.playerID : 0L,
+			target_id = userWeAreAttacking != null ? userWeAreAttacking.playerID : 0L,
 			win = win,
 			metadata = metadata
 		};

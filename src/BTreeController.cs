@@ -98,7 +98,7 @@ public class BTreeController : MonoBehaviour
         // For example, 4 updates per second gives an interval of 0.25 s. Negative means every
         // frame, and zero means never.
         if (m_updateFrequency > 0)
-            m_hz = 1f / (float)m_updateFrequency;
+            m_hz = 1f / m_updateFrequency;
         else if (m_updateFrequency < 0)
             m_hz = -1;
         else

@@ -115,7 +115,7 @@ public class BuildingPopupController : GUIController
 			if(isUnderConstruction)
 			{
 				// Remaining time sets the instant-finish price.
-				long millisecondsLeftToFinish = (long)(buildable.buildContract.millisecondsTotalToFinishContract - buildable.buildContract.millisecondsAcitve);
+				long millisecondsLeftToFinish = buildable.buildContract.millisecondsTotalToFinishContract - buildable.buildContract.millisecondsAcitve;
 				finishNowCost.text = CurrencyTuningValues.MsToCashMoneyBuildings(millisecondsLeftToFinish).ToString();
 				finishNowButton.EnableInteraction(true);
 			}

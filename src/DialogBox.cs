@@ -67,9 +67,9 @@ public class DialogBox : MonoBehaviour {
     // The listener and effects are added to button1 only once per box. With no button1 there is
     // no listener to call.
     if (missionListener == null && button1 != null) {
-      missionListener = ((Component)button1).gameObject.AddComponent<MissionListenerWidget>();
-      missionListener.enableOnListen = new GameObject[] { ((Component)button1).gameObject };
-      ((Component)button1).gameObject.AddComponent<EffectsWidget>();
+      missionListener = button1.gameObject.AddComponent<MissionListenerWidget>();
+      missionListener.enableOnListen = new GameObject[] { button1.gameObject };
+      button1.gameObject.AddComponent<EffectsWidget>();
     }
     if (missionListener != null) {
       missionListener.ListenForEvent(config.button1Event);

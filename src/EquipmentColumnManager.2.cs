@@ -358,7 +358,7 @@ public class UnitToDeployButtonData : MonoBehaviour {
 			NumberOfUnitsBackgroundToTurnOffAndOn.SetActive(false);
 		}
 
-		ItemDisplayButton displayButton = (ItemDisplayButton) gameObject.GetComponent<ItemDisplayButton>();
+		ItemDisplayButton displayButton = gameObject.GetComponent<ItemDisplayButton>();
 		
 		// The display button's badge is always hidden here, whatever the count.
 		if (displayButton && displayButton.badgeParent != null) {

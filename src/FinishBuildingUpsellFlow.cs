@@ -51,7 +51,7 @@ public class FinishBuildingUpsellFlow
 		long millisecondsLeftOnContract = buildingToFinish.buildContract.millisecondsTotalToFinishContract - buildingToFinish.buildContract.millisecondsAcitve;
 		int cashToFinishContract = CurrencyTuningValues.MsToCashMoneyBuildings(millisecondsLeftOnContract);
 
-		FlurryEvent.LogMonetizeSelect(((UnityEngine.Object)buildingToFinish.me.Properties).name, ItemCategory.SpeedUp, FlurryEvent.PurchaseType.SoftCurrency, cashToFinishContract.ToString(), FlurryEvent.StoreType.BuildingSpeedup, 0, 0 , 0);
+		FlurryEvent.LogMonetizeSelect(buildingToFinish.me.Properties.name, ItemCategory.SpeedUp, FlurryEvent.PurchaseType.SoftCurrency, cashToFinishContract.ToString(), FlurryEvent.StoreType.BuildingSpeedup, 0, 0 , 0);
 				
 		// A zero price skips the dialog and finishes straight away, logged as a success.
 		if(cashToFinishContract > 0)
@@ -201,7 +201,7 @@ public class FinishBuildingUpsellFlow
 	{
 		IAPWrapper.Instance.DoneGettingProductList -= GotProductList;
 		ApocGUI.StopLoading();
-		FlurryEvent.LogMonetizeSelect(((UnityEngine.Object)finalCashPack).name, ItemCategory.SpeedUp, FlurryEvent.PurchaseType.HardCurrency, finalCashPack.Prerequisites.IAPprice, FlurryEvent.StoreType.BuildingSpeedup, 0, 0 , 0);
+		FlurryEvent.LogMonetizeSelect(finalCashPack.name, ItemCategory.SpeedUp, FlurryEvent.PurchaseType.HardCurrency, finalCashPack.Prerequisites.IAPprice, FlurryEvent.StoreType.BuildingSpeedup, 0, 0 , 0);
 		if(success)
 		{
 			IAPWrapper.Instance.DonePurchasingItem += OnPurchaseComplete;

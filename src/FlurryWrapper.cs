@@ -424,7 +424,7 @@ public class FlurryWrapper
         battleMatrix.defenderType = playerType;
         battleMatrix.win = didWin;
         // The duration is floored to whole seconds, so 12.9 becomes 12.
-        battleMatrix.duration = (int)Mathf.FloorToInt(duration);
+        battleMatrix.duration = Mathf.FloorToInt(duration);
 
         battleMatrix.attackEquip = new List<string>();
         battleMatrix.defendEquip = new List<string>();

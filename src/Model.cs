@@ -452,7 +452,7 @@ public class SerializableFloat : TypeConverter, JsonFx.Json.IJsonSerializable, I
 	
 	float IConvertible.ToSingle (IFormatProvider provider)
 	{
-		return (float)Current;
+		return Current;
 	}
 	
 	string IConvertible.ToString (IFormatProvider provider)

@@ -44,7 +44,7 @@ public class PictureUrlManager
         if (imageCache.ContainsKey(pictureUrl)) {
             // The cached Texture2D object is kept and refilled, so callers already holding it see
             // the new pixels.
-            Texture2D previousImage = (Texture2D)imageCache[pictureUrl];
+            Texture2D previousImage = imageCache[pictureUrl];
             previousImage.Resize(image.width, image.height);
             previousImage.SetPixels(image.GetPixels());
             previousImage.Apply();

@@ -120,7 +120,7 @@ public class SerializableInt : TypeConverter, IJsonSerializable, IConvertible
 
     public void ReadJson(JsonReader reader)
     {
-        Current = (int)reader.Deserialize<int>();
+        Current = reader.Deserialize<int>();
     }
 
     public void WriteJson(JsonWriter writer)
@@ -250,7 +250,7 @@ public class SerializableInt : TypeConverter, IJsonSerializable, IConvertible
     public static implicit operator SerializableInt(int toConvertToSerializableInt)
     {
         SerializableInt serializableInt = new SerializableInt();
-        serializableInt.Current = (int)toConvertToSerializableInt;
+        serializableInt.Current = toConvertToSerializableInt;
         return serializableInt;
     }
 

@@ -135,7 +135,7 @@ public class SerializableLong: TypeConverter, IJsonSerializable, IConvertible, S
 
     public void ReadJson(JsonReader reader)
     {
-        Current = (long)reader.Deserialize<long>();
+        Current = reader.Deserialize<long>();
     }
 
     public void WriteJson(JsonWriter writer)

@@ -387,7 +387,7 @@ public class TestMenu : MonoBehaviour
 
         GUILayout.Label("Time Scale " + SimpleContractInstanceHandler.timeScale);
         // Float slider cast to int, so the time scale is a whole number from 1 to 50.
-        SimpleContractInstanceHandler.timeScale = (int)GUILayout.HorizontalSlider((float)SimpleContractInstanceHandler.timeScale, 1f, 50f);
+        SimpleContractInstanceHandler.timeScale = (int)GUILayout.HorizontalSlider(SimpleContractInstanceHandler.timeScale, 1f, 50f);
 
         if (GUILayout.Button("Attack You(" + player.playerID + ")"))
         {

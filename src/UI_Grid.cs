@@ -49,12 +49,11 @@ public class UI_Grid : MonoBehaviour
         {
             if (arrangement == Arrangement.Horizontal)
             {
-                // The cast keeps positions on whole units.
-                items[i].transform.localPosition = new Vector3((int)(i * cellWidth), 0.0f, 0.0f);
+                items[i].transform.localPosition = new Vector3(i * cellWidth, 0.0f, 0.0f);
             }
             else
             {
-                items[i].transform.localPosition = new Vector3(0.0f, (int)(i * cellHeight), 0.0f);
+                items[i].transform.localPosition = new Vector3(0.0f, i * cellHeight, 0.0f);
             }
         }
 

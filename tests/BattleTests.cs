@@ -31,7 +31,7 @@ public class BattleTests : IClassFixture<GameFixture>
         var item = WaitForListItem(GUIControllers.GetController<MatchmakingMenuController>().playerList, target);
         Click(item);
         Assert.True(game.RunUntil(() => State.currentState == StagingState.instance), "staging was not reached");
-        Assert.Equal(target, (long)AttackState.instance.userWeAreAttacking.playerID);
+        Assert.Equal(target, AttackState.instance.userWeAreAttacking.playerID);
         var mission = MissionSystem.GetActiveMission(MissionType.Long);
         Assert.StartsWith("MISSION_LONG_DIRTBAG_", mission.missionID);
         int battles = mission.objective.currentEventCount;
@@ -42,7 +42,7 @@ public class BattleTests : IClassFixture<GameFixture>
         // The defender sees the attack, its result and its replay at their next sync.
         JsonArray attacks = null;
         Assert.True(game.RunUntil(() => (attacks = Post($"v1/users/{target}/sync?session_id={session}", null)["attacks"].AsArray()).Count > 0, 60));
-        Assert.Equal((long)game.Player.playerID, (long)attacks[0]["attacker"]);
+        Assert.Equal(game.Player.playerID, (long)attacks[0]["attacker"]);
         Assert.True((bool)attacks[0]["win"]);
         Assert.Contains("\"d\":[{", (string)attacks[0]["metadata"]);
         Assert.NotNull(attacks[0]["replayDataUrl"]);
@@ -117,7 +117,7 @@ public class BattleTests : IClassFixture<GameFixture>
             Assert.DoesNotContain(Combat.Invaders.Items, i => i.Properties.itemId.type == ItemType.Spy);
             game.RunUntil(() => false, 15);
         }
-        Assert.Equal(cash - 1 - 5 - 10, (long)game.Player.cashMoney);
+        Assert.Equal(cash - 1 - 5 - 10, game.Player.cashMoney);
         Click(staging.selectSoldiersController.buttonsToDisplay.First(b => b.propsToDisplay == infantry));
         Assert.Equal(1, UnitDeployManager.instance.NumUnitsOfType(infantry));
         Click(staging.backButton);

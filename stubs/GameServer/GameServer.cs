@@ -229,10 +229,10 @@ public class GameServer
                     me.LastWoc = Math.Max(DateTimeOffset.UtcNow.ToUnixTimeSeconds(), me.LastWoc + 1);
                     var sync = new JsonObject
                     {
-                        ["attacks"] = new JsonArray(me.NewAttacks.Select(a => (JsonNode)a.DeepClone()).ToArray()),
-                        ["system_messages"] = new JsonArray(me.SystemMessages.Select(m => (JsonNode)m.DeepClone()).ToArray()), ["serverDailyBonusObject"] = new JsonArray(),
-                        ["gifts"] = new JsonArray(me.Gifts.Select(g => (JsonNode)g.DeepClone()).ToArray()),
-                        ["mailbox"] = new JsonArray(me.Mailbox.Select(m => (JsonNode)m.DeepClone()).ToArray()),
+                        ["attacks"] = new JsonArray(me.NewAttacks.Select(a => a.DeepClone()).ToArray()),
+                        ["system_messages"] = new JsonArray(me.SystemMessages.Select(m => m.DeepClone()).ToArray()), ["serverDailyBonusObject"] = new JsonArray(),
+                        ["gifts"] = new JsonArray(me.Gifts.Select(g => g.DeepClone()).ToArray()),
+                        ["mailbox"] = new JsonArray(me.Mailbox.Select(m => m.DeepClone()).ToArray()),
                         ["alliance"] = AllianceVO(me.AllianceId, me), ["woc"] = me.LastWoc + (long)ClockOffset.TotalSeconds
                     };
                     me.NewAttacks.Clear();
@@ -250,7 +250,7 @@ public class GameServer
                     int count = int.TryParse(query["count"], out var c) ? c : 5;
                     return Ok(new JsonObject { ["matches"] = ListItems(users.Values.Where(u => u != me && !u.Npc && u.GameData != null).OrderByDescending(u => u.LastUpdate).Take(count), me), ["npcs"] = ListItems(users.Values.Where(u => u.Npc), me), ["friendPlayers"] = new JsonArray() });
                 case "hit_list":
-                    return Ok(new JsonObject { ["attackers"] = new JsonArray(attacks.Where(a => (long)a["target"] == me.Id).Select(a => (JsonNode)a.DeepClone()).ToArray()) });
+                    return Ok(new JsonObject { ["attackers"] = new JsonArray(attacks.Where(a => (long)a["target"] == me.Id).Select(a => a.DeepClone()).ToArray()) });
                 case "ally_list":
                     var others = users.Values.Where(u => u != me && !u.Npc && u.GameData != null).ToList();
                     return Ok(new JsonObject

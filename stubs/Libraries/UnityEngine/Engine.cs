@@ -346,7 +346,7 @@ namespace UnityEngine
             if (!more)
             {
                 c.done = true;
-                foreach (var p in coroutines.ToArray()) if (!p.done && p.wait == (object)c) Advance(p);
+                foreach (var p in coroutines.ToArray()) if (!p.done && p.wait == c) Advance(p);
                 return;
             }
             c.wait = c.routine.Current;

@@ -156,8 +156,7 @@ public static class BootstrapScene
         apocGUI.smallShoutOutPrefab = Prefab(typeof(UI_SmallShoutOut));
         apocGUI.systemMessagePrefab = Prefab(typeof(UI_SystemMessageDisplay));
 
-        var input = Engine.Placeholder(typeof(InputManager));
-        input.AddComponent<FingerGestures>();
+        Engine.Placeholder(typeof(InputManager)).AddComponent<FingerGestures>();
 
         var camera = Engine.Placeholder(typeof(BlurAndPause), "Main Camera");
         camera.GetComponent<BlurAndPause>().enabled = false;
@@ -184,8 +183,7 @@ public static class BootstrapScene
         terrain.m_generation.randomSeed = 7; // the scene's own seed, not the clock's: some seeds never finish their roads
         Engine.Placeholder(typeof(CharacterDisplay)).GetComponent<CharacterDisplay>().m_characterTemplate = Prefab(typeof(CharacterSprite));
 
-        var splash = Engine.Placeholder(typeof(SplashScreen));
-        splash.AddComponent<GUITexture>();
+        Engine.Placeholder(typeof(SplashScreen)).AddComponent<GUITexture>();
         Engine.Placeholder(typeof(KillMe));
     }
 

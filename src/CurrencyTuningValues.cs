@@ -111,8 +111,7 @@ public class CurrencyTuningValues
 			resourceModifier += bonusModifier / 100.0f;
 		}
 		// The /5 above and *5 here cancel. The cast truncates.
-		int returnScrap = (int) (scrap * resourceModifier * 5);
-		return returnScrap;
+		return (int) (scrap * resourceModifier * 5);
 	}
 
 	//converts CashMoney to oil * 5 
@@ -129,7 +128,6 @@ public class CurrencyTuningValues
 		if (bonusModifier > 1) {
 			resourceModifier += bonusModifier / 100.0f;
 		}
-		int returnOil = (int) (oil * resourceModifier * 5);
-		return returnOil;
+		return (int) (oil * resourceModifier * 5);
 	}
 }

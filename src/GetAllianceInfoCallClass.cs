@@ -62,10 +62,7 @@ public class GetAllianceInfoCallClass : ExternalDependency
 			pum.onPictureUrlEncountered(serverUserListItem.pictureUrl);
 		}
 		
-		{
-			var alliance = responseCast.alliance;
-			ManuallyMockedSyncCall.handleUpdatedAllianceInfo(alliance, Model.model.currentPlayer);
-		}
+		ManuallyMockedSyncCall.handleUpdatedAllianceInfo(responseCast.alliance, Model.model.currentPlayer);
 
 
 		// Stored only after a valid response; on failure the previous alliance stays cached.

@@ -292,8 +292,7 @@ public class GridSpace : MonoBehaviour
 		GridIndex gridCenter = new GridIndex(Mathf.FloorToInt(GridSpace.Instance.NumCols * 0.5f), Mathf.FloorToInt(GridSpace.Instance.NumRows * 0.5f));
 		// The default (baked) area is a 50 by 50 square centred on the grid: its lower corner sits
 		// 25 tiles below and left of centre.
-		GridIndex startMin = new GridIndex((int)gridCenter.col - Mathf.FloorToInt(25f), (int)gridCenter.row - Mathf.FloorToInt(25f));
-		return startMin;
+		return new GridIndex((int)gridCenter.col - Mathf.FloorToInt(25f), (int)gridCenter.row - Mathf.FloorToInt(25f));
 	}
 	
 	public bool IsDefaultGridIndex(int col, int row, int buffer = 0)
@@ -1149,10 +1148,8 @@ public class GridSpace : MonoBehaviour
 	
 	public float GetDepth(Vector3 worldPos, ItemStaticProperties props)
 	{
-		Vector3 pos = worldPos;
-
 		GridIndex gridIndex;
-		if(TryGetGridIndex(pos, out gridIndex))
+		if(TryGetGridIndex(worldPos, out gridIndex))
 		{
 			GridTile tile;
 			if(this.TryGetGridTile((int)gridIndex.col, (int)gridIndex.row, out tile))

@@ -178,8 +178,7 @@ public class Model
 		if (DevelopmentSettings.isTagActive( "testSerialization" ) )
 		{
 			Player.saveToPrefs(); // test!?
-			Player p = Player.loadFromPrefs( false );  // test!
-			currentPlayer = p; // test!
+			currentPlayer = Player.loadFromPrefs( false ); // test!
 		}
 		
 		currentPlayer.LoadMissions();
@@ -628,8 +627,7 @@ public class SerializableFloat : TypeConverter, JsonFx.Json.IJsonSerializable, I
 	// export to us like we float.
 	public static implicit operator SerializableFloat (float toConvertToSerializableFloat) 
 	{
-		SerializableFloat toReturn = new SerializableFloat {Current = toConvertToSerializableFloat};
-		return toReturn;
+		return new SerializableFloat {Current = toConvertToSerializableFloat};
 	}
 	#endregion
 	

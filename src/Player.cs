@@ -430,8 +430,7 @@ public class Player
 
 	public void AddAvailableUnits(ItemStaticProperties unit, int count)
 	{
-		string id = unit.itemId.DefinitionID;
-		availableUnits[id] = Math.Max(GetAvailableUnitCount(unit) + count, 0);
+		availableUnits[unit.itemId.DefinitionID] = Math.Max(GetAvailableUnitCount(unit) + count, 0);
 	}
 
 	public int GetAvailableUnitCount(ItemStaticProperties unit)

@@ -102,8 +102,7 @@ public static class PlayerSerializationHelper
     }
 	
 	public static string getPlayerStringFromPlayerPrefs() {
-		var theString = PlayerPrefs.GetString(PLAYER_DATA_KEY);
-		return theString;
+		return PlayerPrefs.GetString(PLAYER_DATA_KEY);
 	}
 
 	public static void saveToPrefs(string playerdata) {

@@ -139,9 +139,7 @@ public class ReplayRecorder : MonoBehaviour
         if (!isRecording)
             return;
 
-        var pausedDuration = Time.time - pausedTime;
-
-        startTime += pausedDuration;
+        startTime += Time.time - pausedTime;
         pausedTime = 0;
     }
 

@@ -46,9 +46,7 @@ public class SydazaID : ExternalDependency
         LimitPerFrameUsage.nameToLimiterMap["GLOOPSID_HAS_DEPENDENCY"].inifiteRecursionCheck(900);
         // A playerID of 0 or below means no account id has been fetched yet, even when the model
         // itself is loaded.
-        bool hasDependency = ModelIsAvailableExternalProcess.instance.hasDependencyImpl() && Model.model.currentPlayer != null && Model.model.currentPlayer.playerID > 0;
-
-        return hasDependency;
+        return ModelIsAvailableExternalProcess.instance.hasDependencyImpl() && Model.model.currentPlayer != null && Model.model.currentPlayer.playerID > 0;
     }
 
     public override void startToGetToken()

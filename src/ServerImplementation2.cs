@@ -302,8 +302,7 @@ public class ServerGETParameter
       StringReplacementStrategy2 paramValue = parameterValue;
       D.assert(paramValue != null);
       D.assert(paramValue.isAvailable());
-      string s = string.Format("{0}={1}", parameterName, paramValue.functionToGetValue());
-      return s;
+      return string.Format("{0}={1}", parameterName, paramValue.functionToGetValue());
    }
 }
 
@@ -397,8 +396,7 @@ public class ServerParameters
          }
       }
 
-      string finalString = b.ToString();
-      return finalString;
+      return b.ToString();
    }
 
    /// <summary>
@@ -503,8 +501,7 @@ public class StringReplacementStrategy2
    {
       D.assert(baseString != null);
       Func<string> func = new Func<string>(() => { return baseString; });
-      var returnInitializerClass = new StringReplacementStrategy2(func, RegularDependencyName.ALWAYS_AVAILABLE_DEPENDENCY);
-      return returnInitializerClass;
+      return new StringReplacementStrategy2(func, RegularDependencyName.ALWAYS_AVAILABLE_DEPENDENCY);
    }
 
    /// <summary>

@@ -158,13 +158,12 @@ public class SimpleContractInstanceHandler : MonoBehaviour {
 	public static int SimulateContract(ContractUpdateConfig howToUpdateContract, DateTime endTime){
 		ContractInstance contract = howToUpdateContract.contractInstance;
 
-		DateTime date1 = endTime;
 		if(!contract.modifiedAtGMT.HasValue){
 			Warning.Log("Modified at time is null.");
 			contract.modifiedAtGMT = DateTime.UtcNow;
 		} 
 		// Elapsed time since the last counted moment; zero or negative yields 0 completions.
-		TimeSpan timeSpan = date1.Subtract(contract.modifiedAtGMT.Value);
+		TimeSpan timeSpan = endTime.Subtract(contract.modifiedAtGMT.Value);
 
 		if(timeSpan.TotalMilliseconds > 0){
             long newActive = contract.millisecondsAcitve + (long)timeSpan.TotalMilliseconds;
@@ -180,8 +179,7 @@ public class SimpleContractInstanceHandler : MonoBehaviour {
 				}
 				// Whole completions only, e.g. 25000 active with 10000 per run gives 2; nothing on
 				// the contract is changed here.
-				int numTimesContractCompleted = Mathf.FloorToInt(newActive / millisecondsTotalToFinishContract);
-				return numTimesContractCompleted;
+				return Mathf.FloorToInt(newActive / millisecondsTotalToFinishContract);
 			}else{
 				return 0;
 			}

@@ -396,8 +396,6 @@ public class TestMenu : MonoBehaviour
 
         if (GUILayout.Button("Test Taunt"))
         {
-            long temp = player.playerID;
-            string test1 = temp.ToString();
             // The myName and myAlliance entries are overwritten just below; an alliance id above 0
             // replaces the cached name with the numeric id.
             Dictionary<string, string> varsToSubstitute = new Dictionary<string, string>() {

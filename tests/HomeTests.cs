@@ -502,8 +502,7 @@ public class HomeTests : IClassFixture<GameFixture>, IDisposable
                 Click(details.itemDetailPanelSmall.mainButton);
             }
             Run();
-            var onGrid = GridSpace.Instance.GetGridObject(at);
-            upgraded = onGrid.me;
+            upgraded = GridSpace.Instance.GetGridObject(at).me;
             Assert.Same(next, upgraded.Properties);
             Assert.Equal(before - next.Cost.scrap, player.scrap);
             Assert.Equal(count, player.itemInstances.Count);

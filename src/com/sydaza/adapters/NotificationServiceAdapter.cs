@@ -17,8 +17,7 @@ namespace com.sydaza.adapters
 
 		public ArrayList GetAllNotifications()
 		{
-		var allNotifications = new ArrayList();
-			return allNotifications;
+			return new ArrayList();
 		}
 
 		public void CancelAllLocalNotifications()

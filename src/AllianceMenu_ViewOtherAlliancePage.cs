@@ -86,7 +86,7 @@ public class AllianceMenu_ViewOtherAlliancePage : MenuPage
 		playerList.Init(allianceInfo.memberData, false);
 
 		// Twenty members is the cap: a full alliance gets a handler that only shows a popup.
-		if (allianceInfo.memberCount < 20)
+		if (allianceInfo.memberCount < EquipmentHelper.MAX_ALLIANCE_MEMBERS)
 		{
 			joinButton.Clicked = OnJoinButtonClicked;
 		}

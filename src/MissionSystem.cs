@@ -27,8 +27,8 @@ public class MissionSystem
 	{
 		// Compares against one fixed tutorial mission ID; this is false once the tutorial curve is
 		// marked complete, even if that mission object is still in the dictionary.
-		return activeMissions != null && !isTutorialComplete && activeMissions.ContainsKey("MISSION_TUTORIAL")
-			? activeMissions["MISSION_TUTORIAL"].missionID == "2f9b18791ea3c4e61bcf338ead96e8a6"
+		return activeMissions != null && !isTutorialComplete && activeMissions.ContainsKey(PREFSKEY_TUTORIAL_MISSION)
+			? activeMissions[PREFSKEY_TUTORIAL_MISSION].missionID == "2f9b18791ea3c4e61bcf338ead96e8a6"
 			: false;
 	}
 

@@ -81,9 +81,9 @@ public static class PlayerSerializationHelper
             if (Model.dictionaryOfStaticProperties.TryGetValue(obj.itemTypeIDString, out item) && item.itemTags.HasTag(ItemTags.Wall)) {
                 if (toReturn.activeEquipment == null)          {       toReturn.activeEquipment = new List<string>();        }
                 if (toReturn.inactiveEquipmentIds == null)     {       toReturn.inactiveEquipmentIds = new List<string>();   }
-                if (!toReturn.activeEquipment.Contains("c5a7c54bd9dc8431786707c3e05b999e") && !toReturn.inactiveEquipmentIds.Contains("c5a7c54bd9dc8431786707c3e05b999e")) {
+                if (!toReturn.activeEquipment.Contains(HardcodedGUIDs.WALL_BUDDY_GUID) && !toReturn.inactiveEquipmentIds.Contains(HardcodedGUIDs.WALL_BUDDY_GUID)) {
                     FlurryEvent.LogButtonPress(FlurryEvent.ButtonEvent.GIFT_WallBuddy, String.Empty, true); 
-                    toReturn.inactiveEquipmentIds.Add("c5a7c54bd9dc8431786707c3e05b999e");
+                    toReturn.inactiveEquipmentIds.Add(HardcodedGUIDs.WALL_BUDDY_GUID);
                 }
                 return true;
             } else {
@@ -92,7 +92,7 @@ public static class PlayerSerializationHelper
         });
 
         // Set on every load, so the format version always reflects what this loader produces.
-        toReturn.PLAYER_DATAFORMAT_VERSION = 4;
+        toReturn.PLAYER_DATAFORMAT_VERSION = PlayerVO.PLAYER_DATAFORMAT_VERSION_PUBLIC;
 
         return toReturn;
     }

@@ -82,7 +82,7 @@ public class CoreTests : IClassFixture<GameFixture>, IDisposable
 
             PauseAndResume(TimeSpan.FromHours(2));
 
-            Assert.Equal(player.xp, (int)JsonReader.Deserialize<PlayerVO>(PlayerPrefs.GetString("PLAYER_KEY")).xp);
+            Assert.Equal(player.xp, (int)JsonReader.Deserialize<PlayerVO>(PlayerPrefs.GetString(PlayerSerializationHelper.PLAYER_DATA_KEY)).xp);
             Assert.False(Services.hasSessionID());
             Assert.True(game.RunUntil(() => Home && FirstBuilding() != building));
             Assert.NotEqual(session, GetSessionIdClass.state.sessionId);
@@ -110,7 +110,7 @@ public class CoreTests : IClassFixture<GameFixture>, IDisposable
         try
         {
             PauseAndResume(TimeSpan.FromMinutes(-1));
-            Assert.False(PlayerPrefs.HasKey("PLAYER_KEY"));
+            Assert.False(PlayerPrefs.HasKey(PlayerSerializationHelper.PLAYER_DATA_KEY));
             Assert.Null(model.currentPlayer);
             Assert.True((bool)quit.GetValue(null));
         }
@@ -294,7 +294,7 @@ public class CoreTests : IClassFixture<GameFixture>, IDisposable
             Model.allStaticDataLoaded.TranslationTables.Remove(retired);
         }
         Assert.NotSame(building, FirstBuilding());
-        Assert.Equal((int)newer.xp, (int)JsonReader.Deserialize<PlayerVO>(PlayerPrefs.GetString("PLAYER_KEY")).xp);
+        Assert.Equal((int)newer.xp, (int)JsonReader.Deserialize<PlayerVO>(PlayerPrefs.GetString(PlayerSerializationHelper.PLAYER_DATA_KEY)).xp);
         Assert.False(game.Player.availableUnits.ContainsKey("retired_drone"));
         Assert.Equal(drones + 2, (int)game.Player.availableUnits[drone]);
         game.Player.availableUnits[drone] = drones;
@@ -389,8 +389,8 @@ public class CoreTests : IClassFixture<GameFixture>, IDisposable
     [Fact]
     public void LoadingASaveKeepsTheLastTenChecksumsAndTradesOldWallsForAGift()
     {
-        const string wallGift = "c5a7c54bd9dc8431786707c3e05b999e";
-        string saved = PlayerPrefs.GetString("PLAYER_KEY");
+        const string wallGift = HardcodedGUIDs.WALL_BUDDY_GUID;
+        string saved = PlayerPrefs.GetString(PlayerSerializationHelper.PLAYER_DATA_KEY);
         try
         {
             var vo = JsonReader.Deserialize<PlayerVO>(saved);
@@ -398,7 +398,7 @@ public class CoreTests : IClassFixture<GameFixture>, IDisposable
             string wall = GridSpace.Instance.wallProperties[0].itemId.DefinitionID;
             vo.itemInstances.Add(new SerializedItemInstance { itemTypeIDString = wall });
             vo.itemInstances.Add(new SerializedItemInstance { itemTypeIDString = wall });
-            PlayerPrefs.SetString("PLAYER_KEY", PlayerSerializationHelper.getJsonBlob(vo));
+            PlayerPrefs.SetString(PlayerSerializationHelper.PLAYER_DATA_KEY, PlayerSerializationHelper.getJsonBlob(vo));
 
             var loaded = PlayerSerializationHelper.loadFromPrefs();
             Assert.Equal(10, loaded.mostRecentCRCs.Count);
@@ -410,7 +410,7 @@ public class CoreTests : IClassFixture<GameFixture>, IDisposable
         }
         finally
         {
-            PlayerPrefs.SetString("PLAYER_KEY", saved);
+            PlayerPrefs.SetString(PlayerSerializationHelper.PLAYER_DATA_KEY, saved);
         }
     }
 }

@@ -369,7 +369,7 @@ namespace BTree {
                 // Fail if we aren't supposed to keep trying
                 if (triedToStart && !keepTrying)
                 {
-                    returnStatus = statusMap[2];
+                    returnStatus = statusMap[(int)Status.Failure];
                 }
                 else
                 {
@@ -389,7 +389,7 @@ namespace BTree {
                     }
                     else
                     {
-                        returnStatus = statusMap[2];
+                        returnStatus = statusMap[(int)Status.Failure];
 
                     }
                     triedToStart = true;

@@ -221,7 +221,7 @@ public class BaseAttackedResultsHandler
 		attackResultsController.Show(true);
 		attackResultsController.UpdateDefenseSummary(lastAttackObjectForReplays.win, unitsKilled, buildingsLost, lastAttackObjectForReplays.attackerPlayer != null ? lastAttackObjectForReplays.attackerPlayer.name : "", lastAttackObjectForReplays.attackerPlayer != null ? lastAttackObjectForReplays.attackerPlayer.allianceName : "", smackTalk);
 
-        //We viewed the results screen. Clearing out the last attacks GG; DE2317
+        //We viewed the results screen. Clearing out the last attacks
         Model.model.attacksSinceLastSession.Clear();
     }
 

@@ -401,7 +401,7 @@ public class GridSpace : MonoBehaviour
 	
 	public bool IsExpandableGridIndex(int col, int row, bool checkBounds, Placeable gridObject)
 	{		
-		//DE15714: VPPs can be placed anywhere and unlocked
+		//VPPs can be placed anywhere and unlocked
 		if (gridObject != null && Model.hardcodedGUIDs.IsDeprecatedExpansion(gridObject.me.Properties) == true) {
 			return true;
 		}
@@ -1206,7 +1206,7 @@ public class GridSpace : MonoBehaviour
 				Attacker attacker = agent.gameObject.GetComponent<Attacker>();
 				if(attacker != null && attacker.IsAttacking == true)
 				{
-					// DE4187: process the next request that's queued
+					// process the next request that's queued
 					this.ProcessPathfindingQueue();
 					
 					return;

@@ -252,8 +252,8 @@ public class FlurryWrapper
                 }
 
                 SydazaAnalyticsData data = sydazaDataQueue.Dequeue();
-                // This throws if the queued parameters were null, which happens when
-                // logEventWithParameters was called with null.
+                // Queued parameters are null when logEventWithParameters was called with null; they
+                // serialize as null.
                 string jsonString = data.parameters.JsonSerialize();
 
                 WWWForm sydazaForm = new WWWForm();

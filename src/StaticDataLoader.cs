@@ -1,104 +1,135 @@
-using UnityEngine;
 using System;
 using System.Collections;
-using System.IO;
+using System.Collections.Generic;
+using System.Diagnostics;
+using UnityEngine;
+using com.sydaza.resourceLoading;
 
-/// <summary>
-/// Does-nothing loader: import always reports failure and blocking yields one frame.
-/// </summary>
-internal class StubDataModificationLoader : IStaticDataModificationLoader
-{
-    public string dataUrl { get; set; }
-    public string dataHash { get; set; }
-    public StaticDataLoader.DataNeededToFinishLoading dataToModify { get; set;  }
+public class StaticDataLoader : MonoBehaviour {
+	public int CurrentStaticDataVersion = 0;
+	private IStaticDataModificationLoader csvLoader;
+    public StaticDataLoader() {}
+    
+    // Use this for initialization
+    private Stopwatch timer;
+    public void DoLoadResources() {
+		timer = new Stopwatch();
+		timer.Start();
+	    // Starts the API version request early so it can complete while the bundled data loads.
+	    ServerDelegateWrapper.ArbitraryRequest(RegularDependencyName.API_VERSION_IS_AVAILABLE);
+		StartCoroutine(loadFromResources());
+	}
 
-    public string ImportPath { get; private set; }
-    public bool ImportAllBalanceData(string fpath = null, bool test = false)
-    {
-        return false;
+	public event Action<DataNeededToFinishLoading> onStaticDataReady;
+	public DataNeededToFinishLoading DataLoaded { get; set; }
+
+	public class DataNeededToFinishLoading {
+		public DataNeededToFinishLoading() {}
+
+		public List<ItemStaticProperties> items { get; set; }
+		public LevelCurve levelCurve { get; set; }
+		public MissionCurveManager missionCurves { get; set; }
+		public BaseDefinition baseDef { get; set; }
+		public ShopPlacementConfiguration[] shops { get; set; }
+		public LoadingTips tips { get; set; }
+		public SocialMessages socials { get; set; }
+		public GiftTableConfiguration[] giftTables { get; set; }
+		public CurrencyTuningDefinition currencyTuningDefinition { get; set; }
+		public BucketDefinition bucketDef { get; set; }
+		public DailyLoginBonusDefinition dailyLoginBonus {get; set; }
+		public List<ItemTranslationTable> TranslationTables { get; set; }
+
+		/// <summary>
+		/// Keyed by DefinitionID. A duplicate is logged and skipped; the first item with that key is kept.
+		/// </summary>
+		public Dictionary<string, ItemStaticProperties> getDictionaryOfStaticProperties() {
+			Dictionary<string, ItemStaticProperties> static_definitions = new Dictionary<string, ItemStaticProperties>();
+			foreach (ItemStaticProperties prop in items) {
+				if (static_definitions.ContainsKey(prop.itemId.DefinitionID)) {
+					Error.Log("duplicate id :( -- " + (string)prop.itemId + " name " + prop.itemId.Name);
+					continue;
+				}
+				static_definitions.Add(prop.itemId.DefinitionID, prop);
+			}
+			return static_definitions;
+		}
+
+    }
+    
+	private IEnumerator loadFromResources() {
+
+		var loader = new LoadStaticDataFromResources();
+		yield return StartCoroutine(loader.loadFromResources());
+
+		DataLoaded = loader.dataToLoad;
+
+		// This branch is empty on purpose: the version is already there, so no request and no
+		// wait.
+		if (DependencyChains.HasDependency(RegularDependencyName.API_VERSION_IS_AVAILABLE) && !string.IsNullOrEmpty(ApiVersionClass.instance.dataUrl)) {
+            
+		} else {
+			ServerDelegateWrapper.ArbitraryRequest(RegularDependencyName.API_VERSION_IS_AVAILABLE);
+			// Waits only until five seconds have passed since DoLoadResources. For example, 2 s
+			// elapsed gives a 3 s wait.
+			if (timer.Elapsed.TotalSeconds < 5) {
+            UnityEngine.Debug.Log("Waiting for api version");
+            yield return new WaitForSeconds((float)(5 - timer.Elapsed.TotalSeconds));
+			}
+		}
+
+		// Treats any platform other than iOS or Android as the editor, including desktop players.
+		var isEditor = Application.platform != RuntimePlatform.IPhonePlayer && Application.platform != RuntimePlatform.Android;
+		// Server overrides are used only when a data URL came back with the API version.
+		bool enableCSVLoader = !String.IsNullOrEmpty(ApiVersionClass.instance.dataUrl);
+		if (isEditor && DevelopmentSettings.isTagActive("skipCSVinEditor")) {
+			enableCSVLoader = false;
+		}
+
+		UnityEngine.Debug.Log(" Enable csv loader: " + enableCSVLoader +" timer time: "+timer.Elapsed + " timer: " + timer.Elapsed + " Data url " +
+		                      ApiVersionClass.instance.dataUrl + " data hash " + ApiVersionClass.instance.dataHash);
+
+		if (enableCSVLoader) {
+			csvLoader = new CSVLoader {
+				dataUrl = ApiVersionClass.instance.dataUrl,
+				dataHash = ApiVersionClass.instance.dataHash,
+				dataToModify = DataLoaded
+			};
+			csvLoader.setup();
+			yield return StartCoroutine(csvLoader.blockForModifiedData());
+		} else {
+			// Stub is set so ImportAllBalanceData has a loader even when CSV loading is off.
+			csvLoader = new StubDataModificationLoader();
+			Warning.Log("csv not enabled");
+		}
+
+		// Checks after any overrides are applied that no item still has the placeholder id.
+		D.assert(DataLoaded.items.TrueForAll(obj => obj.itemId.DefinitionID != "DEFAULT_ID"));
+
+        // Subscribers get the data only after overrides, so they never see unmodified tuning data.
+        if (this.onStaticDataReady != null) {
+            this.onStaticDataReady(DataLoaded);
+        }
     }
 
-    public void setup()
-    {
+	public bool ImportAllBalanceData(bool test = false, string fpath = null) {
+		// Called before loading has set a loader, so one is built from whatever DataLoaded holds
+		// at that moment, which may be null.
+		if (csvLoader == null) {
+			Error.Log("csvLoader is null when importing balance data");
+			csvLoader = new CSVLoader {
+				dataUrl = ApiVersionClass.instance.dataUrl,
+				dataHash = ApiVersionClass.instance.dataHash,
+				dataToModify = DataLoaded
+			};
+		}
+		return csvLoader.ImportAllBalanceData(fpath, test);
+	}
+
+	public void setup() {
+        DoLoadResources();
     }
-
-    public IEnumerator blockForModifiedData()
-    {
-        yield return null;
-    }
-}
-
-/// <summary>
-/// Downloads CSV data with the legacy WWW class; call startCSVDownload before running
-/// getCSVDownload as a coroutine.
-/// </summary>
-internal class CSVDataDownloader
-{
-    private WWW download;
-    public byte[] dataReturned;
-
-    public string dataUrl { get; set; }
-    public string dataHash { get; set; }
-
-    public void startCSVDownload()
-    {
-        D.Log("Downloading CSV Data: " + dataUrl);
-        download = new WWW(dataUrl);
-    }
-
-    public IEnumerator getCSVDownload()
-    {
-        // Yielding the WWW resumes the coroutine only when the request is done.
-        yield return download;
-
-        // this could be slow so we want to yield the coroutine we're running
-        if (download != null)
-        {
-            if (download.error == null)
-            {
-                Debug.Log("Downloaded");
-                // On error dataReturned stays null, which the caller has to check.
-                dataReturned = download.bytes;
-            }
-            //else download.error != null ; do nothing we failed
-        }
-        else
-        {
-            Warning.Log("Download is null");
-        }
-    }
-}
-
-/// <summary>
-/// Writes bytes to filePath, replacing any existing file.
-/// </summary>
-internal class WriteToFileHelper
-{
-    public string filePath { get; set; }
-    public bool writeDataToFile(byte[] data)
-    {
-        // Empty data is refused so an existing file is not wiped by a failed download.
-        if (data == null || data.Length < 1)
-        {
-            Error.Log("CSV data we tried to save was null or empty");
-            return false;
-        }
-
-        try
-        {
-            Warning.Log("saving csv to file");
-            // If Write throws, the stream is never closed because there is no using block.
-            FileStream fileStream = new FileStream(filePath, FileMode.Create);
-            fileStream.Write(data, 0, data.Length);
-            fileStream.Flush();
-            fileStream.Close();
-            Warning.Log("Saved csv to file");
-            return true;
-        }
-        catch (Exception e)
-        {
-            D.Log("Exception trying to save downloaded live data locally:" + e.Message);
-        }
-        return false;
+    
+    public void cleanup() {
+		DataLoaded = null;
     }
 }

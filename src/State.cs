@@ -21,10 +21,10 @@ public class State {
 	private static StateLoader loader = null;
 	
 	/// <summary>
-	/// Cleans up the deactivated states here as a side effect, so calling this to only compute the
-	/// lists still tears states down.
+	/// Cleans up the deactivated states here as a side effect, unless cleanUp is false, which only
+	/// computes the lists.
 	/// </summary>
-	private static void getTargetAndToRemoveLists(IState targetState, List<IState> statesToDeactivate, List<IState> statesToActivate) {
+	private static void getTargetAndToRemoveLists(IState targetState, List<IState> statesToDeactivate, List<IState> statesToActivate, bool cleanUp = true) {
 		statesToDeactivate.Clear();
 		statesToActivate.Clear();
 
@@ -49,6 +49,9 @@ public class State {
 		if (statesToDeactivate.Count == 0 && statesToActivate.Count == 0 && currentStateStack.Count > 1 && targetStateStack.Count > 1 && currentStateStack[currentStateStack.Count - 1] == targetStateStack[targetStateStack.Count - 1]) {
 			statesToDeactivate.Add(currentStateStack[currentStateStack.Count - 1]);
 			statesToActivate.Add(targetStateStack[targetStateStack.Count - 1]);
+		}
+		if (!cleanUp) {
+			return;
 		}
 		// we want to deactivate them from the end up
 		for (int i = statesToDeactivate.Count - 1; i >= 0; i--) {
@@ -79,14 +82,7 @@ public class State {
 	public static bool canEnterState(IState targetState, bool resetupCommonAncestor = false) {
 		List<IState> statesToDeactivate = new List<IState>();
 		List<IState> statesToActivate = new List<IState>();
-		List<IState> currentStateStack = getStateStack(currentState);
-		statesToActivate.AddRange(getStateStack(targetState));
-		statesToActivate.RemoveAll(delegate(IState toRemove) {
-			return currentStateStack.Contains(toRemove);
-		});
-		if (statesToActivate.Count == 0 && currentStateStack.Count > 1 && targetState == currentState) {
-			statesToActivate.Add(targetState);
-		}
+		getTargetAndToRemoveLists(targetState, statesToDeactivate, statesToActivate, false);
 
 		foreach (IState state in statesToActivate) {
 			if(!state.canEnter()) {

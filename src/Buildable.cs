@@ -20,7 +20,7 @@ public class Buildable : ItemInstanceComponent // just a behavior. Used for call
 		add
 		{
 			if (hasBeenBuilt)
-				value(buildContract != null ? buildContract.modifiedAtGMT : System.DateTime.UtcNow);
+				value(FinishedAtGMT);
 			else
 				_OnBuildContractFinished += value;
 		}
@@ -35,6 +35,15 @@ public class Buildable : ItemInstanceComponent // just a behavior. Used for call
 	/// completion.
 	/// </summary>
 	private event System.Action<System.DateTime?> _OnBuildContractFinished;
+
+	/// <summary>
+	/// The time handed to the finish handlers: the contract's modified time, or now for an item built
+	/// without a contract.
+	/// </summary>
+	private System.DateTime? FinishedAtGMT
+	{
+		get { return buildContract != null ? buildContract.modifiedAtGMT : System.DateTime.UtcNow; }
+	}
 	
     public void OnDestroy()
     {
@@ -184,7 +193,7 @@ public class Buildable : ItemInstanceComponent // just a behavior. Used for call
     		
 			//call the callback method, cuz otherwise it's not called
 			if (_OnBuildContractFinished != null)
-				_OnBuildContractFinished(this.buildContract != null ? this.buildContract.modifiedAtGMT : System.DateTime.UtcNow);
+				_OnBuildContractFinished(FinishedAtGMT);
 			
     		return;
     	}
@@ -213,7 +222,7 @@ public class Buildable : ItemInstanceComponent // just a behavior. Used for call
 			me.updateSerializedVersion(); //done just so the building state is saved over server (can happen at the client now too)
 			
 			if (_OnBuildContractFinished != null)
-				_OnBuildContractFinished(this.buildContract != null ? this.buildContract.modifiedAtGMT : System.DateTime.UtcNow);
+				_OnBuildContractFinished(FinishedAtGMT);
 			
 			return;
 		}

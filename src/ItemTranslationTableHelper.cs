@@ -50,8 +50,9 @@ public class ItemTranslationTableHelper
 			// dropped with nothing put in its place.
 			ItemStaticProperties targetProps = (!string.IsNullOrEmpty(target) && props.ContainsKey(target)) ? props[target] : null;
 
-			// A unit count moves to the target only when the target is tagged Unit. Any other
-			// valid target is added as an item instead, and the count is lost.
+			// A unit count moves to the target, added to any the player already has, only when the
+			// target is tagged Unit. Any other valid target is added as an item instead, and the
+			// count is lost.
 			if(player.availableUnits.ContainsKey(source))
 			{
 				SerializableInt value = player.availableUnits[source];
@@ -59,7 +60,7 @@ public class ItemTranslationTableHelper
 				if(targetProps != null)
 				{
 					if(Util.HasTag(targetProps.itemTags,ItemTags.Unit)){
-						player.availableUnits.Add( target, value);
+						player.AddAvailableUnits( targetProps, value);
 					}
 					else
 					{

@@ -278,8 +278,9 @@ public class CoreTests : IClassFixture<GameFixture>, IDisposable
         var newer = JsonReader.Deserialize<PlayerVO>(game.Server.GameDataOf(me));
         newer.xp = game.Player.xp + 50;
         newer.availableUnits["retired_drone"] = 2;
+        newer.availableUnits[drone] = drones + 1;
         Upload(me, Login(me), PlayerSerializationHelper.getJsonBlob(newer));
-        // An update that retired an item id ships a table that moves it to its successor when a base loads.
+        // An update that retired an item id ships a table that moves it to its successor, added to those owned, when a base loads.
         var retired = ScriptableObject.CreateInstance<ItemTranslationTable>();
         retired.list.Add(new ItemTranslationTable.ItemTranlationItem { sourceItemType = "retired_drone", targetItemType = drone });
         Model.allStaticDataLoaded.TranslationTables.Add(retired);
@@ -296,7 +297,7 @@ public class CoreTests : IClassFixture<GameFixture>, IDisposable
         Assert.NotSame(building, FirstBuilding());
         Assert.Equal((int)newer.xp, (int)JsonReader.Deserialize<PlayerVO>(PlayerPrefs.GetString(PlayerSerializationHelper.PLAYER_DATA_KEY)).xp);
         Assert.False(game.Player.availableUnits.ContainsKey("retired_drone"));
-        Assert.Equal(drones + 2, (int)game.Player.availableUnits[drone]);
+        Assert.Equal(drones + 3, (int)game.Player.availableUnits[drone]);
         game.Player.availableUnits[drone] = drones;
 
         // Coming back an hour later, before any call has logged in again, reloads the base as usual.

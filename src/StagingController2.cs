@@ -162,6 +162,9 @@ internal class StagingController2 : GUIController
             this.ExitStateAcceptDeploy();
             break;
         }
+        // Assigned before the enter handler runs, so one that calls GotoScreenState itself
+        // (AcceptSpy during the tutorial) leaves the state it went to.
+        this.currentScreenState = newScreenState;
         switch(newScreenState)
         {
         case ScreenState.None:
@@ -187,10 +190,6 @@ internal class StagingController2 : GUIController
             this.EnterStateAcceptDeploy();
             break;
         }
-        // Assigned only after both exit and enter run, so an enter handler that calls
-        // GotoScreenState itself (AcceptSpy during the tutorial) is overwritten by the outer
-        // call's state when it returns.
-        this.currentScreenState = newScreenState;
     }
 
     private void EnterStateSelectEquipment()
@@ -310,8 +309,7 @@ internal class StagingController2 : GUIController
             {
                 this.spyAcceptAction();
             }
-            // Nested transition: the outer GotoScreenState then sets currentScreenState to
-            // AcceptSpy after this call returns.
+            // Nested transition: the screen ends in Spying, so leaving it ends the spying.
             this.GotoScreenState(ScreenState.Spying);
         }
     }

@@ -118,6 +118,17 @@ public class BattleTests : IClassFixture<GameFixture>
             game.RunUntil(() => false, 15);
         }
         Assert.Equal(cash - 1 - 5 - 10, game.Player.cashMoney);
+        // During the tutorial a spy goes out as soon as it is picked; calling it back still returns to troop selection.
+        game.Player.RemoveMissionKey("MISSION_TUTORIAL");
+        Click(staging.spyButton);
+        game.RunUntil(() => false, 15);
+        Click(staging.spyButtons[0].button.GetComponent<UIBasicButton>());
+        Click(Assert.Single(OpenDialogs()).button1);
+        Assert.True(StagingState.instance.isSpying);
+        Click(staging.backButton);
+        game.Player.SetMissionValue("MISSION_TUTORIAL", "COMPLETE");
+        Assert.False(StagingState.instance.isSpying);
+        game.RunUntil(() => false, 15);
         Click(staging.selectSoldiersController.buttonsToDisplay.First(b => b.propsToDisplay == infantry));
         Assert.Equal(1, UnitDeployManager.instance.NumUnitsOfType(infantry));
         Click(staging.backButton);

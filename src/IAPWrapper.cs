@@ -50,6 +50,8 @@ public class IAPWrapper
 			else
 			{
 				doneGettingProductList += value;
+				// A list that failed to load is asked for again; one still loading is waited for.
+				Init(Model.hardcodedGUIDs.getIAPShopConfiguration());
 			}
 		}
 		remove

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using Mobage;
 using UnityEngine;
 using Xunit;
@@ -97,9 +98,26 @@ public class StoreTests : IClassFixture<GameFixture>
             Engine.RunFrames(2);
             Assert.Equal(cash - 10, game.Player.cashMoney);
             Assert.True(game.Player.scrap > 0);
+            CloseLootPreview();
+
+            // Short of blood money a cash pack is offered; the store's product list, which failed offline, is fetched again.
+            typeof(IAPWrapper).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            Application.internetReachability = NetworkReachability.NotReachable;
+            Assert.False(IAPWrapper.Instance.GettingItems);
+            Assert.StartsWith("Must be connected", CloseDialog("Connection"));
+            Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+            game.Player.cashMoney = 0;
+            UICamera.Click(refill.gameObject);
+            Click(Dialog("buy").button1);
+            Click(Dialog("Need More Cash").button1);
+            Engine.RunFrames(10);
+            // Billing answers unpaid: nothing is bought, and no loading screen is left up.
+            Assert.Equal(0, game.Player.cashMoney);
+            Assert.False(LoadingScreenController.ms_instance.gameObject.activeSelf);
         }
         finally
         {
+            Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
             game.Player.cashMoney = cash;
             game.Player.scrap = scrap;
             CloseAll();

@@ -517,7 +517,7 @@ public class ApocGUI : MonoBehaviour
             // Cleared for each timed load; StopLoading sets it, and the coroutine checks it after
             // waiting.
             doneLoading = false;
-            StartCoroutine(DoLoadingTimeout(timeoutInfo));
+            StartCoroutine("DoLoadingTimeout", timeoutInfo);
         }
     }
 
@@ -525,8 +525,7 @@ public class ApocGUI : MonoBehaviour
     {
         yield return new WaitForSeconds(timeoutInfo.time);
 
-        // Each timed load starts its own coroutine, and an earlier one can still fire if the flag
-        // was cleared again before it ends.
+        // StopLoading stops this coroutine, so an earlier load's timer cannot fire on a later one.
         if (!doneLoading)
         {
             LoadingScreenController.DoneLoading(true, timeoutInfo.timeoutMessage);
@@ -551,6 +550,7 @@ public class ApocGUI : MonoBehaviour
     private void StopLoading_Internal()
     {
         doneLoading = true;
+        StopCoroutine("DoLoadingTimeout");
         LoadingScreenController.DoneLoading(false, string.Empty);
     }
 

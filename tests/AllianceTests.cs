@@ -96,6 +96,11 @@ public class AllianceTests : IClassFixture<GameFixture>, IDisposable
         Assert.True(Run(() => menu.activeMenuPage == home));
         long alliance = game.Player.allianceId;
         Assert.True(alliance > 0);
+        // The founding's loading screen has stopped, so its timer does not end a later load that takes longer.
+        ApocGUI.StartLoading("Inviting...", new LoadingTimeout(10f, "Timed out sending invitation."));
+        game.RunUntil(() => false, 180);
+        Assert.Equal("Inviting...", LoadingScreenController.ms_instance.messageLabel.text);
+        ApocGUI.StopLoading();
 
         // The invite reaches the other player, who joins; the alliance page then lists both members.
         var mailbox = Call("users/" + other + "/sync?session_id=" + session)["mailbox"].AsArray();

@@ -53,7 +53,6 @@ public class ApocGUI : MonoBehaviour
 
     private bool isQuitting;
 
-    private bool doneLoading = false;
     private Action timeoutAcknowledgedCallback;
 
     #region Hint Popups (short, and usually with an icon + text)
@@ -514,9 +513,6 @@ public class ApocGUI : MonoBehaviour
         // called.
         if (timeoutInfo != null && timeoutInfo.time > 0.0f)
         {
-            // Cleared for each timed load; StopLoading sets it, and the coroutine checks it after
-            // waiting.
-            doneLoading = false;
             StartCoroutine("DoLoadingTimeout", timeoutInfo);
         }
     }
@@ -526,16 +522,13 @@ public class ApocGUI : MonoBehaviour
         yield return new WaitForSeconds(timeoutInfo.time);
 
         // StopLoading stops this coroutine, so an earlier load's timer cannot fire on a later one.
-        if (!doneLoading)
+        LoadingScreenController.DoneLoading(true, timeoutInfo.timeoutMessage);
+        if (timeoutInfo.callback != null)
         {
-            LoadingScreenController.DoneLoading(true, timeoutInfo.timeoutMessage);
-            if (timeoutInfo.callback != null)
-            {
-                timeoutAcknowledgedCallback = timeoutInfo.callback;
-                // The OK button's handler is replaced, so the user must acknowledge before the
-                // callback runs.
-                LoadingScreenController.ms_instance.okButton.Clicked = OnTimeoutAcknowledged;
-            }
+            timeoutAcknowledgedCallback = timeoutInfo.callback;
+            // The OK button's handler is replaced, so the user must acknowledge before the
+            // callback runs.
+            LoadingScreenController.ms_instance.okButton.Clicked = OnTimeoutAcknowledged;
         }
     }
 
@@ -549,7 +542,6 @@ public class ApocGUI : MonoBehaviour
 
     private void StopLoading_Internal()
     {
-        doneLoading = true;
         StopCoroutine("DoLoadingTimeout");
         LoadingScreenController.DoneLoading(false, string.Empty);
     }
